@@ -1,0 +1,5 @@
+namespace TalvaRo;
+
+public partial class ConstantHgTrap
+{
+}
