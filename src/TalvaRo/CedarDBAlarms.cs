@@ -1,6 +1,6 @@
 using TalvaRo;
 using CodeArchitects.VB6Library;
-using ElriraMsgs;
+using C7mMsgs;
 using System;
 using System.Data;
 using System.Data.Common;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using ElriraMsgs;
+using C7mMsgs;
 using ZaltaDex;
 using CodeArchitects.VB6Library;
 using static CodeArchitects.VB6Library.VB6Helpers;
@@ -68,11 +68,11 @@ namespace TalvaRo
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_DeleteConstantsRangeR2");
                 // An empty site ID is sent to the procedure as NULL, not as an empty string.
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,ParameterDirection.Input,     BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,ParameterDirection.Input,     ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // DateTime.MinValue (the default date) is sent as NULL, so an unset bound reaches
                 // the procedure as NULL.
-                cmd.AddNewParameter("@firstDate", DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameter("@lastDate",  DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate) ,ParameterDirection.Input,  BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+                cmd.AddNewParameter("@firstDate", DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+                cmd.AddNewParameter("@lastDate",  DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate) ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // The value is in seconds. A range delete can run longer than the provider
                 // default, and a timeout raises an exception that is handled by the catch below.
                 cmd.CommandTimeout = 120;
@@ -145,9 +145,9 @@ namespace TalvaRo
                 oConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_DeleteDataPointsRangeR2");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,     ParameterDirection.Input,  BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@firstDate", DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameter("@lastDate",  DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate) ,ParameterDirection.Input,  BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,     ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@firstDate", DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+                cmd.AddNewParameter("@lastDate",  DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate) ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // Timeout in seconds for a range delete.
                 cmd.CommandTimeout = 120;
 
@@ -213,9 +213,9 @@ namespace TalvaRo
                 oConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_DeleteQADailyRangeR2");
-                cmd.AddNewParameter("@siteID",    DbType.AnsiString,    10, strSiteID      ,ParameterDirection.Input,  BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-				cmd.AddNewParameter("@firstDate", DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input,  BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-				cmd.AddNewParameter("@lastDate",  DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate  ),ParameterDirection.Input,  BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+                cmd.AddNewParameter("@siteID",    DbType.AnsiString,    10, strSiteID      ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				cmd.AddNewParameter("@firstDate", DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+				cmd.AddNewParameter("@lastDate",  DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate  ),ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				
 				// Timeout in seconds for a range delete.
 				cmd.CommandTimeout = 120;
@@ -282,9 +282,9 @@ namespace TalvaRo
                 oConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_DeleteQATestsRangeR2");
-                cmd.AddNewParameter("@siteID",    DbType.AnsiString,    10, strSiteID        ,ParameterDirection.Input,  BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-				cmd.AddNewParameter("@firstDate", DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-				cmd.AddNewParameter("@lastDate",  DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate),ParameterDirection.Input,  BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+                cmd.AddNewParameter("@siteID",    DbType.AnsiString,    10, strSiteID        ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				cmd.AddNewParameter("@firstDate", DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+				cmd.AddNewParameter("@lastDate",  DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate),ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				
 				// Timeout in seconds for a range delete.
 				cmd.CommandTimeout = 120;
@@ -354,12 +354,12 @@ namespace TalvaRo
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_GetDaysWithModifiedData");
 
                 //### Create 1st param for S_P
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 // Only the first date goes to the procedure. The second date is applied in the
                 // loop below on the client side.
                 cmd.AddNewParameter("@earliestDateToLookFor", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmDateOfEarliestModToLookFor),
-                                                        ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+                                                        ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 
                 if (UtilityDbFunctions.ExecuteCommandAndReturnDataReader(mobjMain, cmd, oConnection, out rds, "DBIL-0574"))
                 {
@@ -562,10 +562,10 @@ namespace TalvaRo
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_Cylinder_GetCylRecords");
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteId,ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteId,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // The fixed state value selects which cylinder records the procedure returns.
                 // GetDBUpdatedCylinderRecords passes a different value.
-                cmd.AddNewParameter("@state",  DbType.AnsiString, 20, "CYLCOORDINATOR",ParameterDirection.Input,BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@state",  DbType.AnsiString, 20, "CYLCOORDINATOR",ParameterDirection.Input,ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 // On a load failure, the list is still returned, holding whatever rows were added,
                 // possibly none. Null is returned only when an exception is caught here.
@@ -609,9 +609,9 @@ namespace TalvaRo
                 connection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteId), false);
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, connection, "csp_Cylinder_GetCylRecords");
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteId,ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteId,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // Same procedure as GetDBCylinderRecords, with a different state value.
-                cmd.AddNewParameter("@state", DbType.AnsiString,20, "UPDATED",ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@state", DbType.AnsiString,20, "UPDATED",ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 if (!LoadDBCylinderRecordsIntoCollection(strSiteId, cmd, ref cyl,factory))
                 {
@@ -777,10 +777,10 @@ namespace TalvaRo
                 oConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(siteId), true);
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_Cylinder_Checksum");
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, siteId, ParameterDirection.Input, BRIVALORDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, siteId, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // The output parameter is added second. The code below reads it back by index 1,
                 // so it relies on this order.
-                BRIVALORDbCommandExtensions.AddNewParameterInteger(cmd, "@checksum", DbType.Int32, new int?(0), ParameterDirection.Output);
+                ZZIDbCommandExtensions.AddNewParameterInteger(cmd, "@checksum", DbType.Int32, new int?(0), ParameterDirection.Output);
 
                 UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, oConnection, "DBIL-0769", "Get DBCylinders checksum");
 

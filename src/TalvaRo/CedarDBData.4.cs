@@ -1,4 +1,4 @@
-using ElriraMsgs;
+using C7mMsgs;
 using CodeArchitects.VB6Library;
 using System.Data;
 using System.Data.Common;

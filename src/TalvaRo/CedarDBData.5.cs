@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
-using ElriraMsgs;
+using C7mMsgs;
 using ElriraIOSData;
 using ZaltaDex;
 using CodeArchitects.VB6Library;
@@ -71,7 +71,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(ElriraMsgs.MsgTypeEnum.ERROR, "DBIL-0154: Cannot insert DataPoint record; " + VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ERROR, "DBIL-0154: Cannot insert DataPoint record; " + VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
                 mobjStatBuilder_InsertDataPoint.StopTiming();
 				retVal = false;
             }
@@ -143,7 +143,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(ElriraMsgs.MsgTypeEnum.ERROR, "DBIL-0743: Cannot update DataPoint record; " + VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ERROR, "DBIL-0743: Cannot update DataPoint record; " + VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally

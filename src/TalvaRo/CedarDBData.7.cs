@@ -1,4 +1,4 @@
-using ElriraMsgs;
+using C7mMsgs;
 using ZaltaDex;
 using CodeArchitects.VB6Library;
 using System;

@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using CodeArchitects.VB6Library;
-using ElriraMsgs;
+using C7mMsgs;
 using ZaltaDex;
 using static ZaltaDex.UtilityFunctions;
 using static ZaltaDex.UtilityDbFunctions;

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 using CodeArchitects.VB6Library;
-using ElriraMsgs;
+using C7mMsgs;
 using ZaltaDex;
 using static CodeArchitects.VB6Library.VB6Helpers;
 using static ZaltaDex.VBMigration;

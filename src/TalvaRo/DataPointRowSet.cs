@@ -1,6 +1,6 @@
 using System;
 
-using ElriraMsgs;
+using C7mMsgs;
 
 // Added for translation
 using Scripting = Microsoft.VisualBasic.Interaction; // for InputBox, Shell

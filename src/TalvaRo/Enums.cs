@@ -1,6 +1,6 @@
 using CodeArchitects.VB6Library;
 using System.Data.SqlClient;
-using ElriraMsgs;
+using C7mMsgs;
 using TalvaRo;
 using ZaltaDex;
 using ElriraIOSData;

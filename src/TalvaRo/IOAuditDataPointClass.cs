@@ -1,7 +1,7 @@
 using System;
 using CodeArchitects.VB6Library;
 using System.Data.SqlClient;
-using ElriraMsgs;
+using C7mMsgs;
 using TalvaRo;
 using ZaltaDex;
 using ElriraIOSData;

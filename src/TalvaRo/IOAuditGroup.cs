@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using CodeArchitects.VB6Library;
 using System.Data.SqlClient;
-using ElriraMsgs;
+using C7mMsgs;
 using TalvaRo;
 using ZaltaDex;
 using ElriraIOSData;

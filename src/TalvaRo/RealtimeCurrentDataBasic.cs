@@ -1,4 +1,4 @@
-using ElriraMsgs;
+using C7mMsgs;
 using ZaltaDex;
 using System;
 using CodeArchitects.VB6Library;
@@ -94,7 +94,7 @@ namespace TalvaRo
         // Convenience Methods
 
 
-        public string get_TextValue(ElriraMsgs.IRaiseMsg irm)
+        public string get_TextValue(C7mMsgs.IRaiseMsg irm)
         {
             // Returns the text value stored in the <TextValue> element, if any.
             string funcRet = "";

@@ -5,7 +5,7 @@ using System.Data.OleDb;
 using System.Data.Sql;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
-using ElriraMsgs;
+using C7mMsgs;
 
 
 namespace ZaltaDex
