@@ -16,7 +16,7 @@ namespace TalvaRo
         public const string DEFAULT_SETTINGS_FILE = "TalvaRo.sites.xml";
 
         private readonly Dictionary<string, XmlElement> mdictSites = new Dictionary<string, XmlElement>(StringComparer.OrdinalIgnoreCase);
-        private readonly List<ICedarDB> mcolDBs = new List<ICedarDB>();
+        private readonly Dictionary<Type, ICedarDB> mdictDBs = new Dictionary<Type, ICedarDB>();
 
         public event Action<MsgTypeEnum, string> MsgRaised;
 
@@ -70,17 +70,23 @@ namespace TalvaRo
             return "";
         }
 
-        private T SetupDB<T>(T objDB) where T : ICedarDB
+        // The database classes: each is created and set up on its first use, and torn down by Teardown.
+
+        private T GetDB<T>(Func<T> fnCreate) where T : class, ICedarDB
         {
-            objDB.Setup(this);
-            mcolDBs.Add(objDB);
-            return objDB;
+            if (!mdictDBs.TryGetValue(typeof(T), out ICedarDB objDB))
+            {
+                objDB = fnCreate();
+                objDB.Setup(this);
+                mdictDBs[typeof(T)] = objDB;
+            }
+            return (T)objDB;
         }
 
         public void Teardown()
         {
-            foreach (ICedarDB objDB in mcolDBs) {objDB.Teardown();}
-            mcolDBs.Clear();
+            foreach (ICedarDB objDB in mdictDBs.Values) {objDB.Teardown();}
+            mdictDBs.Clear();
         }
 
         public void Dispose()
