@@ -1,0 +1,1 @@
+-- TalvaRoAlarms: tables and procedures; filled by the issue for this database

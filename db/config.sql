@@ -1,0 +1,1 @@
+-- TalvaRoConfig: tables and procedures; filled by the issue for this database

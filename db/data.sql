@@ -1,0 +1,1 @@
+-- TalvaRoData: tables and procedures; filled by the issue for this database

@@ -1,0 +1,1 @@
+-- TalvaRoDataShortTerm: tables and procedures; filled by the issue for this database

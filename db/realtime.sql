@@ -1,0 +1,1 @@
+-- TalvaRoRealtime: tables and procedures; filled by the issue for this database

@@ -1,0 +1,147 @@
+// Stand-in for SQL Server's client SqlCommand: SQL Server cannot run here, so every call is handed on
+// to MySqlConnector's MySqlCommand against MariaDB. On its way it rewrites the one T-SQL-only form,
+// [Col].value('(Node)[1]','type'), to CAST(ExtractValue([Col],'/Node[1]') AS <MariaDB type>), and
+// sends SqlXml and DbType.Xml values as text.
+using System.Data;
+using System.Data.Common;
+using System.Data.SqlTypes;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
+using MySqlConnector;
+
+namespace System.Data.SqlClient
+{
+    public class SqlCommand : DbCommand
+    {
+        private static readonly Regex XmlValue = new Regex(
+            @"(\[[^\]]+\]|\w+)\.value\(\s*'\(([^']+)\)\[1\]'\s*,\s*'([^']+)'\s*\)", RegexOptions.IgnoreCase);
+
+        private readonly MySqlCommand mInner = new MySqlCommand();
+        private SqlConnection mConnection;
+
+        public SqlCommand()
+        {
+        }
+
+        public override string CommandText
+        {
+            get { return mInner.CommandText; }
+            set { mInner.CommandText = value; }
+        }
+
+        public override int CommandTimeout
+        {
+            get { return mInner.CommandTimeout; }
+            set { mInner.CommandTimeout = value; }
+        }
+
+        public override CommandType CommandType
+        {
+            get { return mInner.CommandType; }
+            set { mInner.CommandType = value; }
+        }
+
+        public override bool DesignTimeVisible
+        {
+            get { return mInner.DesignTimeVisible; }
+            set { mInner.DesignTimeVisible = value; }
+        }
+
+        public override UpdateRowSource UpdatedRowSource
+        {
+            get { return mInner.UpdatedRowSource; }
+            set { mInner.UpdatedRowSource = value; }
+        }
+
+        protected override DbConnection DbConnection
+        {
+            get { return mConnection; }
+            set
+            {
+                mConnection = (SqlConnection)value;
+                mInner.Connection = mConnection == null ? null : mConnection.Inner;
+            }
+        }
+
+        protected override DbParameterCollection DbParameterCollection { get { return mInner.Parameters; } }
+
+        protected override DbTransaction DbTransaction
+        {
+            get { return mInner.Transaction; }
+            set { mInner.Transaction = (MySqlTransaction)value; }
+        }
+
+        public override void Cancel() { mInner.Cancel(); }
+        public override void Prepare() { Prepared().Prepare(); }
+        protected override DbParameter CreateDbParameter() { return mInner.CreateParameter(); }
+
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
+        {
+            return Prepared().ExecuteReader(behavior);
+        }
+
+        protected override async Task<DbDataReader> ExecuteDbDataReaderAsync(CommandBehavior behavior, CancellationToken cancellationToken)
+        {
+            return await Prepared().ExecuteReaderAsync(behavior, cancellationToken);
+        }
+
+        public override int ExecuteNonQuery() { return Prepared().ExecuteNonQuery(); }
+
+        public override Task<int> ExecuteNonQueryAsync(CancellationToken cancellationToken)
+        {
+            return Prepared().ExecuteNonQueryAsync(cancellationToken);
+        }
+
+        public override object ExecuteScalar() { return Prepared().ExecuteScalar(); }
+
+        public override Task<object> ExecuteScalarAsync(CancellationToken cancellationToken)
+        {
+            return Prepared().ExecuteScalarAsync(cancellationToken);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) { mInner.Dispose(); }
+            base.Dispose(disposing);
+        }
+
+        // Rewrites the T-SQL-only .value( ) form and turns XML values into text, then hands on the command.
+        private MySqlCommand Prepared()
+        {
+            if (mInner.CommandType == CommandType.Text && mInner.CommandText != null)
+            {
+                mInner.CommandText = XmlValue.Replace(mInner.CommandText, m =>
+                    "CAST(ExtractValue(" + m.Groups[1].Value + ",'" + (m.Groups[2].Value.StartsWith("/") ? "" : "/")
+                    + m.Groups[2].Value + "[1]') AS " + MariaDbType(m.Groups[3].Value) + ")");
+            }
+            foreach (MySqlParameter p in mInner.Parameters)
+            {
+                if (p.Value is SqlXml) { p.Value = ((SqlXml)p.Value).IsNull ? (object)DBNull.Value : ((SqlXml)p.Value).Value; }
+                if (p.DbType == DbType.Xml) { p.DbType = DbType.String; }
+            }
+            return mInner;
+        }
+
+        // The CAST target for a T-SQL type named in .value( ): 'int' -> SIGNED, 'varchar(200)' -> CHAR(200).
+        private static string MariaDbType(string strType)
+        {
+            string t = strType.Trim().ToLowerInvariant();
+            int i = t.IndexOf('(');
+            string strBase = i < 0 ? t : t.Substring(0, i).Trim();
+            string strArgs = i < 0 || t.Contains("max") ? "" : t.Substring(i);
+            switch (strBase)
+            {
+                case "int": case "bigint": case "smallint": case "tinyint": return "SIGNED";
+                case "bit": return "UNSIGNED";
+                case "decimal": case "numeric": case "money": return "DECIMAL" + (strArgs.Length > 0 ? strArgs : "(19,4)");
+                case "float": case "real": return "DOUBLE";
+                case "date": return "DATE";
+                case "time": return "TIME";
+                case "datetime": case "datetime2": case "smalldatetime": return "DATETIME(3)";
+                case "uniqueidentifier": return "CHAR(36)";
+                default: return "CHAR" + strArgs;
+            }
+        }
+    }
+}
