@@ -11,8 +11,8 @@ CREATE TABLE Alarms (
     Category VARCHAR(20) NULL,
     Severity INT NULL,
     AlarmMsg LONGTEXT NULL,
-    ActiveDate DATETIME NULL,
-    InactiveDate DATETIME NULL,
+    ActiveDate DATETIME(3) NULL,
+    InactiveDate DATETIME(3) NULL,
     XAckData LONGTEXT NULL,
     XValue LONGTEXT NULL,
     AlarmGroup VARCHAR(20) NULL,
@@ -50,13 +50,13 @@ CREATE FUNCTION fn_XmlText(strText LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
     RETURN REPLACE(REPLACE(REPLACE(COALESCE(strText, ''), '&', '&amp;'), '<', '&lt;'), '>', '&gt;')$$
 
 -- The given time, or now when NULL, as XML date-time text.
-CREATE FUNCTION fn_XmlDate(dtmDate DATETIME) RETURNS VARCHAR(19) NOT DETERMINISTIC
+CREATE FUNCTION fn_XmlDate(dtmDate DATETIME(3)) RETURNS VARCHAR(19) NOT DETERMINISTIC
     RETURN DATE_FORMAT(COALESCE(dtmDate, NOW()), '%Y-%m-%dT%H:%i:%s')$$
 
 -- Alarms of the site that were active at some time between firstDate and lastDate (NULL: open),
 -- in the categories of the comma list alarmCategories (NULL: all) and the severities included.
 -- OrderBy 0 (AEAlarmSort_ActiveDate) sorts by ActiveDate, newest first when useDescendingOrder.
-CREATE PROCEDURE csp_GetAlarms2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME,
+CREATE PROCEDURE csp_GetAlarms2(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3),
     IN alarmCategories LONGTEXT, IN includeSeriousSeverity BOOLEAN, IN includeWarningSeverity BOOLEAN,
     IN includeInfoSeverity BOOLEAN, IN includeLogOnlySeverity BOOLEAN, IN useDescendingOrder BOOLEAN,
     IN OrderBy INT)
@@ -85,7 +85,7 @@ BEGIN
 END$$
 
 -- Whether the site has serious or warning alarms (as included) in the range not yet acknowledged.
-CREATE PROCEDURE csp_GetUnackedAlarmCount(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME,
+CREATE PROCEDURE csp_GetUnackedAlarmCount(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3),
     IN includeSeriousSeverity BOOLEAN, IN includeWarningSeverity BOOLEAN)
 BEGIN
     SELECT COUNT(*) > 0 AS UnackedAlarmsExist FROM Alarms a
@@ -98,7 +98,7 @@ END$$
 
 -- Returns the new RecordGUID in column 0.
 CREATE PROCEDURE csp_InsertAlarm(IN siteID VARCHAR(10), IN category VARCHAR(20), IN severity INT,
-    IN alarmMsg LONGTEXT, IN activeDate DATETIME, IN inactiveDate DATETIME, IN xValue LONGTEXT,
+    IN alarmMsg LONGTEXT, IN activeDate DATETIME(3), IN inactiveDate DATETIME(3), IN xValue LONGTEXT,
     IN alarmGroup VARCHAR(20), IN alarmSource VARCHAR(255), IN createdBy VARCHAR(128))
 BEGIN
     DECLARE strNewGuid CHAR(36) DEFAULT UUID();
@@ -109,7 +109,7 @@ BEGIN
     SELECT strNewGuid AS RecordGUID;
 END$$
 
-CREATE PROCEDURE csp_AckAlarm(IN recordID CHAR(36), IN ackBy VARCHAR(128), IN ackDate DATETIME,
+CREATE PROCEDURE csp_AckAlarm(IN recordID CHAR(36), IN ackBy VARCHAR(128), IN ackDate DATETIME(3),
     IN optionalUserComment VARCHAR(2000))
 BEGIN
     UPDATE Alarms a
@@ -124,14 +124,14 @@ BEGIN
     WHERE a.SiteID = siteID AND a.InactiveDate IS NULL;
 END$$
 
-CREATE PROCEDURE csp_InactivateAlarm(IN recordID CHAR(36), IN inactiveDate DATETIME, IN dasMsg VARCHAR(255))
+CREATE PROCEDURE csp_InactivateAlarm(IN recordID CHAR(36), IN inactiveDate DATETIME(3), IN dasMsg VARCHAR(255))
 BEGIN
     UPDATE Alarms a SET a.InactiveDate = COALESCE(inactiveDate, NOW()), a.DasMsg = dasMsg
     WHERE a.RecordGUID = recordID AND a.InactiveDate IS NULL;
 END$$
 
 -- toList comes XML-escaped.
-CREATE PROCEDURE csp_MarkAlarmAsEmailed(IN recordID CHAR(36), IN ackDate DATETIME, IN toList LONGTEXT)
+CREATE PROCEDURE csp_MarkAlarmAsEmailed(IN recordID CHAR(36), IN ackDate DATETIME(3), IN toList LONGTEXT)
 BEGIN
     UPDATE Alarms a
     SET a.XAckData = CONCAT(COALESCE(a.XAckData, ''), '<Emailed><Date>', fn_XmlDate(ackDate),
@@ -141,7 +141,7 @@ END$$
 
 -- Deletes the site's alarms that became active between firstDate and lastDate (NULL: open) and
 -- returns the count in column 0.
-CREATE PROCEDURE csp_DeleteAlarmsRange(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+CREATE PROCEDURE csp_DeleteAlarmsRange(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     DELETE a FROM Alarms a
     WHERE a.SiteID = siteID

@@ -39,7 +39,7 @@ namespace TalvaRo
         // An alarm without an inactive date (stored as NULL, loaded as the zero date) is still active.
         public bool IsActive
         {
-            get { return mdtmInactiveDate == default(DateTime); }
+            get { return UtilityFunctions.IsZeroDate(mdtmInactiveDate); }
         }
 
         // Serious and warning alarms need an acknowledgement; info and log-only entries do not.

@@ -71,6 +71,7 @@ namespace TalvaRo
         }
 
         // The database classes: each is created and set up on its first use, and torn down by Teardown.
+        public CedarDBAlarms CedarDBAlarms {get {return GetDB(() => new CedarDBAlarms());}}
 
         private T GetDB<T>(Func<T> fnCreate) where T : class, ICedarDB
         {

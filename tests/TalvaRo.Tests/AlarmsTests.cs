@@ -20,13 +20,6 @@ public class AlarmsTests
         return db.CreateNewAlarmRecord(SITE, strCategory, lngSeverity, "msg " + lngSeverity, T0.AddMinutes(lngMinutes), dtmInactive, "<V>1</V>", "GRP", "SRC");
     }
 
-    private static List<Alarm> List(Collection6 col)
-    {
-        List<Alarm> lst = new List<Alarm>();
-        foreach (Alarm a in col) lst.Add(a);
-        return lst;
-    }
-
     [Fact]
     public void AlarmsAreReadBackWithSeverityCategoryAndDates()
     {
@@ -36,7 +29,7 @@ public class AlarmsTests
         Create(db, AlarmSeverityEnum.Warning, 5, "STACK", T0.AddMinutes(20));
         Create(db, AlarmSeverityEnum.Info, 1);
 
-        List<Alarm> lst = List(db.GetAlarms(SITE, T0, T0.AddHours(1)));
+        List<Alarm> lst = db.GetAlarms(SITE, T0, T0.AddHours(1)).ToList<Alarm>();
         Assert.Equal(new[] {AlarmSeverityEnum.Warning, AlarmSeverityEnum.Serious}, lst.Select(a => a.Severity));
         Assert.Equal(objSerious.RecordGUID, lst[1].RecordGUID);
         Assert.Equal(("STACK", T0.AddMinutes(5), T0.AddMinutes(20), "<V>1</V>"), (lst[0].Category, lst[0].ActiveDate, lst[0].InactiveDate, lst[0].XValue));
