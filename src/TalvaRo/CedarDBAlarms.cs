@@ -964,9 +964,9 @@ namespace TalvaRo
                             mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0142: multiple alarm records returned for GUID '" + record.RecordGUID + "'");
                         }
                     }
+                    dr.Close();
                 }
                     
-                dr.Close();
                   
             }
             catch (Exception exc)
