@@ -40,6 +40,7 @@ public class AlarmsTests
         Assert.True(db.DoUnackedAlarmsExist(SITE, T0, T0.AddHours(1)));
         Assert.Empty(site.Msgs);
     }
+
     [Fact]
     public void SeverityAndCategoryFiltersPickTheAlarms()
     {
