@@ -1,0 +1,320 @@
+-- TalvaRoData: the Data database's tables and the procedures CedarDBData calls (MariaDB dialect).
+-- Parameters carry the names the code sends (without '@'); columns come back in the order the code
+-- reads them. Table columns are always qualified, because a bare name would be the parameter.
+
+DROP TABLE IF EXISTS DataPoints;
+CREATE TABLE DataPoints (
+    RecordID CHAR(36) NOT NULL,
+    SiteID VARCHAR(10) NOT NULL,
+    TagID INT NOT NULL,
+    IntervalType VARCHAR(4) NOT NULL,
+    StartDate DATETIME NOT NULL,
+    NValue DECIMAL(19,7) NULL,
+    MC INT NULL,
+    EditCount INT NOT NULL DEFAULT 0,
+    -- An XML fragment: <TextValue>, and <History Desc="..."><NValue/><MC/></History> per description.
+    XValue LONGTEXT NULL,
+    -- An XML fragment: <Downtime> and/or <Excursion>, each with <SourceTagID> and <IsExcludable>.
+    OccData LONGTEXT NULL,
+    IsLocked BOOLEAN NOT NULL DEFAULT FALSE,
+    -- 1 for a downtime, 2 for an excursion, 3 for both, 0 for none.
+    OccStatus INT AS (IF(ExtractValue(COALESCE(OccData, ''), 'count(/Downtime)') > 0, 1, 0)
+                      + IF(ExtractValue(COALESCE(OccData, ''), 'count(/Excursion)') > 0, 2, 0)) VIRTUAL,
+    PRIMARY KEY (RecordID),
+    UNIQUE KEY UK_DataPoints (SiteID, TagID, IntervalType, StartDate)
+);
+
+DROP TABLE IF EXISTS Constants;
+CREATE TABLE Constants (
+    RecordID CHAR(36) NOT NULL,
+    SiteID VARCHAR(10) NOT NULL,
+    ConstClass VARCHAR(50) NOT NULL,
+    ConstID VARCHAR(100) NOT NULL,
+    -- NULL: open on that side.
+    StartDate DATETIME NULL,
+    EndDate DATETIME NULL,
+    NValue DECIMAL(19,7) NULL,
+    XValue LONGTEXT NULL,
+    PRIMARY KEY (RecordID),
+    KEY IX_Constants (SiteID, ConstClass, ConstID)
+);
+
+DELIMITER $$
+
+-- A data point's XValue after an edit. When the edit changes the value or MC, the values from before
+-- the first edit are kept as <History Desc="Original">, and those from before the first edit of the
+-- edit's own description (e.g. "Edit", "HDR") under that Desc; then xValueToAppend is appended.
+DROP FUNCTION IF EXISTS fn_EditedXValue$$
+CREATE FUNCTION fn_EditedXValue(xValue LONGTEXT, blnValueEdited BOOLEAN, historyDesc VARCHAR(30),
+                                nValue DECIMAL(19,7), mc INT, xValueToAppend LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
+BEGIN
+    DECLARE strDesc VARCHAR(30) DEFAULT 'Original';
+    DECLARE strXValue LONGTEXT DEFAULT COALESCE(xValue, '');
+    WHILE blnValueEdited AND strDesc IS NOT NULL DO
+        IF ExtractValue(strXValue, 'count(/History[@Desc=$strDesc])') = 0 THEN
+            SET strXValue = CONCAT(strXValue, '<History Desc="', strDesc, '"><NValue>', COALESCE(nValue, ''),
+                                   '</NValue><MC>', COALESCE(mc, ''), '</MC></History>');
+        END IF;
+        SET strDesc = IF(strDesc = 'Original', historyDesc, NULL);
+    END WHILE;
+    RETURN NULLIF(CONCAT(strXValue, COALESCE(xValueToAppend, '')), '');
+END$$
+
+-- ---- Reading data points -------------------------------------------------------------------
+
+DROP PROCEDURE IF EXISTS csp_GetDataPoints_Basic_R2$$
+CREATE PROCEDURE csp_GetDataPoints_Basic_R2(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
+                                            IN firstDate DATETIME, IN lastDate DATETIME)
+    SELECT d.StartDate, d.NValue, d.MC, d.XValue, d.OccData, d.IsLocked, d.OccStatus
+    FROM DataPoints d
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
+      AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)
+    ORDER BY d.StartDate$$
+
+-- The values kept under <History Desc=historyDesc> in each point's XValue (NULL where there are none).
+DROP PROCEDURE IF EXISTS csp_GetDataPoints_History$$
+CREATE PROCEDURE csp_GetDataPoints_History(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
+                                           IN firstDate DATETIME, IN lastDate DATETIME, IN historyDesc VARCHAR(30))
+    SELECT d.StartDate,
+           CAST(NULLIF(ExtractValue(d.XValue, '/History[@Desc=$historyDesc]/NValue'), '') AS DECIMAL(19,7)) AS NValue,
+           CAST(NULLIF(ExtractValue(d.XValue, '/History[@Desc=$historyDesc]/MC'), '') AS SIGNED) AS MC,
+           d.XValue, d.OccStatus
+    FROM DataPoints d
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
+      AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)
+    ORDER BY d.StartDate$$
+
+-- Columns keep their places when not loaded (NULL); a loaded XValue is "" rather than NULL.
+DROP PROCEDURE IF EXISTS csp_GetDataPoints_BasicVMCX_R2$$
+CREATE PROCEDURE csp_GetDataPoints_BasicVMCX_R2(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
+                                                IN firstDate DATETIME, IN lastDate DATETIME,
+                                                IN loadXValue BOOLEAN, IN loadOccStatus BOOLEAN)
+    SELECT d.StartDate, d.NValue, d.MC, IF(loadXValue, COALESCE(d.XValue, ''), NULL) AS XValue,
+           IF(loadOccStatus, d.OccStatus, NULL) AS OccStatus
+    FROM DataPoints d
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
+      AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)
+    ORDER BY d.StartDate$$
+
+-- Of the tag's last qaIntervalCount points with a value up to lastDate (from earliestDate on, and with
+-- an MC in the comma list mcList when one is given), the one at the percentile of their values
+-- (nearest rank).
+DROP PROCEDURE IF EXISTS csp_GetDataPoint_LookBackPercentileVMC$$
+CREATE PROCEDURE csp_GetDataPoint_LookBackPercentileVMC(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
+                                                        IN qaIntervalCount INT, IN percentile INT, IN lastDate DATETIME,
+                                                        IN earliestDate DATETIME, IN mcList LONGTEXT)
+    SELECT r.StartDate, r.NValue, r.MC
+    FROM (SELECT b.StartDate, b.NValue, b.MC, ROW_NUMBER() OVER (ORDER BY b.NValue, b.StartDate) AS lngRank,
+                 COUNT(*) OVER () AS lngCount
+          FROM (SELECT d.StartDate, d.NValue, d.MC
+                FROM DataPoints d
+                WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.NValue IS NOT NULL
+                  AND d.StartDate <= lastDate AND (earliestDate IS NULL OR d.StartDate >= earliestDate)
+                  AND (mcList IS NULL OR FIND_IN_SET(d.MC, REPLACE(mcList, ' ', '')) > 0)
+                ORDER BY d.StartDate DESC
+                LIMIT qaIntervalCount) b) r
+    WHERE r.lngRank = GREATEST(1, CEILING(r.lngCount * percentile / 100))$$
+
+-- The first point from targetDate on whose MC is in the comma list mcList (any MC without a list), or,
+-- with sortDescTStamp, the last such point up to targetDate.
+DROP PROCEDURE IF EXISTS csp_GetDataPoint_FirstMCMatchVMC$$
+CREATE PROCEDURE csp_GetDataPoint_FirstMCMatchVMC(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
+                                                  IN targetDate DATETIME, IN sortDescTStamp INT, IN mcList LONGTEXT)
+    SELECT d.StartDate, d.NValue, d.MC
+    FROM DataPoints d
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
+      AND (mcList IS NULL OR FIND_IN_SET(d.MC, REPLACE(mcList, ' ', '')) > 0)
+      AND IF(sortDescTStamp, d.StartDate <= targetDate, d.StartDate >= targetDate)
+    ORDER BY CASE WHEN sortDescTStamp THEN d.StartDate END DESC, d.StartDate
+    LIMIT 1$$
+
+-- A NULL tag or interval type means any.
+DROP PROCEDURE IF EXISTS csp_GetEarliestTStamp_DataPoints$$
+CREATE PROCEDURE csp_GetEarliestTStamp_DataPoints(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4))
+    SELECT MIN(d.StartDate) AS EarliestTStamp
+    FROM DataPoints d
+    WHERE d.SiteID = siteID AND (tagID IS NULL OR d.TagID = tagID) AND (intervalType IS NULL OR d.IntervalType = intervalType)$$
+
+-- Points with a downtime (showDowntime) or an excursion (showExcursion), by time, or by the tag that
+-- caused the occurrence and then time.
+DROP PROCEDURE IF EXISTS csp_GetDataPoints_Occurrences$$
+CREATE PROCEDURE csp_GetDataPoints_Occurrences(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME,
+                                               IN showDowntime BOOLEAN, IN showExcursion BOOLEAN, IN orderBySourceTagID BOOLEAN)
+    SELECT d.RecordID, d.SiteID, d.TagID, d.IntervalType, d.StartDate, d.NValue, d.MC, d.EditCount,
+           d.XValue, d.OccData, d.IsLocked
+    FROM DataPoints d
+    WHERE d.SiteID = siteID
+      AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)
+      AND ((showDowntime AND d.OccStatus IN (1, 3)) OR (showExcursion AND d.OccStatus IN (2, 3)))
+    ORDER BY IF(orderBySourceTagID, CAST(COALESCE(NULLIF(ExtractValue(d.OccData, '/Downtime/SourceTagID'), ''),
+                                                  ExtractValue(d.OccData, '/Excursion/SourceTagID')) AS SIGNED), NULL),
+             d.StartDate, d.TagID$$
+
+-- ---- Writing data points: locked points are never changed ---------------------------------------
+
+DROP PROCEDURE IF EXISTS csp_InsertDataPoint_VMCX$$
+CREATE PROCEDURE csp_InsertDataPoint_VMCX(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
+                                          IN nValue DECIMAL(19,7), IN mc INT, IN xValueToAppend LONGTEXT)
+    INSERT INTO DataPoints (RecordID, SiteID, TagID, IntervalType, StartDate, NValue, MC, XValue)
+    VALUES (UUID(), siteID, tagID, intervalType, startDate, nValue, mc, xValueToAppend)$$
+
+-- Edits the point, counting the edit; a missing point is written with what the flags let through.
+DROP PROCEDURE IF EXISTS csp_UpdateDataPoint_VMCXa$$
+CREATE PROCEDURE csp_UpdateDataPoint_VMCXa(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
+                                           IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN, IN updateMC BOOLEAN,
+                                           IN xValueToAppend LONGTEXT, IN historyDesc VARCHAR(30))
+BEGIN
+    IF EXISTS (SELECT 1 FROM DataPoints d WHERE d.SiteID = siteID AND d.TagID = tagID
+               AND d.IntervalType = intervalType AND d.StartDate = startDate) THEN
+        UPDATE DataPoints d
+        SET d.XValue = fn_EditedXValue(d.XValue, updateNValue OR updateMC, historyDesc, d.NValue, d.MC, xValueToAppend),
+            d.NValue = IF(updateNValue, nValue, d.NValue), d.MC = IF(updateMC, mc, d.MC), d.EditCount = d.EditCount + 1
+        WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.StartDate = startDate
+          AND NOT d.IsLocked;
+    ELSE
+        CALL csp_InsertDataPoint_VMCX(siteID, tagID, intervalType, startDate, IF(updateNValue, nValue, NULL),
+                                      IF(updateMC, mc, NULL), xValueToAppend);
+    END IF;
+END$$
+
+-- Edits the existing points of the range and returns how many were edited.
+DROP PROCEDURE IF EXISTS csp_UpdateDataPoints_VMCXa$$
+CREATE PROCEDURE csp_UpdateDataPoints_VMCXa(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
+                                            IN firstDate DATETIME, IN lastDate DATETIME, IN nValue DECIMAL(19,7), IN mc INT,
+                                            IN updateNValue BOOLEAN, IN updateMC BOOLEAN, IN historyDesc VARCHAR(30))
+BEGIN
+    UPDATE DataPoints d
+    SET d.XValue = fn_EditedXValue(d.XValue, updateNValue OR updateMC, historyDesc, d.NValue, d.MC, NULL),
+        d.NValue = IF(updateNValue, nValue, d.NValue), d.MC = IF(updateMC, mc, d.MC), d.EditCount = d.EditCount + 1
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
+      AND d.StartDate BETWEEN firstDate AND lastDate AND NOT d.IsLocked;
+    SELECT ROW_COUNT() AS RecordCount;
+END$$
+
+-- The day is the daily tag's newest point of the interval type. Its value and MC are those of the
+-- tag's latest reading under any other interval type from 08:00 the day before up to 08:00 on the day
+-- (up to 00:00 with enumDayTrailingIntPrec 1, which leaves the day's own early readings out).
+-- Quarter-hour ("15N") readings are left out, or with enumQtrHrBckupBehav 1 used when no other
+-- reading is there. The value and MC are stored in the day's point and returned.
+DROP PROCEDURE IF EXISTS csp_UpdateDayNVMC_4AllParams_Xa$$
+CREATE PROCEDURE csp_UpdateDayNVMC_4AllParams_Xa(IN siteID VARCHAR(10), IN dailyTagID INT, IN intervalType VARCHAR(4),
+                                                 IN enumQtrHrBckupBehav INT, IN enumDayTrailingIntPrec INT,
+                                                 OUT nValueOutput DECIMAL(19,7), OUT mcOutput INT)
+BEGIN
+    DECLARE dtmDay DATETIME DEFAULT (SELECT MAX(d.StartDate) FROM DataPoints d
+                                     WHERE d.SiteID = siteID AND d.TagID = dailyTagID AND d.IntervalType = intervalType);
+    SET nValueOutput = NULL, mcOutput = NULL;
+    SELECT r.NValue, r.MC INTO nValueOutput, mcOutput
+    FROM DataPoints r
+    WHERE r.SiteID = siteID AND r.TagID = dailyTagID AND r.IntervalType <> intervalType AND r.NValue IS NOT NULL
+      AND r.StartDate >= DATE(dtmDay) - INTERVAL 16 HOUR
+      AND r.StartDate < DATE(dtmDay) + INTERVAL IF(enumDayTrailingIntPrec = 1, 0, 8) HOUR
+      AND (r.IntervalType <> '15N' OR enumQtrHrBckupBehav = 1)
+    ORDER BY r.IntervalType = '15N', r.StartDate DESC
+    LIMIT 1;
+    IF nValueOutput IS NOT NULL THEN
+        CALL csp_UpdateDataPoint_VMCXa(siteID, dailyTagID, intervalType, dtmDay, nValueOutput, mcOutput, TRUE, TRUE, NULL, NULL);
+    END IF;
+END$$
+
+DROP PROCEDURE IF EXISTS csp_UpdateDataPoint_VMCO_R2$$
+CREATE PROCEDURE csp_UpdateDataPoint_VMCO_R2(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
+                                             IN nValue DECIMAL(19,7), IN mc INT, IN occData LONGTEXT,
+                                             IN updateNValueAndMC BOOLEAN, IN historyDesc VARCHAR(30), IN dasRole VARCHAR(20))
+    UPDATE DataPoints d
+    SET d.XValue = fn_EditedXValue(d.XValue, updateNValueAndMC, historyDesc, d.NValue, d.MC, NULL),
+        d.NValue = IF(updateNValueAndMC, nValue, d.NValue), d.MC = IF(updateNValueAndMC, mc, d.MC),
+        d.OccData = occData, d.EditCount = d.EditCount + 1
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.StartDate = startDate
+      AND NOT d.IsLocked$$
+
+DROP PROCEDURE IF EXISTS csp_UpdateDataPoint_X$$
+CREATE PROCEDURE csp_UpdateDataPoint_X(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
+                                       IN xValue LONGTEXT)
+    UPDATE DataPoints d
+    SET d.XValue = xValue
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.StartDate = startDate
+      AND NOT d.IsLocked$$
+
+-- xNewData holds <DataPoint> nodes, each with <TagID>, <IntervalType>, <StartDate> (yyyy-MM-ddTHH:mm:ss)
+-- and <NValue> and/or <MC>; a node with neither deletes its point. Nodes without the first three are
+-- not counted; a locked point is counted and left as it is.
+DROP PROCEDURE IF EXISTS csp_UpdateDataPointMultiple$$
+CREATE PROCEDURE csp_UpdateDataPointMultiple(IN siteID VARCHAR(10), IN xNewData LONGTEXT, OUT nodeCount INT,
+                                             OUT updatedCount INT, OUT insertedCount INT, OUT deletedCount INT, OUT lockedCount INT)
+BEGIN
+    DECLARE i INT DEFAULT 1;
+    DECLARE lngNodes INT DEFAULT ExtractValue(xNewData, 'count(/DataPoint)');
+    DECLARE lngTagID INT;
+    DECLARE strIntervalType VARCHAR(4);
+    DECLARE dtmStart DATETIME;
+    DECLARE strNValue, strMC VARCHAR(40);
+    DECLARE blnLocked BOOLEAN;
+    SET nodeCount = 0, updatedCount = 0, insertedCount = 0, deletedCount = 0, lockedCount = 0;
+    WHILE i <= lngNodes DO
+        SET lngTagID = NULLIF(ExtractValue(xNewData, '/DataPoint[$i]/TagID'), ''),
+            strIntervalType = NULLIF(ExtractValue(xNewData, '/DataPoint[$i]/IntervalType'), ''),
+            dtmStart = NULLIF(ExtractValue(xNewData, '/DataPoint[$i]/StartDate'), ''),
+            strNValue = ExtractValue(xNewData, '/DataPoint[$i]/NValue'),
+            strMC = ExtractValue(xNewData, '/DataPoint[$i]/MC');
+        IF lngTagID IS NOT NULL AND strIntervalType IS NOT NULL AND dtmStart IS NOT NULL THEN
+            SET nodeCount = nodeCount + 1;
+            SET blnLocked = (SELECT d.IsLocked FROM DataPoints d WHERE d.SiteID = siteID AND d.TagID = lngTagID
+                             AND d.IntervalType = strIntervalType AND d.StartDate = dtmStart);
+            IF blnLocked THEN
+                SET lockedCount = lockedCount + 1;
+            ELSEIF strNValue = '' AND strMC = '' THEN
+                DELETE d FROM DataPoints d
+                WHERE d.SiteID = siteID AND d.TagID = lngTagID AND d.IntervalType = strIntervalType AND d.StartDate = dtmStart;
+                SET deletedCount = deletedCount + ROW_COUNT();
+            ELSE
+                SET insertedCount = insertedCount + (blnLocked IS NULL), updatedCount = updatedCount + (blnLocked IS NOT NULL);
+                CALL csp_UpdateDataPoint_VMCXa(siteID, lngTagID, strIntervalType, dtmStart, NULLIF(strNValue, ''),
+                                               NULLIF(strMC, ''), TRUE, TRUE, NULL, NULL);
+            END IF;
+        END IF;
+        SET i = i + 1;
+    END WHILE;
+END$$
+
+DROP PROCEDURE IF EXISTS csp_UpdateDataPoints_LockStatus$$
+CREATE PROCEDURE csp_UpdateDataPoints_LockStatus(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
+                                                 IN firstDate DATETIME, IN lastDate DATETIME, IN isLocked BOOLEAN)
+    UPDATE DataPoints d
+    SET d.IsLocked = isLocked
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
+      AND d.StartDate BETWEEN firstDate AND lastDate$$
+
+-- ---- Constants ---------------------------------------------------------------------------------
+
+-- An empty class or ID matches any; records whose span overlaps the dates (NULL: open) come back.
+DROP PROCEDURE IF EXISTS csp_GetConstants$$
+CREATE PROCEDURE csp_GetConstants(IN siteID VARCHAR(10), IN constClass VARCHAR(50), IN constID VARCHAR(100),
+                                  IN firstDate DATETIME, IN lastDate DATETIME)
+    SELECT c.RecordID, c.SiteID, c.ConstClass, c.ConstID, c.StartDate, c.EndDate, c.NValue, c.XValue
+    FROM Constants c
+    WHERE c.SiteID = siteID AND (COALESCE(constClass, '') = '' OR c.ConstClass = constClass)
+      AND (COALESCE(constID, '') = '' OR c.ConstID = constID)
+      AND (lastDate IS NULL OR c.StartDate IS NULL OR c.StartDate <= lastDate)
+      AND (firstDate IS NULL OR c.EndDate IS NULL OR c.EndDate >= firstDate)
+    ORDER BY c.ConstClass, c.ConstID, c.StartDate$$
+
+-- Saves the record under its ID (a new ID when it has none) and returns the ID.
+DROP PROCEDURE IF EXISTS csp_UpdateConstant$$
+CREATE PROCEDURE csp_UpdateConstant(IN recordID CHAR(36), IN siteID VARCHAR(10), IN constClass VARCHAR(50), IN constID VARCHAR(100),
+                                    IN startDate DATETIME, IN endDate DATETIME, IN nValue DECIMAL(19,7), IN xValue LONGTEXT)
+BEGIN
+    DECLARE strRecordID CHAR(36) DEFAULT IF(COALESCE(recordID, '00000000-0000-0000-0000-000000000000')
+                                             = '00000000-0000-0000-0000-000000000000', UUID(), recordID);
+    INSERT INTO Constants (RecordID, SiteID, ConstClass, ConstID, StartDate, EndDate, NValue, XValue)
+    VALUES (strRecordID, siteID, constClass, constID, startDate, endDate, nValue, xValue)
+    ON DUPLICATE KEY UPDATE SiteID = VALUES(SiteID), ConstClass = VALUES(ConstClass), ConstID = VALUES(ConstID),
+        StartDate = VALUES(StartDate), EndDate = VALUES(EndDate), NValue = VALUES(NValue), XValue = VALUES(XValue);
+    SELECT strRecordID AS RecordID;
+END$$
+
+DROP PROCEDURE IF EXISTS csp_DeleteConstant$$
+CREATE PROCEDURE csp_DeleteConstant(IN recordID CHAR(36))
+    DELETE c FROM Constants c WHERE c.RecordID = recordID$$
+
+DELIMITER ;
