@@ -4,13 +4,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Data.Common;
 using CodeArchitects.VB6Library;
-using C7mDBAL;
 using C7mMsgs;
-using C7mAlarmObjects;
-using C7mUtilityLib;
-using C7mIOSData;
 using ZaltaDex;
-using C7mPersistence;
 
 namespace TalvaRo
 {

@@ -17,7 +17,7 @@ namespace TalvaRo
 		{
 			// Disposes cmd in all cases, so callers must not reuse it; returns false when the
 			// command does not execute, and exceptions propagate after cleanup.
-			const string M_MODULE = M_CLASS + ".LoadOccurrenceDataPointRecordsIntoCollection";
+			const string M_MODULE = "CedarDBData.LoadOccurrenceDataPointRecordsIntoCollection";
 
 			DbConnection conn = null;
 			IDataReader dr = null;

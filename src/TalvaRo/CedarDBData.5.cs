@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Data.Common;
 using C7mMsgs;
-using ElriraIOSData;
 using ZaltaDex;
 using CodeArchitects.VB6Library;
 

@@ -143,7 +143,7 @@ namespace TalvaRo
                 
                 // Both computed outputs are produced by the stored procedure; this method sends no
                 // value or MC of its own.
-                blnRetVal = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, objCommand, objConnection, GetErrorFilterCodesGenericQuery());
+                blnRetVal = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, objCommand, objConnection, "DBIL-1206", "Update daily DataPoint record from all parameters");
                 
                 // Output values are read by position: 5 is @nValueOutput and 6 is @mcOutput,
                 // matching the order the parameters were added above. Inserting or reordering a

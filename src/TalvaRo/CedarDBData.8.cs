@@ -25,7 +25,6 @@ using C7mMsgs;
 using C7CedarInterfaces = TalvaRo;
 using System.Data.SqlTypes;
 using ZaltaDex;
-using C7mURF;
 
 
 namespace TalvaRo {

@@ -1,6 +1,5 @@
 using System;
 using CodeArchitects.VB6Library;
-using static CodeArchitects.VB6Library.Information;
 
 namespace TalvaRo
 {

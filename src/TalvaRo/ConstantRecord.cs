@@ -41,7 +41,7 @@ public class ConstantRecord
         get { return mSiteID; }
         // Every assigned site ID is upper-cased and trimmed, so comparisons and the key passed to
         // Delete see one form regardless of caller casing or padding.
-        set { mSiteID = VB.UCase(value).Trim(); }
+        set { mSiteID = VB6Helpers.Trim(VB6Helpers.UCase(value)); }
     }//SiteID   
 
     //==============================================================

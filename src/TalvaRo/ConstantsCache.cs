@@ -3,10 +3,8 @@ using ZaltaDex;
 using System;
 using System.Collections.Generic;
 using CodeArchitects.VB6Library;
-using static CodeArchitects.VB6Library.VB6DeclareHelpers;
+using Microsoft.VisualBasic;
 using static CodeArchitects.VB6Library.VB6Helpers;
-using static CodeArchitects.VB6Library.VB6FileHelpers;
-using static CodeArchitects.VB6Library.VB6DBHelpers;
 
 namespace TalvaRo
 {

@@ -2,7 +2,6 @@ using System;
 
 using C7mMsgs;
 
-using C7mUtilityLib;
 
 using CodeArchitects.VB6Library;
 
