@@ -172,7 +172,7 @@ namespace TalvaRo
 				// Null.
 				varNValue = VB6Helpers.Null;
 				varMC = VB6Helpers.Null;
-				xn = UtilityXMLDOMFunctions.ParseXmlFragment(null, XValue).DocumentElement.SelectSingleNode("/History[@Desc=\"Original\"]");
+				xn = UtilityXMLDOMFunctions.ParseXmlFragment(null, XValue).DocumentElement.SelectSingleNode("History[@Desc=\"Original\"]");
 				if (xn != null)
 				{
 					varNValue = UtilityXMLDOMFunctions.GetNodeText(xn, "NValue");

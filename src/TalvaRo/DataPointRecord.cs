@@ -271,7 +271,7 @@ public class DataPointRecord
 			varNValue = VB6Helpers.Null;
 			varMC = VB6Helpers.Null;
 
-			XmlNodeOriginal = UtilityXMLDOMFunctions.ParseXmlFragment(XValue: XValue).DocumentElement.SelectSingleNode("/History[@Desc=\"Original\"]");
+			XmlNodeOriginal = UtilityXMLDOMFunctions.ParseXmlFragment(XValue: XValue).DocumentElement.SelectSingleNode("History[@Desc=\"Original\"]");
 
 			if (XmlNodeOriginal != null)
 			{
