@@ -1654,9 +1654,7 @@ namespace TalvaRo
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_InsertIOAuditDataST");
                 cmd.AddNewParameter("@auditGroupID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strAuditGroupID), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                // The IOID is always sent as "AuditInfo"; the strIOID argument does not reach the
-                // procedure.
-                cmd.AddNewParameter("@ioID", DbType.AnsiString, 50, "AuditInfo", ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@ioID", DbType.AnsiString, 50, strIOID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@tstamp", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmTStamp), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // nValue uses decimal(19,7), as in the data point inserts.
                 cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), 19, 7);

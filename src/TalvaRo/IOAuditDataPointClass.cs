@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using C7mMsgs;
 using TalvaRo;
 using ZaltaDex;
-using ElriraIOSData;
 
 namespace TalvaRo
 {
