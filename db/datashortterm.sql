@@ -44,6 +44,7 @@ CREATE TABLE IOAuditDataST (
 );
 
 DROP FUNCTION IF EXISTS fn_AddHistoryST;
+DROP FUNCTION IF EXISTS fn_XmlAttrST;
 DROP PROCEDURE IF EXISTS csp_GetDataPointsST_Basic;
 DROP PROCEDURE IF EXISTS csp_GetDataPointsST_BasicVMC;
 DROP PROCEDURE IF EXISTS csp_GetDataPointsST_BasicVMCX;
@@ -79,6 +80,10 @@ BEGIN
     RETURN CONCAT(IFNULL(xValue, ''), '<History Desc="', historyDesc, '"><NValue>', IFNULL(nValue, ''),
                   '</NValue><MC>', IFNULL(mc, ''), '</MC></History>');
 END$$
+
+-- The text of an attribute that ExtractValue returns still escaped ('' gives NULL).
+CREATE FUNCTION fn_XmlAttrST(s LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
+    RETURN NULLIF(REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(s, '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&'), '')$$
 
 CREATE PROCEDURE csp_GetDataPointsST_Basic(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
     IN firstDate DATETIME, IN lastDate DATETIME)
@@ -183,7 +188,7 @@ BEGIN
             IF vLocked IS NULL THEN SET insertedCount = insertedCount + 1; ELSE SET updatedCount = updatedCount + 1; END IF;
             REPLACE INTO DataPointsST (SiteID, TagID, IntervalType, TStamp, NValue, MC, XValue)
             VALUES (siteID, vTag, vIT, vTS, NULLIF(ExtractValue(xNewData, '/DP[$i]/@nv'), ''),
-                    NULLIF(ExtractValue(xNewData, '/DP[$i]/@mc'), ''), NULLIF(ExtractValue(xNewData, '/DP[$i]/@xv'), ''));
+                    NULLIF(ExtractValue(xNewData, '/DP[$i]/@mc'), ''), fn_XmlAttrST(ExtractValue(xNewData, '/DP[$i]/@xv')));
         END IF;
         SET i = i + 1;
     END WHILE;
@@ -258,7 +263,7 @@ BEGIN
     WHILE i <= n DO
         INSERT INTO IOAuditDataST (AuditGroupGUID, SiteID, TStamp, IOID, NValue, XValue)
         VALUES (auditGroupID, siteID, tstamp, ExtractValue(xIOData, '/IO[$i]/@id'),
-                NULLIF(ExtractValue(xIOData, '/IO[$i]/@nv'), ''), NULLIF(ExtractValue(xIOData, '/IO[$i]/@xv'), ''));
+                NULLIF(ExtractValue(xIOData, '/IO[$i]/@nv'), ''), fn_XmlAttrST(ExtractValue(xIOData, '/IO[$i]/@xv')));
         SET i = i + 1;
     END WHILE;
 END$$
