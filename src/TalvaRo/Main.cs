@@ -72,6 +72,7 @@ namespace TalvaRo
 
         // The database classes: each is created and set up on its first use, and torn down by Teardown.
         public CedarDBData CedarDBData {get {return GetDB(() => new CedarDBData());}}
+        public CedarDBDataShortTerm CedarDBDataShortTerm {get {return GetDB(() => new CedarDBDataShortTerm());}}
 
         private T GetDB<T>(Func<T> fnCreate) where T : class, ICedarDB
         {
