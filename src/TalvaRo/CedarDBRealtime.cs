@@ -466,7 +466,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_GetCurrentIO2");
 			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-			cmd.AddNewParameter("@earliestDate", DbType.DateTime, 0, dtmEarliestTStamp, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
+			cmd.AddNewParameter("@earliestTStamp", DbType.DateTime, 0, dtmEarliestTStamp, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			cmd.AddNewParameter("@ioIDs", DbType.AnsiString, -1, strIOIDList, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@returnRecordIDs", DbType.Boolean, blnReturnRecordIDs, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			cmd.AddNewParameter("@includeHDRChannels", DbType.Boolean, blnIncludeHDRChannels, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -748,9 +748,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_GetCurrentUI");
 			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@uiClass", DbType.AnsiString, 50, strUIClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-			// The ID list parameter is limited to 40 characters. Longer lists are cut to that size
-			// by the parameter.
-			cmd.AddNewParameter("@itemIDs", DbType.String, 40, strIDList, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@itemIDs", DbType.String, -1, strIDList, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			if (!LoadCurrentUIRecordsIntoCollection(strSiteID, cmd, ref objCol))
 			{
 				mobjMain.RaiseMsg(ErrorType.SystemError, "DBIL-0368: Cannot load CurrentUI records");
@@ -871,7 +869,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			}
 			else
 			{
-				blnRet = UpdateMsgState2(objRecord.SiteID, objRecord.RecordGUID, objRecord.State, objRecord.ResponseXValue, blnUpdateState, blnUpdateResponseValue);
+				blnRet = UpdateMsgState2(objRecord.SiteID, objRecord.RecordGUID, objRecord.State, objRecord.ResponseValue, blnUpdateState, blnUpdateResponseValue);
 			}
 			UpdateMsgState2_InternalRet = blnRet;
 		}

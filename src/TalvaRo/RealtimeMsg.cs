@@ -168,7 +168,7 @@ namespace TalvaRo
 
             // Only ResponseXValue is written here; the state column is left as it is in the
             // database.
-            funcRet = objDB.UpdateMsgState_Internal(this, fAlterState: false, fAlterResponseXValue: true);
+            funcRet = objDB.UpdateMsgState_Internal(this, blnUpdateState: false, blnUpdateResponseXValue: true);
 
             return funcRet;
         }
@@ -177,7 +177,7 @@ namespace TalvaRo
         {
             bool funcRet = default;
 
-            funcRet = objDB.UpdateMsgState2_Internal(this, fAlterState: false, fAlterResponseValue: true);
+            funcRet = objDB.UpdateMsgState2_Internal(this, blnUpdateState: false, blnUpdateResponseValue: true);
 
             return funcRet;
         }
@@ -190,7 +190,7 @@ namespace TalvaRo
         {
             bool funcRet = default;
 
-            funcRet = objDB.UpdateMsgState_Internal(this, fAlterState: true, fAlterResponseXValue: false);
+            funcRet = objDB.UpdateMsgState_Internal(this, blnUpdateState: true, blnUpdateResponseXValue: false);
 
             return funcRet;
         }
@@ -199,7 +199,7 @@ namespace TalvaRo
         {
             bool funcRet = default;
 
-            funcRet = objDB.UpdateMsgState_Internal(this, fAlterState: true, fAlterResponseXValue: true);
+            funcRet = objDB.UpdateMsgState_Internal(this, blnUpdateState: true, blnUpdateResponseXValue: true);
 
             return funcRet;
         }
@@ -208,7 +208,7 @@ namespace TalvaRo
         {
             bool funcRet = default;
 
-            funcRet = objDB.UpdateMsgState2_Internal(this, fAlterState: true, fAlterResponseValue: true);
+            funcRet = objDB.UpdateMsgState2_Internal(this, blnUpdateState: true, blnUpdateResponseValue: true);
 
             return funcRet;
         }
