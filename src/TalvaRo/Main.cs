@@ -74,6 +74,7 @@ namespace TalvaRo
         public CedarDBAlarms CedarDBAlarms {get {return GetDB(() => new CedarDBAlarms());}}
         public CedarDBData CedarDBData {get {return GetDB(() => new CedarDBData());}}
         public CedarDBDataShortTerm CedarDBDataShortTerm {get {return GetDB(() => new CedarDBDataShortTerm());}}
+        public CedarDBRealtime CedarDBRealtime {get {return GetDB(() => new CedarDBRealtime());}}
 
         private T GetDB<T>(Func<T> fnCreate) where T : class, ICedarDB
         {
