@@ -71,30 +71,31 @@ CREATE PROCEDURE csp_GetDataPoints_Basic_R2(IN siteID VARCHAR(10), IN tagID INT,
       AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)
     ORDER BY d.StartDate$$
 
--- The values kept under <History Desc=historyDesc> in each point's XValue (NULL where there are none).
-DROP PROCEDURE IF EXISTS csp_GetDataPoints_History$$
-CREATE PROCEDURE csp_GetDataPoints_History(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-                                           IN firstDate DATETIME, IN lastDate DATETIME, IN historyDesc VARCHAR(30))
+-- Time, value, MC, XValue and occurrence status of the tag's points in the range. With historyDesc the
+-- value and MC are those kept under <History Desc=historyDesc> in the XValue (NULL where there are
+-- none). A column not loaded stays in its place as NULL; a loaded XValue is "" rather than NULL.
+DROP PROCEDURE IF EXISTS csp_GetDataPointsVMCX$$
+CREATE PROCEDURE csp_GetDataPointsVMCX(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN firstDate DATETIME,
+                                       IN lastDate DATETIME, IN historyDesc VARCHAR(30), IN loadXValue BOOLEAN, IN loadOccStatus BOOLEAN)
     SELECT d.StartDate,
-           CAST(NULLIF(ExtractValue(d.XValue, '/History[@Desc=$historyDesc]/NValue'), '') AS DECIMAL(19,7)) AS NValue,
-           CAST(NULLIF(ExtractValue(d.XValue, '/History[@Desc=$historyDesc]/MC'), '') AS SIGNED) AS MC,
-           d.XValue, d.OccStatus
+           IF(historyDesc IS NULL, d.NValue, CAST(NULLIF(ExtractValue(d.XValue, '/History[@Desc=$historyDesc]/NValue'), '') AS DECIMAL(19,7))) AS NValue,
+           IF(historyDesc IS NULL, d.MC, CAST(NULLIF(ExtractValue(d.XValue, '/History[@Desc=$historyDesc]/MC'), '') AS SIGNED)) AS MC,
+           IF(loadXValue, COALESCE(d.XValue, ''), NULL) AS XValue, IF(loadOccStatus, d.OccStatus, NULL) AS OccStatus
     FROM DataPoints d
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
       AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)
     ORDER BY d.StartDate$$
 
--- Columns keep their places when not loaded (NULL); a loaded XValue is "" rather than NULL.
+DROP PROCEDURE IF EXISTS csp_GetDataPoints_History$$
+CREATE PROCEDURE csp_GetDataPoints_History(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
+                                           IN firstDate DATETIME, IN lastDate DATETIME, IN historyDesc VARCHAR(30))
+    CALL csp_GetDataPointsVMCX(siteID, tagID, intervalType, firstDate, lastDate, historyDesc, TRUE, TRUE)$$
+
 DROP PROCEDURE IF EXISTS csp_GetDataPoints_BasicVMCX_R2$$
 CREATE PROCEDURE csp_GetDataPoints_BasicVMCX_R2(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
                                                 IN firstDate DATETIME, IN lastDate DATETIME,
                                                 IN loadXValue BOOLEAN, IN loadOccStatus BOOLEAN)
-    SELECT d.StartDate, d.NValue, d.MC, IF(loadXValue, COALESCE(d.XValue, ''), NULL) AS XValue,
-           IF(loadOccStatus, d.OccStatus, NULL) AS OccStatus
-    FROM DataPoints d
-    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
-      AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)
-    ORDER BY d.StartDate$$
+    CALL csp_GetDataPointsVMCX(siteID, tagID, intervalType, firstDate, lastDate, NULL, loadXValue, loadOccStatus)$$
 
 -- Of the tag's last qaIntervalCount points with a value up to lastDate (from earliestDate on, and with
 -- an MC in the comma list mcList when one is given), the one at the percentile of their values
@@ -158,7 +159,18 @@ CREATE PROCEDURE csp_InsertDataPoint_VMCX(IN siteID VARCHAR(10), IN tagID INT, I
     INSERT INTO DataPoints (RecordID, SiteID, TagID, IntervalType, StartDate, NValue, MC, XValue)
     VALUES (UUID(), siteID, tagID, intervalType, startDate, nValue, mc, xValueToAppend)$$
 
--- Edits the point, counting the edit; a missing point is written with what the flags let through.
+-- Edits the unlocked points of the range, counting the edit (not called by the code).
+DROP PROCEDURE IF EXISTS csp_EditDataPoints$$
+CREATE PROCEDURE csp_EditDataPoints(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN firstDate DATETIME,
+                                    IN lastDate DATETIME, IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN,
+                                    IN updateMC BOOLEAN, IN xValueToAppend LONGTEXT, IN historyDesc VARCHAR(30))
+    UPDATE DataPoints d
+    SET d.XValue = fn_EditedXValue(d.XValue, updateNValue OR updateMC, historyDesc, d.NValue, d.MC, xValueToAppend),
+        d.NValue = IF(updateNValue, nValue, d.NValue), d.MC = IF(updateMC, mc, d.MC), d.EditCount = d.EditCount + 1
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
+      AND d.StartDate BETWEEN firstDate AND lastDate AND NOT d.IsLocked$$
+
+-- Edits the point; a missing point is written with what the flags let through.
 DROP PROCEDURE IF EXISTS csp_UpdateDataPoint_VMCXa$$
 CREATE PROCEDURE csp_UpdateDataPoint_VMCXa(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
                                            IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN, IN updateMC BOOLEAN,
@@ -166,11 +178,8 @@ CREATE PROCEDURE csp_UpdateDataPoint_VMCXa(IN siteID VARCHAR(10), IN tagID INT, 
 BEGIN
     IF EXISTS (SELECT 1 FROM DataPoints d WHERE d.SiteID = siteID AND d.TagID = tagID
                AND d.IntervalType = intervalType AND d.StartDate = startDate) THEN
-        UPDATE DataPoints d
-        SET d.XValue = fn_EditedXValue(d.XValue, updateNValue OR updateMC, historyDesc, d.NValue, d.MC, xValueToAppend),
-            d.NValue = IF(updateNValue, nValue, d.NValue), d.MC = IF(updateMC, mc, d.MC), d.EditCount = d.EditCount + 1
-        WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.StartDate = startDate
-          AND NOT d.IsLocked;
+        CALL csp_EditDataPoints(siteID, tagID, intervalType, startDate, startDate, nValue, mc, updateNValue, updateMC,
+                                xValueToAppend, historyDesc);
     ELSE
         CALL csp_InsertDataPoint_VMCX(siteID, tagID, intervalType, startDate, IF(updateNValue, nValue, NULL),
                                       IF(updateMC, mc, NULL), xValueToAppend);
@@ -183,11 +192,7 @@ CREATE PROCEDURE csp_UpdateDataPoints_VMCXa(IN siteID VARCHAR(10), IN tagID INT,
                                             IN firstDate DATETIME, IN lastDate DATETIME, IN nValue DECIMAL(19,7), IN mc INT,
                                             IN updateNValue BOOLEAN, IN updateMC BOOLEAN, IN historyDesc VARCHAR(30))
 BEGIN
-    UPDATE DataPoints d
-    SET d.XValue = fn_EditedXValue(d.XValue, updateNValue OR updateMC, historyDesc, d.NValue, d.MC, NULL),
-        d.NValue = IF(updateNValue, nValue, d.NValue), d.MC = IF(updateMC, mc, d.MC), d.EditCount = d.EditCount + 1
-    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
-      AND d.StartDate BETWEEN firstDate AND lastDate AND NOT d.IsLocked;
+    CALL csp_EditDataPoints(siteID, tagID, intervalType, firstDate, lastDate, nValue, mc, updateNValue, updateMC, NULL, historyDesc);
     SELECT ROW_COUNT() AS RecordCount;
 END$$
 
@@ -221,12 +226,14 @@ DROP PROCEDURE IF EXISTS csp_UpdateDataPoint_VMCO_R2$$
 CREATE PROCEDURE csp_UpdateDataPoint_VMCO_R2(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
                                              IN nValue DECIMAL(19,7), IN mc INT, IN occData LONGTEXT,
                                              IN updateNValueAndMC BOOLEAN, IN historyDesc VARCHAR(30), IN dasRole VARCHAR(20))
+BEGIN
     UPDATE DataPoints d
-    SET d.XValue = fn_EditedXValue(d.XValue, updateNValueAndMC, historyDesc, d.NValue, d.MC, NULL),
-        d.NValue = IF(updateNValueAndMC, nValue, d.NValue), d.MC = IF(updateNValueAndMC, mc, d.MC),
-        d.OccData = occData, d.EditCount = d.EditCount + 1
+    SET d.OccData = occData
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.StartDate = startDate
-      AND NOT d.IsLocked$$
+      AND NOT d.IsLocked;
+    CALL csp_EditDataPoints(siteID, tagID, intervalType, startDate, startDate, nValue, mc, updateNValueAndMC, updateNValueAndMC,
+                            NULL, historyDesc);
+END$$
 
 DROP PROCEDURE IF EXISTS csp_UpdateDataPoint_X$$
 CREATE PROCEDURE csp_UpdateDataPoint_X(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
