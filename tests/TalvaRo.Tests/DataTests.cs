@@ -130,11 +130,13 @@ public class DataTests
         db.InsertDataPoint(SITE, 4000105, "1H", T0, 1, 1, "");
         Assert.True(db.UpdateDataPointsRecordLockStatus(SITE, 4000105, "1H", T0, T0.AddHours(1), true));
         db.UpdateDataPoint(SITE, 4000105, "1H", T0, 2, 2);
-        Assert.Equal((1m, true), (Points(db, 4000105, "1H", T0, T0)[0].NValue, Points(db, 4000105, "1H", T0, T0)[0].IsLocked));
+        DataPointBasic dp = Points(db, 4000105, "1H", T0, T0)[0];
+        Assert.Equal((1m, true), (dp.NValue, dp.IsLocked));
 
         Assert.True(db.UpdateDataPointsRecordLockStatus(SITE, 4000105, "1H", T0, T0.AddHours(1), false));
         db.UpdateDataPoint(SITE, 4000105, "1H", T0, 2, 2);
-        Assert.Equal((2m, false), (Points(db, 4000105, "1H", T0, T0)[0].NValue, Points(db, 4000105, "1H", T0, T0)[0].IsLocked));
+        dp = Points(db, 4000105, "1H", T0, T0)[0];
+        Assert.Equal((2m, false), (dp.NValue, dp.IsLocked));
     }
 
     [Fact]
@@ -181,16 +183,16 @@ public class DataTests
         Assert.Empty(site.Msgs);
     }
 
-    // Points of 2030-02-01 with a downtime caused by tag 4000150 (unit 4, excludable) or an
-    // excursion caused by tag 5000150 (unit 5, not excludable).
+    // Points of 2030-02-01: at 01:00 one with an excursion caused by tag 5000150 (unit 5, not
+    // excludable), at 03:00 one with a downtime caused by tag 4000150 (unit 4, excludable).
     private static CedarDBData WriteOccurrences(TestSite site)
     {
         CedarDBData db = NewData(site, 4000108, 4000109);
         DateTime dtmDay = new DateTime(2030, 2, 1);
-        db.InsertDataPoint(SITE, 4000108, "1H", dtmDay, 1, 1, "");
+        db.InsertDataPoint(SITE, 4000108, "1H", dtmDay.AddHours(3), 1, 1, "");
         db.InsertDataPoint(SITE, 4000109, "1H", dtmDay.AddHours(1), 1, 1, "");
         db.InsertDataPoint(SITE, 4000109, "1H", dtmDay.AddHours(2), 1, 1, "");
-        Assert.True(db.UpdateOccurrenceData(SITE, 4000108, "1H", dtmDay, 3, 9, true,
+        Assert.True(db.UpdateOccurrenceData(SITE, 4000108, "1H", dtmDay.AddHours(3), 3, 9, true,
             "<Downtime><SourceTagID>4000150</SourceTagID><IsExcludable>true</IsExcludable></Downtime>"));
         Assert.True(db.UpdateOccurrenceData(SITE, 4000109, "1H", dtmDay.AddHours(1), null, null, false,
             "<Excursion><SourceTagID>5000150</SourceTagID><IsExcludable>false</IsExcludable></Excursion>"));
@@ -212,13 +214,13 @@ public class DataTests
         CedarDBData db = WriteOccurrences(site);
         DataPointRecord[] arrRecords = db.GetOccurrenceDataPoints(SITE, new DateTime(2030, 2, 1), new DateTime(2030, 2, 2)).Cast<DataPointRecord>().ToArray();
 
-        Assert.Equal(new[] {4000108, 4000109}, arrRecords.Select(r => r.TagID));
-        Assert.Equal((SITE, "1H", 3m, 9, true, 4000150, true), (arrRecords[0].SiteID, arrRecords[0].IntervalType, arrRecords[0].NValue, arrRecords[0].MC,
-            arrRecords[0].OccData.HasDowntime, arrRecords[0].OccData.DowntimeSourceTagID, arrRecords[0].OccData.DowntimeIsExcludable));
-        Assert.Equal((1m, false, true, 5000150), (arrRecords[1].NValue, arrRecords[1].OccData.HasDowntime, arrRecords[1].OccData.HasExcursion,
-            arrRecords[1].OccData.ExcursionSourceTagID));
+        Assert.Equal(new[] {4000109, 4000108}, arrRecords.Select(r => r.TagID));
+        Assert.Equal((1m, false, true, 5000150), (arrRecords[0].NValue, arrRecords[0].OccData.HasDowntime, arrRecords[0].OccData.HasExcursion,
+            arrRecords[0].OccData.ExcursionSourceTagID));
+        Assert.Equal((SITE, "1H", 3m, 9, true, 4000150, true), (arrRecords[1].SiteID, arrRecords[1].IntervalType, arrRecords[1].NValue, arrRecords[1].MC,
+            arrRecords[1].OccData.HasDowntime, arrRecords[1].OccData.DowntimeSourceTagID, arrRecords[1].OccData.DowntimeIsExcludable));
         Assert.Matches("^[0-9a-f-]{36}$", arrRecords[0].RecordGUID);
-        Assert.Equal(new[] {4000109, 4000108}, OccurrenceTags(db, blnOrderByTag: true).Reverse());
+        Assert.Equal(new[] {4000108, 4000109}, OccurrenceTags(db, blnOrderByTag: true));
         Assert.Equal(2, db.GetDataPointsRowSet(SITE, 4000109, "1H", new DateTime(2030, 2, 1), new DateTime(2030, 2, 2), false, true).GetOccStatus(0));
         Assert.Empty(site.Msgs);
     }
