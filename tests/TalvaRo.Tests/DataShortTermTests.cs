@@ -139,7 +139,7 @@ public class DataShortTermTests
         Assert.Equal(4, db.DeleteIOAuditDataSTRecords(strGroup, S));
         Assert.Null(db.GetIOAuditGroup(S, strGroup));
         db.InsertIOAuditDataPoint(db.InsertNewIOAuditGroup(S, t, ""), S, "IO1", t, 1, "");
-        Assert.Equal(1m, db.DeleteIOAuditDataSTRecords2(S, t, t.AddDays(1)));
+        Assert.Equal(1m, db.DeleteIOAuditDataSTRecords2(S, t, t.AddHours(1)));
         Assert.Empty(site.Msgs);
     }
 
