@@ -9,7 +9,7 @@ CREATE TABLE ConfigData (
     SiteID      VARCHAR(10) NOT NULL,
     ConfigClass VARCHAR(50) NOT NULL,
     XValue      LONGTEXT    NULL,
-    ModDate     DATETIME    NULL,
+    ModDate     DATETIME(3) NULL,
     KEY IX_ConfigData_Site (SiteID, ConfigClass)
 );
 CREATE TABLE UserConfigData LIKE ConfigData;

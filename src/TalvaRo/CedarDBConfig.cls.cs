@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
-using C7mIOSData;
 using MsgTypeEnum = C7mMsgs.MsgTypeEnum;
 using CompareMethod = Microsoft.VisualBasic.CompareMethod;
 
@@ -3062,11 +3061,11 @@ namespace TalvaRo
                     while (drData.Read())
                     {
                         objRecord = new ConfigCachedXml();
-                        // XValue is assigned from column 0 and then replaced with the class name.
+                        // XValue comes from column 0; the class is the one read.
                         objRecord.XValue = drData.GetStringSafe(0);
                         objRecord.RecordGUID = drData.GetGuidSafeAsString(1);
                         objRecord.SiteID = strSiteID;
-                        objRecord.XValue = strConfigClass;
+                        objRecord.ConfigClass = strConfigClass;
                         objNewCol.Add(objRecord);
                     }
                     drData.Close();

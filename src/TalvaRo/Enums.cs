@@ -1,9 +1,4 @@
 using CodeArchitects.VB6Library;
-using System.Data.SqlClient;
-using C7mMsgs;
-using TalvaRo;
-using ZaltaDex;
-using ElriraIOSData;
 
 namespace TalvaRo
 {

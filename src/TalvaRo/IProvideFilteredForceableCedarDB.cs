@@ -1,6 +1,3 @@
-using C7mMsgs;
-using ZaltaDex;
-
 namespace TalvaRo
 {
     /// <summary>

@@ -71,6 +71,7 @@ namespace TalvaRo
         }
 
         // The database classes: each is created and set up on its first use, and torn down by Teardown.
+        public CedarDBConfig CedarDBConfig {get {return GetDB(() => new CedarDBConfig());}}
 
         private T GetDB<T>(Func<T> fnCreate) where T : class, ICedarDB
         {
