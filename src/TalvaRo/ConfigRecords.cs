@@ -177,21 +177,10 @@ namespace TalvaRo
         public string SourceText => GetText("SourceText");
     }
 
-    public class ConfigBreezeECMPSDef : ConfigXValueRecord
-    {
-    }
-
-    public class ConfigAlbertaER2AmbientDef : ConfigXValueRecord
-    {
-    }
-
-    public class ConfigNJEEMPR : ConfigXValueRecord
-    {
-    }
-
-    public class ConfigUDAQER : ConfigXValueRecord
-    {
-    }
+    public class ConfigBreezeECMPSDef : ConfigXValueRecord {}
+    public class ConfigAlbertaER2AmbientDef : ConfigXValueRecord {}
+    public class ConfigNJEEMPR : ConfigXValueRecord {}
+    public class ConfigUDAQER : ConfigXValueRecord {}
 
     /// <summary>
     /// A lookup item: ItemName, ItemValue and ItemDescription are the top-level nodes of its XValue.
@@ -220,17 +209,9 @@ namespace TalvaRo
         public string XValue { get; set; }
     }
 
-    public class ConfigReasonAndAction : ConfigRecord
-    {
-    }
-
-    public class ConfigEventCustomText : ConfigRecord
-    {
-    }
-
-    public class ConfigCachedXml : ConfigRecord
-    {
-    }
+    public class ConfigReasonAndAction : ConfigRecord {}
+    public class ConfigEventCustomText : ConfigRecord {}
+    public class ConfigCachedXml : ConfigRecord {}
 
     /// <summary>
     /// One entry of the merged IO channel list, made from an IOS6 channel, an IOS2 block's implicit

@@ -46,6 +46,11 @@ public class ConfigTests
         return strGUID;
     }
 
+    private static void PutAll(TestSite site, params (string strClass, string strXValue)[] arrRows)
+    {
+        foreach (var row in arrRows) {Put(site, "ConfigData", row.strClass, row.strXValue);}
+    }
+
     private static T Record<T>(T objRecord, Main objMain, string strXValue) where T : ConfigXValueRecord
     {
         objRecord.SetupInstanceUsingXValue(objMain, strXValue);
@@ -58,22 +63,23 @@ public class ConfigTests
     {
         using TestSite site = NewSite(out CedarDBConfig db);
         string strGUID = Put(site, "ConfigData", "C5IODEVICE", "<DeviceID>2</DeviceID>");
-        Put(site, "ConfigData", "C5IOBLOCK", "<BlockID>3</BlockID><DeviceID>2</DeviceID>");
-        Put(site, "ConfigData", "C5IOCHANNEL", "<ChannelID>21</ChannelID><DeviceID>2</DeviceID>");
-        Put(site, "ConfigData", "C6IODEVICE", "<DeviceID>6</DeviceID>");
-        Put(site, "ConfigData", "C6IOCHANNEL", "<ChannelID>61</ChannelID>");
-        Put(site, "ConfigData", "C5PARAMETERDEF", "<PID>1000000</PID><ParamType>0</ParamType><ParamName>Boiler 1</ParamName>");
-        Put(site, "ConfigData", "C5PARAMETERDEF", "<PID>1000045</PID><ParamType>2</ParamType><ParamName>NOx</ParamName><Units>ppm</Units>");
-        Put(site, "ConfigData", "C5UIVIEW", "<ViewID>7</ViewID>");
-        Put(site, "ConfigData", "C5RPTDEF2", "<ReportID>10</ReportID>");
-        Put(site, "ConfigData", "C5RPTDEF2CACHED", "<ReportID>2</ReportID>");
-        Put(site, "ConfigData", "C5RPTDEF2CUSTOM", "<ReportID>8</ReportID>");
-        Put(site, "ConfigData", "C5PROCESSANDMONITORCODES", "<CodeNumber>9</CodeNumber>");
-        Put(site, "ConfigData", "C5OPCDEF", "<Tagname>T1</Tagname>");
-        Put(site, "ConfigData", "C5ALBERTAER2", "<ApprovalID>12</ApprovalID><StationID>3</StationID><ReportVMVCode>4</ReportVMVCode><ReportSamplingCodes>AB</ReportSamplingCodes>");
-        Put(site, "ConfigData", "C7mRECLAIM", "<FacilityID>F</FacilityID><DeviceID>D</DeviceID><RecordType>R</RecordType><EmissionPID>3000045</EmissionPID>");
-        Put(site, "ConfigData", "C5EADReport", "<ProjectName>P</ProjectName><StationID>5</StationID><ParamNumber>2</ParamNumber><Resolution>60</Resolution>");
-        Put(site, "ConfigData", "C5PADEPEDR", "<RecordType>R</RecordType><SourceText>S</SourceText>");
+        PutAll(site,
+            ("C5IOBLOCK", "<BlockID>3</BlockID><DeviceID>2</DeviceID>"),
+            ("C5IOCHANNEL", "<ChannelID>21</ChannelID><DeviceID>2</DeviceID>"),
+            ("C6IODEVICE", "<DeviceID>6</DeviceID>"),
+            ("C6IOCHANNEL", "<ChannelID>61</ChannelID>"),
+            ("C5PARAMETERDEF", "<PID>1000000</PID><ParamType>0</ParamType><ParamName>Boiler 1</ParamName>"),
+            ("C5PARAMETERDEF", "<PID>1000045</PID><ParamType>2</ParamType><ParamName>NOx</ParamName><Units>ppm</Units>"),
+            ("C5UIVIEW", "<ViewID>7</ViewID>"),
+            ("C5RPTDEF2", "<ReportID>10</ReportID>"),
+            ("C5RPTDEF2CACHED", "<ReportID>2</ReportID>"),
+            ("C5RPTDEF2CUSTOM", "<ReportID>8</ReportID>"),
+            ("C5PROCESSANDMONITORCODES", "<CodeNumber>9</CodeNumber>"),
+            ("C5OPCDEF", "<Tagname>T1</Tagname>"),
+            ("C5ALBERTAER2", "<ApprovalID>12</ApprovalID><StationID>3</StationID><ReportVMVCode>4</ReportVMVCode><ReportSamplingCodes>AB</ReportSamplingCodes>"),
+            ("C7mRECLAIM", "<FacilityID>F</FacilityID><DeviceID>D</DeviceID><RecordType>R</RecordType><EmissionPID>3000045</EmissionPID>"),
+            ("C5EADReport", "<ProjectName>P</ProjectName><StationID>5</StationID><ParamNumber>2</ParamNumber><Resolution>60</Resolution>"),
+            ("C5PADEPEDR", "<RecordType>R</RecordType><SourceText>S</SourceText>"));
         foreach (string strClass in new[] {"C5BREEZEECMPS", "C5AlbertaER2Ambient", "C5NJEEMPR", "C5UDAQER"}) {Put(site, "ConfigData", strClass, "<X>1</X>");}
         string strCachedGUID = Put(site, "UserConfigData", "CFGCACHE", "<A>1</A>");
 
@@ -107,15 +113,16 @@ public class ConfigTests
     public void MergedChannelListPrefersIOS6AndSkipsOverriddenIOS2Devices()
     {
         using TestSite site = NewSite(out CedarDBConfig db);
-        Put(site, "ConfigData", "C5IODEVICE", "<DeviceID>1</DeviceID>");
-        Put(site, "ConfigData", "C5IODEVICE", "<DeviceID>2</DeviceID>");
-        Put(site, "ConfigData", "C6IODEVICE", "<DeviceID>2</DeviceID>");
-        Put(site, "ConfigData", "C6IOCHANNEL", "<ChannelID>61</ChannelID>");
-        Put(site, "ConfigData", "C5IOBLOCK", "<BlockID>1</BlockID><DeviceID>1</DeviceID><ImplicitChannelID>11</ImplicitChannelID>");
-        Put(site, "ConfigData", "C5IOBLOCK", "<BlockID>2</BlockID><DeviceID>1</DeviceID><ImplicitChannelID>0</ImplicitChannelID>");
-        Put(site, "ConfigData", "C5IOBLOCK", "<BlockID>3</BlockID><DeviceID>2</DeviceID><ImplicitChannelID>12</ImplicitChannelID>");
-        Put(site, "ConfigData", "C5IOCHANNEL", "<ChannelID>13</ChannelID><DeviceID>1</DeviceID>");
-        Put(site, "ConfigData", "C5IOCHANNEL", "<ChannelID>61</ChannelID><DeviceID>1</DeviceID>");
+        PutAll(site,
+            ("C5IODEVICE", "<DeviceID>1</DeviceID>"),
+            ("C5IODEVICE", "<DeviceID>2</DeviceID>"),
+            ("C6IODEVICE", "<DeviceID>2</DeviceID>"),
+            ("C6IOCHANNEL", "<ChannelID>61</ChannelID>"),
+            ("C5IOBLOCK", "<BlockID>1</BlockID><DeviceID>1</DeviceID><ImplicitChannelID>11</ImplicitChannelID>"),
+            ("C5IOBLOCK", "<BlockID>2</BlockID><DeviceID>1</DeviceID><ImplicitChannelID>0</ImplicitChannelID>"),
+            ("C5IOBLOCK", "<BlockID>3</BlockID><DeviceID>2</DeviceID><ImplicitChannelID>12</ImplicitChannelID>"),
+            ("C5IOCHANNEL", "<ChannelID>13</ChannelID><DeviceID>1</DeviceID>"),
+            ("C5IOCHANNEL", "<ChannelID>61</ChannelID><DeviceID>1</DeviceID>"));
 
         Collection6 col = db.GetIOSXChannelInfo(S);
 
