@@ -1,13 +1,11 @@
 // Stand-in for SQL Server's client SqlCommand: SQL Server cannot run here, so every call is handed on
 // to MySqlConnector's MySqlCommand against MariaDB. On its way it rewrites the one T-SQL-only form,
 // [Col].value('(Node)[1]','type'), to CAST(ExtractValue([Col],'/Node[1]') AS <MariaDB type>), and
-// sends SqlXml and DbType.Xml values as text.
+// sends SqlXml and DbType.Xml values as text, and a declared procedure parameter that is not sent as NULL.
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlTypes;
 using System.Text.RegularExpressions;
-using System.Threading;
-using System.Threading.Tasks;
 using MySqlConnector;
 
 namespace System.Data.SqlClient
@@ -81,24 +79,9 @@ namespace System.Data.SqlClient
             return Prepared().ExecuteReader(behavior);
         }
 
-        protected override async Task<DbDataReader> ExecuteDbDataReaderAsync(CommandBehavior behavior, CancellationToken cancellationToken)
-        {
-            return await Prepared().ExecuteReaderAsync(behavior, cancellationToken);
-        }
-
         public override int ExecuteNonQuery() { return Prepared().ExecuteNonQuery(); }
 
-        public override Task<int> ExecuteNonQueryAsync(CancellationToken cancellationToken)
-        {
-            return Prepared().ExecuteNonQueryAsync(cancellationToken);
-        }
-
         public override object ExecuteScalar() { return Prepared().ExecuteScalar(); }
-
-        public override Task<object> ExecuteScalarAsync(CancellationToken cancellationToken)
-        {
-            return Prepared().ExecuteScalarAsync(cancellationToken);
-        }
 
         protected override void Dispose(bool disposing)
         {
@@ -115,6 +98,10 @@ namespace System.Data.SqlClient
                     "CAST(ExtractValue(" + m.Groups[1].Value + ",'" + (m.Groups[2].Value.StartsWith("/") ? "" : "/")
                     + m.Groups[2].Value + "[1]') AS " + MariaDbType(m.Groups[3].Value) + ")");
             }
+            else if (mInner.CommandType == CommandType.StoredProcedure && mInner.Connection != null)
+            {
+                AddMissingProcedureParameters();
+            }
             foreach (MySqlParameter p in mInner.Parameters)
             {
                 if (p.Value is SqlXml) { p.Value = ((SqlXml)p.Value).IsNull ? (object)DBNull.Value : ((SqlXml)p.Value).Value; }
@@ -127,20 +114,24 @@ namespace System.Data.SqlClient
         private static string MariaDbType(string strType)
         {
             string t = strType.Trim().ToLowerInvariant();
-            int i = t.IndexOf('(');
-            string strBase = i < 0 ? t : t.Substring(0, i).Trim();
-            string strArgs = i < 0 || t.Contains("max") ? "" : t.Substring(i);
-            switch (strBase)
+            return t == "int" ? "SIGNED" : "CHAR" + (t.IndexOf('(') < 0 ? "" : t.Substring(t.IndexOf('(')));
+        }
+
+        // SQL Server gives a procedure parameter that the caller does not send its default, and the
+        // procedures here take NULL for "not given": so each declared input parameter that the
+        // command does not carry is sent as NULL.
+        private void AddMissingProcedureParameters()
+        {
+            using (MySqlCommand cmd = new MySqlCommand("SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @name AND PARAMETER_MODE = 'IN'", mInner.Connection))
             {
-                case "int": case "bigint": case "smallint": case "tinyint": return "SIGNED";
-                case "bit": return "UNSIGNED";
-                case "decimal": case "numeric": case "money": return "DECIMAL" + (strArgs.Length > 0 ? strArgs : "(19,4)");
-                case "float": case "real": return "DOUBLE";
-                case "date": return "DATE";
-                case "time": return "TIME";
-                case "datetime": case "datetime2": case "smalldatetime": return "DATETIME(3)";
-                case "uniqueidentifier": return "CHAR(36)";
-                default: return "CHAR" + strArgs;
+                cmd.Parameters.AddWithValue("@name", mInner.CommandText);
+                using (MySqlDataReader dr = cmd.ExecuteReader())
+                {
+                    while (dr.Read())
+                    {
+                        if (!mInner.Parameters.Contains("@" + dr.GetString(0))) { mInner.Parameters.AddWithValue("@" + dr.GetString(0), DBNull.Value); }
+                    }
+                }
             }
         }
     }

@@ -54,6 +54,7 @@ public class DataTests
         Assert.Equal("first", arrPoints[0].get_TextValue(site.Main));
         Assert.Equal(T0.AddHours(1), db.GetDataPoint(SITE, 4000101, "1H", T0.AddHours(1), T0.AddHours(5)).StartDate);
         Assert.Equal(T0, db.GetEarliestTStampDataPoints(SITE, 4000101, "1H"));
+        Assert.InRange(db.GetEarliestTStampDataPoints(SITE), new DateTime(1900, 1, 1), T0);
 
         DataPointRowSet rs = db.GetDataPointsRowSet(SITE, 4000101, "1H", T0, T0.AddHours(5), true, true);
         Assert.Equal(2, rs.RowCount);
