@@ -318,3 +318,230 @@ CREATE PROCEDURE csp_DeleteConstant(IN recordID CHAR(36))
     DELETE c FROM Constants c WHERE c.RecordID = recordID$$
 
 DELIMITER ;
+
+-- Cylinders, purges, changed days, DB info (issue 6)
+
+-- When each data point was last written: what csp_GetDaysWithModifiedData looks at.
+ALTER TABLE DataPoints ADD COLUMN ModDate DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3) ON UPDATE CURRENT_TIMESTAMP(3);
+
+-- The QA tables for their range purges, where issue 5's are not there yet.
+CREATE TABLE IF NOT EXISTS QADaily (
+    RecordID CHAR(36) NOT NULL,
+    SiteID VARCHAR(10) NOT NULL,
+    TagID INT NOT NULL,
+    SourceTagID INT NULL,
+    Parameter VARCHAR(20) NULL,
+    SpanScale VARCHAR(10) NULL,
+    TestType VARCHAR(30) NULL,
+    QAStartDate DATETIME NULL,
+    QAEndDate DATETIME NULL,
+    Result VARCHAR(30) NULL,
+    XValue LONGTEXT NULL,
+    ModDate DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3) ON UPDATE CURRENT_TIMESTAMP(3),
+    PRIMARY KEY (RecordID)
+);
+CREATE TABLE IF NOT EXISTS QATests LIKE QADaily;
+
+DROP TABLE IF EXISTS CylinderCertImages;
+DROP TABLE IF EXISTS Cylinders;
+-- A site's gas cylinders, known by SiteID and CylID. State: INUSE, NEWINUSE or SPARE from the
+-- cylinder coordinator's results, UPDATED from its in-use updates, ERROR from its error report.
+CREATE TABLE Cylinders (
+    RecordID CHAR(36) NOT NULL,
+    SiteID VARCHAR(10) NOT NULL,
+    CylID VARCHAR(50) NOT NULL,
+    ExpDate DATE NULL,
+    VendorID VARCHAR(50) NULL,
+    EpaGasTypeCode VARCHAR(50) NULL,
+    -- Text as sent: quotes may stand as &quot;, which the reader turns back into ".
+    ComponentGases LONGTEXT NULL,
+    UsedForQA BOOLEAN NOT NULL DEFAULT FALSE,
+    CreatedByHmiEdit BOOLEAN NOT NULL DEFAULT FALSE,
+    State VARCHAR(20) NULL,
+    ErrorInfo LONGTEXT NULL,
+    -- The file of the cylinder's cert image, NULL without one.
+    CertImageFilePath VARCHAR(260) NULL,
+    ModDate DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3) ON UPDATE CURRENT_TIMESTAMP(3),
+    PRIMARY KEY (RecordID),
+    UNIQUE KEY UK_Cylinders (SiteID, CylID)
+);
+
+-- A cylinder's certificate image; orphaned when no cylinder has its CylRecordID.
+CREATE TABLE CylinderCertImages (
+    CylRecordID CHAR(36) NOT NULL,
+    FilePath VARCHAR(260) NOT NULL,
+    ModDate DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3) ON UPDATE CURRENT_TIMESTAMP(3),
+    PRIMARY KEY (CylRecordID)
+);
+
+DELIMITER $$
+
+-- ---- Cylinders ---------------------------------------------------------------------------------
+
+-- CYLCOORDINATOR: every cylinder of the site, with its state; any other state: the site's cylinders
+-- in that state (UPDATED).
+DROP PROCEDURE IF EXISTS csp_Cylinder_GetCylRecords$$
+CREATE PROCEDURE csp_Cylinder_GetCylRecords(IN siteID VARCHAR(10), IN state VARCHAR(20))
+    SELECT c.RecordID, c.SiteID, c.CylID, c.ExpDate, c.VendorID, c.EpaGasTypeCode, c.ComponentGases,
+           c.UsedForQA, c.CreatedByHmiEdit, c.State
+    FROM Cylinders c
+    WHERE c.SiteID = siteID AND (state = 'CYLCOORDINATOR' OR c.State = state)
+    ORDER BY c.CylID$$
+
+-- Changes whenever one of the site's cylinders changes; 0 without cylinders.
+DROP PROCEDURE IF EXISTS csp_Cylinder_Checksum$$
+CREATE PROCEDURE csp_Cylinder_Checksum(IN siteID VARCHAR(10), OUT checksum INT)
+    SELECT COALESCE(BIT_XOR(CRC32(CONCAT_WS('|', c.RecordID, c.CylID, c.ExpDate, c.VendorID, c.EpaGasTypeCode,
+                    c.ComponentGases, c.UsedForQA, c.CreatedByHmiEdit, c.State, c.ErrorInfo, c.CertImageFilePath))), 0)
+           & 2147483647 INTO checksum
+    FROM Cylinders c
+    WHERE c.SiteID = siteID$$
+
+-- Deletes the orphaned cert images, then sets each cylinder's CertImageFilePath from its image (NULL
+-- without one); returns how many orphans there were.
+DROP PROCEDURE IF EXISTS csp_Cylinder_ManageCertImageOrphanedRecords$$
+CREATE PROCEDURE csp_Cylinder_ManageCertImageOrphanedRecords()
+BEGIN
+    DELETE i FROM CylinderCertImages i WHERE NOT EXISTS (SELECT 1 FROM Cylinders c WHERE c.RecordID = i.CylRecordID);
+    SELECT ROW_COUNT() AS OrphanCount;
+    UPDATE Cylinders c LEFT JOIN CylinderCertImages i ON i.CylRecordID = c.RecordID SET c.CertImageFilePath = i.FilePath;
+END$$
+
+-- Saves one cylinder, known by site and cylinder ID (a new one gets a new RecordID); a NULL keeps
+-- the stored value.
+DROP PROCEDURE IF EXISTS csp_Cylinder_SaveOne$$
+CREATE PROCEDURE csp_Cylinder_SaveOne(IN strSiteID VARCHAR(10), IN strCylID VARCHAR(50), IN dtmExpDate DATE,
+                                      IN strVendorID VARCHAR(50), IN strGasTypeCode VARCHAR(50), IN strComponentGases LONGTEXT,
+                                      IN blnUsedForQA BOOLEAN, IN blnCreatedByHmiEdit BOOLEAN, IN strState VARCHAR(20),
+                                      IN strErrorInfo LONGTEXT)
+    INSERT INTO Cylinders (RecordID, SiteID, CylID, ExpDate, VendorID, EpaGasTypeCode, ComponentGases, UsedForQA,
+                           CreatedByHmiEdit, State, ErrorInfo)
+    VALUES (UUID(), strSiteID, strCylID, dtmExpDate, strVendorID, strGasTypeCode, strComponentGases,
+            COALESCE(blnUsedForQA, FALSE), COALESCE(blnCreatedByHmiEdit, FALSE), strState, strErrorInfo)
+    ON DUPLICATE KEY UPDATE ExpDate = COALESCE(dtmExpDate, ExpDate), VendorID = COALESCE(strVendorID, VendorID),
+        EpaGasTypeCode = COALESCE(strGasTypeCode, EpaGasTypeCode), ComponentGases = COALESCE(strComponentGases, ComponentGases),
+        UsedForQA = COALESCE(blnUsedForQA, UsedForQA), CreatedByHmiEdit = COALESCE(blnCreatedByHmiEdit, CreatedByHmiEdit),
+        State = COALESCE(strState, State), ErrorInfo = COALESCE(strErrorInfo, ErrorInfo)$$
+
+-- Saves a cylinder list, each cylinder with the given state (NULL: kept). The XML form: <Cylinders>
+-- holding one <Cylinder> a cylinder, with the elements SiteId (read only where no site is passed),
+-- CylId, ExpDate (yyyy-MM-dd), VendorId, EpaGasTypeCode, ComponentGases, UsedForQA and
+-- CreatedByHmiEdit (1 or 0), and ErrorInfo; text is kept as sent, and an element left out keeps the
+-- stored value. The JSON form (blnJson): an array of objects with those names as keys, the flags as
+-- true or false.
+DROP PROCEDURE IF EXISTS csp_Cylinder_SaveList$$
+CREATE PROCEDURE csp_Cylinder_SaveList(IN strSiteID VARCHAR(10), IN strCyls LONGTEXT, IN strState VARCHAR(20), IN blnJson BOOLEAN)
+BEGIN
+    DECLARE i INT DEFAULT 1;
+    IF blnJson THEN
+        FOR c IN (SELECT j.* FROM JSON_TABLE(COALESCE(strCyls, '[]'), '$[*]' COLUMNS (
+                      CylId VARCHAR(50) PATH '$.CylId', ExpDate DATE PATH '$.ExpDate', VendorId VARCHAR(50) PATH '$.VendorId',
+                      EpaGasTypeCode VARCHAR(50) PATH '$.EpaGasTypeCode', ComponentGases LONGTEXT PATH '$.ComponentGases',
+                      UsedForQA BOOLEAN PATH '$.UsedForQA', CreatedByHmiEdit BOOLEAN PATH '$.CreatedByHmiEdit')) j) DO
+            CALL csp_Cylinder_SaveOne(strSiteID, c.CylId, c.ExpDate, c.VendorId, c.EpaGasTypeCode, c.ComponentGases,
+                                      c.UsedForQA, c.CreatedByHmiEdit, strState, NULL);
+        END FOR;
+    END IF;
+    WHILE NOT blnJson AND i <= ExtractValue(COALESCE(strCyls, ''), 'count(/Cylinders/Cylinder)') DO
+        CALL csp_Cylinder_SaveOne(COALESCE(strSiteID, ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/SiteId')),
+                                  ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/CylId'),
+                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/ExpDate'), ''),
+                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/VendorId'), ''),
+                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/EpaGasTypeCode'), ''),
+                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/ComponentGases'), ''),
+                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/UsedForQA'), ''),
+                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/CreatedByHmiEdit'), ''),
+                                  strState, NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/ErrorInfo'), ''));
+        SET i = i + 1;
+    END WHILE;
+END$$
+
+-- The coordinator's three cylinder lists: inUse are saved as INUSE, newInUse as NEWINUSE, dispToSpare as SPARE.
+DROP PROCEDURE IF EXISTS csp_Cylinder_SaveCoordinatorLists$$
+CREATE PROCEDURE csp_Cylinder_SaveCoordinatorLists(IN strSiteID VARCHAR(10), IN strInUse LONGTEXT, IN strNewInUse LONGTEXT,
+                                                   IN strDispToSpare LONGTEXT, IN blnJson BOOLEAN)
+BEGIN
+    CALL csp_Cylinder_SaveList(strSiteID, strInUse, 'INUSE', blnJson);
+    CALL csp_Cylinder_SaveList(strSiteID, strNewInUse, 'NEWINUSE', blnJson);
+    CALL csp_Cylinder_SaveList(strSiteID, strDispToSpare, 'SPARE', blnJson);
+END$$
+
+DROP PROCEDURE IF EXISTS csp_Cylinder_SaveCylinderCoordinatorResults$$
+CREATE PROCEDURE csp_Cylinder_SaveCylinderCoordinatorResults(IN siteID VARCHAR(10), IN inUse LONGTEXT,
+                                                             IN newInUse LONGTEXT, IN dispToSpare LONGTEXT)
+    CALL csp_Cylinder_SaveCoordinatorLists(siteID, inUse, newInUse, dispToSpare, FALSE)$$
+
+DROP PROCEDURE IF EXISTS csp_Cylinder_SaveCylinderCoordinatorJsonResults$$
+CREATE PROCEDURE csp_Cylinder_SaveCylinderCoordinatorJsonResults(IN siteID VARCHAR(10), IN inUse LONGTEXT,
+                                                                 IN newInUse LONGTEXT, IN dispToSpare LONGTEXT)
+    CALL csp_Cylinder_SaveCoordinatorLists(siteID, inUse, newInUse, dispToSpare, TRUE)$$
+
+DROP PROCEDURE IF EXISTS csp_Cylinder_SaveCylinderCoordinatorUpdateResults$$
+CREATE PROCEDURE csp_Cylinder_SaveCylinderCoordinatorUpdateResults(IN siteID VARCHAR(10), IN updateInUse LONGTEXT)
+    CALL csp_Cylinder_SaveList(siteID, updateInUse, 'UPDATED', FALSE)$$
+
+-- The cylinders name their SiteId; their state is kept.
+DROP PROCEDURE IF EXISTS csp_Cylinder_SaveCylinderUsedByQAResults$$
+CREATE PROCEDURE csp_Cylinder_SaveCylinderUsedByQAResults(IN usedByQA LONGTEXT)
+    CALL csp_Cylinder_SaveList(NULL, usedByQA, NULL, FALSE)$$
+
+-- The cylinders name their SiteId and carry their ErrorInfo.
+DROP PROCEDURE IF EXISTS csp_Cylinder_SaveCylinderErrorInfo$$
+CREATE PROCEDURE csp_Cylinder_SaveCylinderErrorInfo(IN errorInfo LONGTEXT)
+    CALL csp_Cylinder_SaveList(NULL, errorInfo, 'ERROR', FALSE)$$
+
+-- ---- Range purges: each deletes the site's rows whose time stamp is from firstDate to lastDate (none
+-- when a date is NULL) and returns the count, through csp_DeleteRange with its table's names.
+
+DROP PROCEDURE IF EXISTS csp_DeleteRange$$
+CREATE PROCEDURE csp_DeleteRange(IN strTable VARCHAR(64), IN strDateColumn VARCHAR(64), IN siteID VARCHAR(10),
+                                 IN firstDate DATETIME, IN lastDate DATETIME)
+BEGIN
+    EXECUTE IMMEDIATE CONCAT('DELETE FROM ', strTable, ' WHERE SiteID = ? AND ', strDateColumn, ' BETWEEN ? AND ?')
+        USING siteID, firstDate, lastDate;
+    SELECT ROW_COUNT() AS DeletedCount;
+END$$
+
+DROP PROCEDURE IF EXISTS csp_DeleteConstantsRangeR2$$
+CREATE PROCEDURE csp_DeleteConstantsRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+    CALL csp_DeleteRange('Constants', 'StartDate', siteID, firstDate, lastDate)$$
+DROP PROCEDURE IF EXISTS csp_DeleteDataPointsRangeR2$$
+CREATE PROCEDURE csp_DeleteDataPointsRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+    CALL csp_DeleteRange('DataPoints', 'StartDate', siteID, firstDate, lastDate)$$
+DROP PROCEDURE IF EXISTS csp_DeleteQADailyRangeR2$$
+CREATE PROCEDURE csp_DeleteQADailyRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+    CALL csp_DeleteRange('QADaily', 'QAStartDate', siteID, firstDate, lastDate)$$
+DROP PROCEDURE IF EXISTS csp_DeleteQATestsRangeR2$$
+CREATE PROCEDURE csp_DeleteQATestsRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+    CALL csp_DeleteRange('QATests', 'QAStartDate', siteID, firstDate, lastDate)$$
+
+-- ---- Changed days and database info -------------------------------------------------------------
+
+-- One row a day of the site's data points written since earliestDateToLookFor (ever when NULL): the
+-- day's latest write, then its latest time stamp.
+DROP PROCEDURE IF EXISTS csp_GetDaysWithModifiedData$$
+CREATE PROCEDURE csp_GetDaysWithModifiedData(IN siteID VARCHAR(10), IN earliestDateToLookFor DATETIME)
+    SELECT MAX(d.ModDate) AS LatestModDate, MAX(d.StartDate) AS LatestTStamp
+    FROM DataPoints d
+    WHERE d.SiteID = siteID AND (earliestDateToLookFor IS NULL OR d.ModDate >= earliestDateToLookFor)
+    GROUP BY DATE(d.StartDate)
+    ORDER BY DATE(d.StartDate)$$
+
+DROP PROCEDURE IF EXISTS csp_GetUserName$$
+CREATE PROCEDURE csp_GetUserName()
+    SELECT SUBSTRING_INDEX(USER(), '@', 1) AS UserName$$
+
+DROP PROCEDURE IF EXISTS csp_GetDBInfo$$
+CREATE PROCEDURE csp_GetDBInfo()
+    SELECT DATABASE() AS DatabaseName, VERSION() AS ServerVersion$$
+
+DROP PROCEDURE IF EXISTS csp_DatabaseBackupUtility_VerifyDataDB$$
+CREATE PROCEDURE csp_DatabaseBackupUtility_VerifyDataDB()
+    SELECT EXISTS (SELECT 1 FROM information_schema.TABLES t
+                   WHERE t.TABLE_SCHEMA = DATABASE() AND t.TABLE_NAME = 'Cylinders') AS CylindersTableExists,
+           EXISTS (SELECT 1 FROM information_schema.TABLES t
+                   WHERE t.TABLE_SCHEMA = DATABASE() AND t.TABLE_NAME = 'CylinderCertImages') AS CylinderCertImageTableExists,
+           (SELECT MAX(c.ModDate) FROM Cylinders c) AS CylindersLatestModDate,
+           (SELECT MAX(i.ModDate) FROM CylinderCertImages i) AS CylinderCertImagesLatestModDate$$
+
+DELIMITER ;

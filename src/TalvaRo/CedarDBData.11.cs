@@ -308,7 +308,7 @@ namespace TalvaRo
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0285: Cannot delete QA daily records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0285: Cannot delete QA test records; " + CStr(Err.Number) + ", " + Err.Description);
                 DeleteQATestRecords = decimal.MinusOne;
             }
             finally
