@@ -20,6 +20,8 @@ CREATE TABLE DataPoints (
     -- 1 for a downtime, 2 for an excursion, 3 for both, 0 for none.
     OccStatus INT AS (IF(ExtractValue(COALESCE(OccData, ''), 'count(/Downtime)') > 0, 1, 0)
                       + IF(ExtractValue(COALESCE(OccData, ''), 'count(/Excursion)') > 0, 2, 0)) VIRTUAL,
+    -- When the point was last written: what csp_GetDaysWithModifiedData looks at.
+    ModDate DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3) ON UPDATE CURRENT_TIMESTAMP(3),
     PRIMARY KEY (RecordID),
     UNIQUE KEY UK_DataPoints (SiteID, TagID, IntervalType, StartDate)
 );
@@ -327,9 +329,6 @@ CREATE PROCEDURE csp_DeleteConstant(IN recordID CHAR(36))
 DELIMITER ;
 
 -- Cylinders, purges, changed days, DB info (issue 6)
-
--- When each data point was last written: what csp_GetDaysWithModifiedData looks at.
-ALTER TABLE DataPoints ADD COLUMN ModDate DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP(3) ON UPDATE CURRENT_TIMESTAMP(3);
 
 -- The QA tables for their range purges, where issue 5's are not there yet.
 CREATE TABLE IF NOT EXISTS QADaily (
