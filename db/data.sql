@@ -318,3 +318,207 @@ CREATE PROCEDURE csp_DeleteConstant(IN recordID CHAR(36))
     DELETE c FROM Constants c WHERE c.RecordID = recordID$$
 
 DELIMITER ;
+
+-- QA records (issue 5)
+-- QADaily (daily calibrations and checks) and QATests (linearity, CGA and other tests) share one
+-- layout, in the order the loader reads it. RecordID is indexed but not unique: a record that
+-- arrives twice stays twice, and the readers by GUID report the extra rows. XValue holds the
+-- record's XML fragment.
+DROP VIEW IF EXISTS vwQARecords;
+DROP VIEW IF EXISTS vwQADailyCombined;
+DROP TABLE IF EXISTS QADaily;
+DROP TABLE IF EXISTS QATests;
+CREATE TABLE QADaily (
+    RecordID CHAR(36) NOT NULL,
+    SiteID VARCHAR(10) NOT NULL,
+    TagID INT NOT NULL,
+    SourceTagID INT NULL,
+    Parameter VARCHAR(20) NULL,
+    SpanScale VARCHAR(10) NULL,
+    TestType VARCHAR(30) NULL,
+    QAStartDate DATETIME(3) NULL,
+    QAEndDate DATETIME(3) NULL,
+    Result VARCHAR(30) NULL,
+    XValue LONGTEXT NULL,
+    -- 'Y' for a record whose result is OK.
+    OkFlag CHAR(1) AS (IF(Result = 'OK', 'Y', 'N')) VIRTUAL,
+    KEY IX_RecordID (RecordID),
+    KEY IX_SiteStart (SiteID, QAStartDate)
+);
+CREATE TABLE QATests LIKE QADaily;
+
+-- Both tables, each row marked with its table's name after the columns the loader reads.
+CREATE VIEW vwQARecords AS
+    SELECT d.*, 'QADaily' AS QATable FROM QADaily d
+    UNION ALL
+    SELECT t.*, 'QATests' AS QATable FROM QATests t;
+
+-- One row per daily calibration: the zero record (GasLevel ZERO in its XValue) and the upscale
+-- record (any other level) of one tag, parameter, span scale and test type with the same start
+-- date. Where a side has more than one record, the first by RecordID is taken and IsDuplicate is
+-- set. The columns are in the order the loader reads them.
+CREATE VIEW vwQADailyCombined AS
+    WITH c AS (
+        SELECT q.*, IF(UPPER(ExtractValue(COALESCE(q.XValue, ''), '/GasLevel')) = 'ZERO', 'Z', 'U') AS Side
+        FROM QADaily q),
+    n AS (
+        SELECT c.*, ROW_NUMBER() OVER (PARTITION BY c.SiteID, c.TagID, c.Parameter, c.SpanScale, c.TestType,
+                                       c.QAStartDate, c.Side ORDER BY c.RecordID) AS Nr
+        FROM c)
+    SELECT k.SiteID, k.TagID, k.Parameter, k.SpanScale, k.TestType, k.QAStartDate,
+           z.RecordID AS ZeroRecordID, z.Result AS ZeroResult, z.XValue AS ZeroXValue,
+           u.RecordID AS UpscaleRecordID, u.Result AS UpscaleResult, u.XValue AS UpscaleXValue,
+           k.MaxNr > 1 AS IsDuplicate, z.SourceTagID AS ZeroSourceTagID, u.SourceTagID AS UpscaleSourceTagID
+    FROM (SELECT n.SiteID, n.TagID, n.Parameter, n.SpanScale, n.TestType, n.QAStartDate, MAX(n.Nr) AS MaxNr
+          FROM n GROUP BY n.SiteID, n.TagID, n.Parameter, n.SpanScale, n.TestType, n.QAStartDate) k
+    LEFT JOIN n z ON z.Side = 'Z' AND z.Nr = 1 AND z.SiteID = k.SiteID AND z.TagID = k.TagID AND z.QAStartDate <=> k.QAStartDate
+         AND z.Parameter <=> k.Parameter AND z.SpanScale <=> k.SpanScale AND z.TestType <=> k.TestType
+    LEFT JOIN n u ON u.Side = 'U' AND u.Nr = 1 AND u.SiteID = k.SiteID AND u.TagID = k.TagID AND u.QAStartDate <=> k.QAStartDate
+         AND u.Parameter <=> k.Parameter AND u.SpanScale <=> k.SpanScale AND u.TestType <=> k.TestType;
+
+DELIMITER $$
+
+-- The QA readers of one table (qaTable). NULL (an empty string or a zero ID on the caller's side)
+-- means "any"; the tag lists and testTypes are comma lists; the dates bound QAStartDate.
+-- timeStatus: 0 every record, 1 the latest and 2 the earliest record of each tag and test type
+-- (ties kept). sortOrder: 0 by time, 1 by tag, 2 by source tag, then by time.
+DROP PROCEDURE IF EXISTS csp_QAReadCore$$
+CREATE PROCEDURE csp_QAReadCore(IN qaTable VARCHAR(10), IN timeStatus INT, IN siteID VARCHAR(10),
+        IN tagIDs LONGTEXT, IN sourceTagIDs LONGTEXT, IN parameter VARCHAR(20), IN spanScale VARCHAR(10),
+        IN testTypes LONGTEXT, IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN result VARCHAR(30),
+        IN sortOrder INT, IN onlyNonOk BOOLEAN)
+    SELECT q.*
+    FROM (SELECT r.*, RANK() OVER (PARTITION BY r.TagID, r.TestType
+                                   ORDER BY CASE WHEN timeStatus = 2 THEN r.QAStartDate END, r.QAStartDate DESC) AS Rk
+          FROM vwQARecords r
+          WHERE r.QATable = qaTable AND r.SiteID = siteID
+            AND (tagIDs IS NULL OR FIND_IN_SET(r.TagID, REPLACE(tagIDs, ' ', '')) > 0)
+            AND (sourceTagIDs IS NULL OR FIND_IN_SET(r.SourceTagID, REPLACE(sourceTagIDs, ' ', '')) > 0)
+            AND (parameter IS NULL OR r.Parameter = parameter) AND (spanScale IS NULL OR r.SpanScale = spanScale)
+            AND (testTypes IS NULL OR FIND_IN_SET(r.TestType, REPLACE(testTypes, ' ', '')) > 0)
+            AND (firstDate IS NULL OR r.QAStartDate >= firstDate) AND (lastDate IS NULL OR r.QAStartDate <= lastDate)
+            AND (result IS NULL OR r.Result = result) AND NOT (COALESCE(onlyNonOk, FALSE) AND r.OkFlag = 'Y')) q
+    WHERE timeStatus = 0 OR q.Rk = 1
+    ORDER BY CASE sortOrder WHEN 1 THEN q.TagID WHEN 2 THEN q.SourceTagID END, q.QAStartDate, q.TagID, q.TestType, q.RecordID$$
+
+DROP PROCEDURE IF EXISTS csp_GetQADaily2$$
+CREATE PROCEDURE csp_GetQADaily2(IN siteID VARCHAR(10), IN tagID INT, IN sourceTagID INT, IN parameter VARCHAR(20),
+        IN spanScale VARCHAR(10), IN testTypes LONGTEXT, IN firstDate DATETIME(3), IN lastDate DATETIME(3),
+        IN result VARCHAR(30), IN orderBy INT, IN onlyReturnNonOkRecords BOOLEAN)
+    CALL csp_QAReadCore('QADaily', 0, siteID, tagID, sourceTagID, parameter, spanScale, testTypes, firstDate, lastDate,
+                        result, orderBy, onlyReturnNonOkRecords)$$
+
+DROP PROCEDURE IF EXISTS csp_GetQADailyLatest$$
+CREATE PROCEDURE csp_GetQADailyLatest(IN siteID VARCHAR(10), IN tagID INT, IN sourceTagID INT, IN parameter VARCHAR(20),
+        IN spanScale VARCHAR(10), IN testTypes LONGTEXT, IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN result VARCHAR(30))
+    CALL csp_QAReadCore('QADaily', 1, siteID, tagID, sourceTagID, parameter, spanScale, testTypes, firstDate, lastDate, result, 0, FALSE)$$
+
+DROP PROCEDURE IF EXISTS csp_GetQADailyEarliest$$
+CREATE PROCEDURE csp_GetQADailyEarliest(IN siteID VARCHAR(10), IN tagID INT, IN sourceTagID INT, IN parameter VARCHAR(20),
+        IN spanScale VARCHAR(10), IN testTypes LONGTEXT, IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN result VARCHAR(30))
+    CALL csp_QAReadCore('QADaily', 2, siteID, tagID, sourceTagID, parameter, spanScale, testTypes, firstDate, lastDate, result, 0, FALSE)$$
+
+DROP PROCEDURE IF EXISTS csp_GetQATests$$
+CREATE PROCEDURE csp_GetQATests(IN siteID VARCHAR(10), IN tagID INT, IN sourceTagID INT, IN parameter VARCHAR(20),
+        IN spanScale VARCHAR(10), IN testTypes LONGTEXT, IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN result VARCHAR(30))
+    CALL csp_QAReadCore('QATests', 0, siteID, tagID, sourceTagID, parameter, spanScale, testTypes, firstDate, lastDate, result, 0, FALSE)$$
+
+DROP PROCEDURE IF EXISTS csp_GetQATestsLatest$$
+CREATE PROCEDURE csp_GetQATestsLatest(IN siteID VARCHAR(10), IN tagID INT, IN sourceTagID INT, IN parameter VARCHAR(20),
+        IN spanScale VARCHAR(10), IN testTypes LONGTEXT, IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN result VARCHAR(30))
+    CALL csp_QAReadCore('QATests', 1, siteID, tagID, sourceTagID, parameter, spanScale, testTypes, firstDate, lastDate, result, 0, FALSE)$$
+
+DROP PROCEDURE IF EXISTS csp_GetQATestsEarliest$$
+CREATE PROCEDURE csp_GetQATestsEarliest(IN siteID VARCHAR(10), IN tagID INT, IN sourceTagID INT, IN parameter VARCHAR(20),
+        IN spanScale VARCHAR(10), IN testTypes LONGTEXT, IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN result VARCHAR(30))
+    CALL csp_QAReadCore('QATests', 2, siteID, tagID, sourceTagID, parameter, spanScale, testTypes, firstDate, lastDate, result, 0, FALSE)$$
+
+DROP PROCEDURE IF EXISTS csp_GetQADaily_TagLists$$
+CREATE PROCEDURE csp_GetQADaily_TagLists(IN siteID VARCHAR(10), IN tagIDs LONGTEXT, IN sourceTagIDs LONGTEXT,
+        IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN orderBySourceTagID BOOLEAN, IN onlyReturnNonOkRecords BOOLEAN)
+    CALL csp_QAReadCore('QADaily', 0, siteID, tagIDs, sourceTagIDs, NULL, NULL, NULL, firstDate, lastDate, NULL,
+                        IF(orderBySourceTagID, 2, 0), onlyReturnNonOkRecords)$$
+
+DROP PROCEDURE IF EXISTS csp_GetQADaily1Guid$$
+CREATE PROCEDURE csp_GetQADaily1Guid(IN recordID CHAR(36))
+    SELECT r.* FROM vwQARecords r WHERE r.QATable = 'QADaily' AND r.RecordID = recordID$$
+
+DROP PROCEDURE IF EXISTS csp_GetQATests1Guid$$
+CREATE PROCEDURE csp_GetQATests1Guid(IN recordID CHAR(36))
+    SELECT r.* FROM vwQARecords r WHERE r.QATable = 'QATests' AND r.RecordID = recordID$$
+
+-- With one date only, the 24 hours after firstDate or before lastDate.
+DROP PROCEDURE IF EXISTS csp_GetQADailyCount$$
+CREATE PROCEDURE csp_GetQADailyCount(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3))
+    SELECT COUNT(*) AS QACount
+    FROM QADaily q
+    WHERE q.SiteID = siteID
+      AND q.QAStartDate >= COALESCE(firstDate, lastDate - INTERVAL 1 DAY, q.QAStartDate)
+      AND q.QAStartDate <= COALESCE(lastDate, firstDate + INTERVAL 1 DAY, q.QAStartDate)$$
+
+-- Saves the record in qaTable under its ID (a new ID when it has none) and returns the ID. The
+-- table name is one of the two literals below; every value goes through EXECUTE ... USING.
+DROP PROCEDURE IF EXISTS csp_QASave$$
+CREATE PROCEDURE csp_QASave(IN qaTable VARCHAR(10), IN recordID CHAR(36), IN siteID VARCHAR(10), IN tagID INT,
+        IN sourceTagID INT, IN parameter VARCHAR(20), IN spanScale VARCHAR(10), IN testType VARCHAR(30),
+        IN qaStartDate DATETIME(3), IN qaEndDate DATETIME(3), IN result VARCHAR(30), IN xValue LONGTEXT)
+BEGIN
+    DECLARE strRecordID CHAR(36) DEFAULT COALESCE(recordID, UUID());
+    SET @strSql = CONCAT('UPDATE ', qaTable, ' q SET q.SiteID = ?, q.TagID = ?, q.SourceTagID = ?, q.Parameter = ?, ',
+                         'q.SpanScale = ?, q.TestType = ?, q.QAStartDate = ?, q.QAEndDate = ?, q.Result = ?, q.XValue = ? ',
+                         'WHERE q.RecordID = ?');
+    PREPARE stmt FROM @strSql;
+    EXECUTE stmt USING siteID, tagID, sourceTagID, parameter, spanScale, testType, qaStartDate, qaEndDate, result, xValue, strRecordID;
+    IF ROW_COUNT() = 0 THEN
+        SET @strSql = CONCAT('INSERT INTO ', qaTable, ' (SiteID, TagID, SourceTagID, Parameter, SpanScale, TestType, ',
+                             'QAStartDate, QAEndDate, Result, XValue, RecordID) VALUES (?, ?, ?, ?, ?, ?, ?, ?, ?, ?, ?)');
+        DEALLOCATE PREPARE stmt;
+        PREPARE stmt FROM @strSql;
+        EXECUTE stmt USING siteID, tagID, sourceTagID, parameter, spanScale, testType, qaStartDate, qaEndDate, result, xValue, strRecordID;
+    END IF;
+    DEALLOCATE PREPARE stmt;
+    SELECT strRecordID AS RecordID;
+END$$
+
+DROP PROCEDURE IF EXISTS csp_UpdateQADaily$$
+CREATE PROCEDURE csp_UpdateQADaily(IN recordID CHAR(36), IN siteID VARCHAR(10), IN tagID INT, IN sourceTagID INT,
+        IN parameter VARCHAR(20), IN spanScale VARCHAR(10), IN testType VARCHAR(30), IN qaStartDate DATETIME(3),
+        IN qaEndDate DATETIME(3), IN result VARCHAR(30), IN xValue LONGTEXT)
+    CALL csp_QASave('QADaily', recordID, siteID, tagID, sourceTagID, parameter, spanScale, testType, qaStartDate, qaEndDate, result, xValue)$$
+
+DROP PROCEDURE IF EXISTS csp_UpdateQATest$$
+CREATE PROCEDURE csp_UpdateQATest(IN recordID CHAR(36), IN siteID VARCHAR(10), IN tagID INT, IN sourceTagID INT,
+        IN parameter VARCHAR(20), IN spanScale VARCHAR(10), IN testType VARCHAR(30), IN qaStartDate DATETIME(3),
+        IN qaEndDate DATETIME(3), IN result VARCHAR(30), IN xValue LONGTEXT)
+    CALL csp_QASave('QATests', recordID, siteID, tagID, sourceTagID, parameter, spanScale, testType, qaStartDate, qaEndDate, result, xValue)$$
+
+DROP PROCEDURE IF EXISTS csp_DeleteQADaily$$
+CREATE PROCEDURE csp_DeleteQADaily(IN recordID CHAR(36))
+    DELETE q FROM QADaily q WHERE q.RecordID = recordID$$
+
+DROP PROCEDURE IF EXISTS csp_DeleteQATest$$
+CREATE PROCEDURE csp_DeleteQATest(IN recordID CHAR(36))
+    DELETE q FROM QATests q WHERE q.RecordID = recordID$$
+
+-- The combined daily calibrations (vwQADailyCombined): the newest topCount of one tag and test
+-- type starting on or before qaStartDate, or those of the tag lists in a date range.
+DROP PROCEDURE IF EXISTS csp_GetQADailyCombinedTop$$
+CREATE PROCEDURE csp_GetQADailyCombinedTop(IN siteID VARCHAR(10), IN tagID INT, IN testType VARCHAR(30),
+        IN qaStartDate DATETIME(3), IN topCount INT)
+    SELECT v.* FROM vwQADailyCombined v
+    WHERE v.SiteID = siteID AND (tagID IS NULL OR v.TagID = tagID) AND (testType IS NULL OR v.TestType = testType)
+      AND (qaStartDate IS NULL OR v.QAStartDate <= qaStartDate)
+    ORDER BY v.QAStartDate DESC, v.TagID
+    LIMIT topCount$$
+
+DROP PROCEDURE IF EXISTS csp_GetQADailyCombined_TagLists$$
+CREATE PROCEDURE csp_GetQADailyCombined_TagLists(IN siteID VARCHAR(10), IN tagIDs LONGTEXT, IN sourceTagIDs LONGTEXT,
+        IN firstDate DATETIME(3), IN lastDate DATETIME(3))
+    SELECT v.* FROM vwQADailyCombined v
+    WHERE v.SiteID = siteID AND (tagIDs IS NULL OR FIND_IN_SET(v.TagID, REPLACE(tagIDs, ' ', '')) > 0)
+      AND (sourceTagIDs IS NULL OR FIND_IN_SET(v.ZeroSourceTagID, REPLACE(sourceTagIDs, ' ', '')) > 0
+           OR FIND_IN_SET(v.UpscaleSourceTagID, REPLACE(sourceTagIDs, ' ', '')) > 0)
+      AND (firstDate IS NULL OR v.QAStartDate >= firstDate) AND (lastDate IS NULL OR v.QAStartDate <= lastDate)
+    ORDER BY v.TagID, v.QAStartDate$$
+
+DELIMITER ;

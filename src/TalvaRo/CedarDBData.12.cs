@@ -348,9 +348,9 @@ namespace TalvaRo
 
                     foreach (IQARecord rec in qaRecords)
                     {
-                        // Null records are skipped. A record is kept only if its SourceTagID
-                        // appears in sourceTagList, so an empty array always gives an empty list.
-                        if (rec != null && sourceTagList.Contains(rec.SourceTagID))
+                        // Null records are skipped. With a sourceTagList, a record is kept only if
+                        // its SourceTagID appears in it, so an empty array always gives an empty list.
+                        if (rec != null && (sourceTagList == null || sourceTagList.Contains(rec.SourceTagID)))
                             retVal.Add(rec);
                     }
                 }
@@ -381,11 +381,11 @@ namespace TalvaRo
                 {
                     retVal = new List<QALinearityRecord>();
 
-                    // Each element is cast to QARecord, not IQARecord, because LoadFromQARecord is
-                    // given this type.
-                    foreach (QARecord rec in qaRecords)
+                    // Each element is taken as IQARecord, the type LoadFromQARecord is given, since
+                    // with an expected test type it is a QACalRecord or QALinearityRecord.
+                    foreach (IQARecord rec in qaRecords)
                     {
-                        if (rec != null && sourceTagList.Contains(rec.SourceTagID))
+                        if (rec != null && (sourceTagList == null || sourceTagList.Contains(rec.SourceTagID)))
                         {
                             // Each kept record is copied into a new QALinearityRecord, so the
                             // caller never gets the QARecord instances from the core query.

@@ -36,7 +36,7 @@ namespace TalvaRo
                 case "C5SIMPLECHK":
                     return new QACalRecord();
 
-                case "C7mRECORDVALUE":
+                case "C7MRECORDVALUE":
                     return new QACalRecord();
 
                 case "C5BEAMINTENSITYCHK":

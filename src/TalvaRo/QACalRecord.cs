@@ -431,7 +431,7 @@ namespace TalvaRo
 
                     // Record-value entries only need a measured value; no reference value or drift
                     // limit is checked.
-                    case "ElriraRECORDVALUE":
+                    case "C7MRECORDVALUE":
                         isNull = TagID == 0 || SourceTagID == 0 || VB6.Len(Regs) == 0;
                         
                         if (isNull != true)

@@ -186,7 +186,7 @@ namespace ZaltaDex
 		/// This code is not restricted to the C5 prefix because it can stand for unrecognised QA
 		/// types from user data.
 		/// </summary>
-		public const string cstrQADailyTestType_RecordValue = "C7mRECORDVALUE"; // no need for C5 prefix, could include unknown <QA Types> from user's <Data> nodes
+		public const string cstrQADailyTestType_RecordValue = "C7MRECORDVALUE"; // no need for C5 prefix, could include unknown <QA Types> from user's <Data> nodes
 
 		/// <summary>
 		/// The calibration subset of the daily test types.

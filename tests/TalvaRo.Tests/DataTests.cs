@@ -12,7 +12,7 @@ public class DataTests
     private static readonly DateTime T0 = new DateTime(2030, 1, 1);
 
     // Deletes what a test wrote before; the statement names two parameters, @first and @last.
-    private static void Clear(TestSite site, string strSql, object varFirst, object varLast)
+    internal static void Clear(TestSite site, string strSql, object varFirst, object varLast)
     {
         using var cn = UtilityDbFunctions.GetNewConnection(site.Main, site.Main.GetConnectionString_DataDB(SITE), true);
         using var cmd = cn.CreateCommand();
