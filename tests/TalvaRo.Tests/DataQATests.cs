@@ -9,7 +9,7 @@ public class DataQATests
 {
     private const string SITE = TestSite.SITE;
     private const int TAG = 5500101, TAG2 = 5500102, SRC = 5500150, SRC2 = 5500151;
-    private static readonly DateTime D0 = new DateTime(2031, 1, 10);
+    private static readonly DateTime D0 = new DateTime(2031, 1, 10), D3 = D0.AddDays(3);
 
     private static CedarDBData NewQA(TestSite site)
     {
@@ -150,16 +150,15 @@ public class DataQATests
     {
         using var site = new TestSite();
         CedarDBData db = WriteDailyRecords(site);
-        DateTime dtmLast = D0.AddDays(3);
-        Assert.Equal("A3", db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, dtmLast, "C5CAL", TAG).Parameter);
-        Assert.Equal("A1", db.GetQARecordEarliest(SITE, QATableEnum.QADaily, D0, dtmLast, "C5CAL").Parameter);
-        Assert.Equal(new[] {"B1", "A3"}, Names(db.GetQARecordsLatest(SITE, QATableEnum.QADaily, D0, dtmLast)));
-        Assert.Equal(new[] {"A1", "B1"}, Names(db.GetQARecordsEarliest(SITE, QATableEnum.QADaily, D0, dtmLast)));
+        Assert.Equal("A3", db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, D3, "C5CAL", TAG).Parameter);
+        Assert.Equal("A1", db.GetQARecordEarliest(SITE, QATableEnum.QADaily, D0, D3, "C5CAL").Parameter);
+        Assert.Equal(new[] {"B1", "A3"}, Names(db.GetQARecordsLatest(SITE, QATableEnum.QADaily, D0, D3)));
+        Assert.Equal(new[] {"A1", "B1"}, Names(db.GetQARecordsEarliest(SITE, QATableEnum.QADaily, D0, D3)));
         Assert.Equal("A2", db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, D0.AddDays(1).AddHours(8), "C5CAL", lngSourceTagID: SRC).Parameter);
-        Assert.Null(db.GetQARecordLatest(SITE, QATableEnum.QATests, D0, dtmLast));
+        Assert.Null(db.GetQARecordLatest(SITE, QATableEnum.QATests, D0, D3));
         Assert.Empty(site.Msgs);
 
-        Assert.Equal("B1", db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, dtmLast).Parameter);
+        Assert.Equal("B1", db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, D3).Parameter);
         Assert.True(site.Raised("DBIL-0175"));
     }
 
@@ -168,17 +167,16 @@ public class DataQATests
     {
         using var site = new TestSite();
         CedarDBData db = WriteDailyRecords(site);
-        DateTime dtmLast = D0.AddDays(3);
-        Assert.Equal(new[] {"A1", "B1", "A2", "A3"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0, dtmLast, "C5CAL, C5SIMPLECHK")));
-        Assert.Equal(new[] {"B1", "A2"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0, dtmLast, blnOnlyReturnNonOkRecords: true)));
-        Assert.Equal(new[] {"A2", "B1"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0, dtmLast, strResult: "FAIL", blnOrderByPID: true)));
-        Assert.Equal(new[] {"A1"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0, dtmLast, lngTagID: TAG, lngSourceTagID: SRC2, strSpanScale: "HIGH")));
+        Assert.Equal(new[] {"A1", "B1", "A2", "A3"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0, D3, "C5CAL, C5SIMPLECHK")));
+        Assert.Equal(new[] {"B1", "A2"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0, D3, blnOnlyReturnNonOkRecords: true)));
+        Assert.Equal(new[] {"A2", "B1"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0, D3, strResult: "FAIL", blnOrderByPID: true)));
+        Assert.Equal(new[] {"A1"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0, D3, lngTagID: TAG, lngSourceTagID: SRC2, strSpanScale: "HIGH")));
         Assert.Equal(new[] {"A2"}, Names(db.GetQARecords(SITE, QATableEnum.QADaily, D0.AddDays(1), D0.AddDays(2), strParameter: "A2")));
-        Assert.Equal((4, 2), (db.GetQADailyCount(SITE, D0, dtmLast), db.GetQADailyCount(SITE, D0, DateTime.MinValue)));
+        Assert.Equal((4, 2), (db.GetQADailyCount(SITE, D0, D3), db.GetQADailyCount(SITE, D0, DateTime.MinValue)));
         Assert.Equal(2, db.GetQADailyCount(SITE, DateTime.MinValue, D0.AddDays(2).AddHours(8)));
         Assert.Empty(site.Msgs);
 
-        IQARecord[] arrCal = db.GetQARecords(SITE, QATableEnum.QADaily, D0, dtmLast, strExpectedQATestType: "C5CAL").Cast<IQARecord>().ToArray();
+        IQARecord[] arrCal = db.GetQARecords(SITE, QATableEnum.QADaily, D0, D3, strExpectedQATestType: "C5CAL").Cast<IQARecord>().ToArray();
         Assert.Equal(new[] {"A1", "A2", "A3"}, Names(arrCal));
         Assert.All(arrCal, r => Assert.IsType<QACalRecord>(r));
         Assert.True(site.Raised("DBIL-0186"));
@@ -189,19 +187,18 @@ public class DataQATests
     {
         using var site = new TestSite();
         CedarDBData db = WriteDailyRecords(site);
-        DateTime dtmLast = D0.AddDays(3);
-        Assert.Equal(new[] {"A1", "A2", "A3"}, Names(db.GetQARecordsForTagList(SITE, QATableEnum.QADaily, new[] {TAG}, null, D0, dtmLast, "", false, false)));
-        Assert.Equal(new[] {"B1", "A2"}, Names(db.GetQARecordsForTagList(SITE, QATableEnum.QADaily, new[] {TAG, TAG2}, new[] {SRC}, D0, dtmLast, "", true, false)));
-        Assert.Equal(new[] {"B1", "A2", "A3", "A1"}, Names(db.GetQARecordsForTagList(SITE, QATableEnum.QADaily, null, null, D0, dtmLast, "", false, true)));
+        Assert.Equal(new[] {"A1", "A2", "A3"}, Names(db.GetQARecordsForTagList(SITE, QATableEnum.QADaily, new[] {TAG}, null, D0, D3, "", false, false)));
+        Assert.Equal(new[] {"B1", "A2"}, Names(db.GetQARecordsForTagList(SITE, QATableEnum.QADaily, new[] {TAG, TAG2}, new[] {SRC}, D0, D3, "", true, false)));
+        Assert.Equal(new[] {"B1", "A2", "A3", "A1"}, Names(db.GetQARecordsForTagList(SITE, QATableEnum.QADaily, null, null, D0, D3, "", false, true)));
 
-        IList<IQARecord> lstRecords = db.GetQARecords2(SITE, QATableEnum.QADaily, D0, dtmLast, "C5CAL", SRC2, true);
+        IList<IQARecord> lstRecords = db.GetQARecords2(SITE, QATableEnum.QADaily, D0, D3, "C5CAL", SRC2, true);
         Assert.Equal(new[] {"A1"}, Names(lstRecords));
         Assert.IsType<QACalRecord>(lstRecords[0]);
-        Assert.Equal(new[] {"B1", "A2", "A3"}, Names(db.GetQARecords2(SITE, QATableEnum.QADaily, D0, dtmLast, "C5CAL,C5SIMPLECHK", new[] {SRC})));
-        Assert.Equal(new[] {"A1", "A2", "A3"}, Names(db.GetQARecords2(SITE, QATableEnum.QADaily, D0, dtmLast, "C5CAL", sourceTagList: null)));
+        Assert.Equal(new[] {"B1", "A2", "A3"}, Names(db.GetQARecords2(SITE, QATableEnum.QADaily, D0, D3, "C5CAL,C5SIMPLECHK", new[] {SRC})));
+        Assert.Equal(new[] {"A1", "A2", "A3"}, Names(db.GetQARecords2(SITE, QATableEnum.QADaily, D0, D3, "C5CAL", sourceTagList: null)));
         Assert.Empty(site.Msgs);
 
-        Assert.Null(db.GetQARecordsForTagList(SITE, QATableEnum.QATests, new[] {TAG}, null, D0, dtmLast, "", false, false));
+        Assert.Null(db.GetQARecordsForTagList(SITE, QATableEnum.QATests, new[] {TAG}, null, D0, D3, "", false, false));
         Assert.True(site.Raised("DBIL-0180"));
     }
 
