@@ -269,5 +269,7 @@ public class DataQATests
         Assert.False(db.SaveQARecord(ref strGUID, SITE, lngBadTable, TAG, SRC, "", "", "C5CAL", DateTime.Now, null, "", ""));
         Assert.False(db.DeleteQARecord(SITE, rec.RecordGUID, lngBadTable));
         Assert.All(new[] {"DBIL-0170", "DBIL-0177", "DBIL-0188", "DBIL-0191"}, c => Assert.True(site.Raised(c)));
+        Assert.True(db.DeleteQARecord(SITE, rec.RecordGUID, QATableEnum.QADaily));
+        Assert.Null(db.GetQARecord(SITE, QATableEnum.QADaily, rec.RecordGUID));
     }
 }
