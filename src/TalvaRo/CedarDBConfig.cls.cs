@@ -3061,7 +3061,7 @@ namespace TalvaRo
                     while (drData.Read())
                     {
                         objRecord = new ConfigCachedXml();
-                        // XValue comes from column 0; the class is the one read.
+                        // XValue comes from column 0; the class is the one asked for.
                         objRecord.XValue = drData.GetStringSafe(0);
                         objRecord.RecordGUID = drData.GetGuidSafeAsString(1);
                         objRecord.SiteID = strSiteID;
