@@ -25,7 +25,6 @@ namespace CodeArchitects.VB6Library
             if (Key != null) byKey.Add(Key, NewItem);
         }
 
-        public object this[int Index] => items[PositionOf(Index)].Item;
 
         // A string is a key; any other value is a position.
         public object this[object Index] =>

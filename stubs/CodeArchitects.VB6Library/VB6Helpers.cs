@@ -67,7 +67,6 @@ namespace CodeArchitects.VB6Library
 
         // Strings: a null string behaves as "", positions are 1-based and 0 means not found.
         public static int Len(string Expression) => Expression?.Length ?? 0;
-        public static int Len(StringBuilder6 Expression) => Len((string)Expression);
         public static string UCase(string Str) => (Str ?? "").ToUpperInvariant();
         public static string Trim(string Str) => (Str ?? "").Trim(' ');
 
