@@ -15,12 +15,12 @@ CREATE TABLE DataPointsST (
     SiteID VARCHAR(10) NOT NULL,
     TagID INT NOT NULL,
     IntervalType VARCHAR(4) NOT NULL,
-    TStamp DATETIME NOT NULL,
+    TStamp DATETIME(3) NOT NULL,
     NValue DECIMAL(19,7) NULL,
     MC INT NULL,
     XValue LONGTEXT NULL,
     IsLocked BOOLEAN NOT NULL DEFAULT 0,
-    ModifiedDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP,
+    ModifiedDate DATETIME(3) NOT NULL DEFAULT CURRENT_TIMESTAMP ON UPDATE CURRENT_TIMESTAMP,
     PRIMARY KEY (SiteID, TagID, IntervalType, TStamp)
 );
 
@@ -28,7 +28,7 @@ DROP TABLE IF EXISTS IOAuditGroupST;
 CREATE TABLE IOAuditGroupST (
     AuditGroupGUID CHAR(36) NOT NULL PRIMARY KEY,
     SiteID VARCHAR(10) NOT NULL,
-    FirstTStamp DATETIME NULL,
+    FirstTStamp DATETIME(3) NULL,
     XValue LONGTEXT NULL
 );
 
@@ -36,7 +36,7 @@ DROP TABLE IF EXISTS IOAuditDataST;
 CREATE TABLE IOAuditDataST (
     AuditGroupGUID CHAR(36) NOT NULL,
     SiteID VARCHAR(10) NOT NULL,
-    TStamp DATETIME NULL,
+    TStamp DATETIME(3) NULL,
     IOID VARCHAR(50) NOT NULL,
     NValue DECIMAL(19,7) NULL,
     XValue LONGTEXT NULL,
@@ -86,7 +86,7 @@ CREATE FUNCTION fn_XmlAttrST(s LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
     RETURN NULLIF(REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(s, '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&'), '')$$
 
 CREATE PROCEDURE csp_GetDataPointsST_Basic(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN firstDate DATETIME, IN lastDate DATETIME)
+    IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     SELECT d.TStamp, d.NValue, d.MC, d.XValue, d.IsLocked FROM DataPointsST d
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
@@ -95,7 +95,7 @@ BEGIN
 END$$
 
 CREATE PROCEDURE csp_GetDataPointsST_BasicVMC(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN firstDate DATETIME, IN lastDate DATETIME)
+    IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     SELECT d.TStamp, d.NValue, d.MC FROM DataPointsST d
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
@@ -104,7 +104,7 @@ BEGIN
 END$$
 
 CREATE PROCEDURE csp_GetDataPointsST_BasicVMCX(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN firstDate DATETIME, IN lastDate DATETIME)
+    IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     SELECT d.TStamp, d.NValue, d.MC, d.XValue FROM DataPointsST d
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
@@ -114,7 +114,7 @@ END$$
 
 -- Every point of the range, with the value and MC kept under historyDesc (NULL where there is none).
 CREATE PROCEDURE csp_GetDataPointsST_History(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN firstDate DATETIME, IN lastDate DATETIME, IN historyDesc VARCHAR(30))
+    IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN historyDesc VARCHAR(30))
 BEGIN
     SELECT d.TStamp,
            CAST(NULLIF(ExtractValue(IFNULL(d.XValue, ''), '/History[@Desc=$historyDesc][1]/NValue'), '') AS DECIMAL(19,7)) AS NValue,
@@ -127,7 +127,7 @@ END$$
 
 -- Inserts the point, or on an existing one sets value and MC and appends the XValue.
 CREATE PROCEDURE csp_InsertDataPointST_VMCX(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN startDate DATETIME, IN nValue DECIMAL(19,7), IN mc INT, IN xValueToAppend LONGTEXT)
+    IN startDate DATETIME(3), IN nValue DECIMAL(19,7), IN mc INT, IN xValueToAppend LONGTEXT)
 BEGIN
     INSERT INTO DataPointsST (SiteID, TagID, IntervalType, TStamp, NValue, MC, XValue)
     VALUES (siteID, tagID, intervalType, startDate, nValue, mc, xValueToAppend)
@@ -137,7 +137,7 @@ END$$
 
 -- Updates one point (inserting it when missing); the flags say which of value and MC to write.
 CREATE PROCEDURE csp_UpdateDataPointST_VMCXa(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN startDate DATETIME, IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN, IN updateMC BOOLEAN,
+    IN startDate DATETIME(3), IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN, IN updateMC BOOLEAN,
     IN xValueToAppend LONGTEXT, IN historyDesc VARCHAR(30))
 BEGIN
     INSERT INTO DataPointsST (SiteID, TagID, IntervalType, TStamp, NValue, MC, XValue)
@@ -150,7 +150,7 @@ END$$
 
 -- Updates the range's existing points and returns how many there were.
 CREATE PROCEDURE csp_UpdateDataPointsST_VMCXa(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN firstDate DATETIME, IN lastDate DATETIME, IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN,
+    IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN,
     IN updateMC BOOLEAN, IN historyDesc VARCHAR(30))
 BEGIN
     DECLARE n INT;
@@ -170,7 +170,7 @@ BEGIN
     DECLARE i INT DEFAULT 1;
     DECLARE vTag INT;
     DECLARE vIT VARCHAR(4);
-    DECLARE vTS DATETIME;
+    DECLARE vTS DATETIME(3);
     DECLARE vLocked BOOLEAN;
     SET nodeCount = ExtractValue(IFNULL(xNewData, ''), 'count(/DP)');
     SET updatedCount = 0, insertedCount = 0, deletedCount = 0, lockedCount = 0;
@@ -195,20 +195,20 @@ BEGIN
 END$$
 
 CREATE PROCEDURE csp_UpdateDataPointST_X(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN startDate DATETIME, IN xValue LONGTEXT)
+    IN startDate DATETIME(3), IN xValue LONGTEXT)
 BEGIN
     UPDATE DataPointsST d SET d.XValue = xValue
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.TStamp = startDate;
 END$$
 
 CREATE PROCEDURE csp_UpdateDataPointsST_LockStatus(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
-    IN firstDate DATETIME, IN lastDate DATETIME, IN isLocked BOOLEAN)
+    IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN isLocked BOOLEAN)
 BEGIN
     UPDATE DataPointsST d SET d.IsLocked = isLocked
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.TStamp BETWEEN firstDate AND lastDate;
 END$$
 
-CREATE PROCEDURE csp_DeleteDataPointsSTRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+CREATE PROCEDURE csp_DeleteDataPointsSTRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     DELETE FROM DataPointsST
     WHERE DataPointsST.SiteID = siteID AND TStamp BETWEEN IFNULL(firstDate, '1000-01-01') AND IFNULL(lastDate, '9999-12-31');
@@ -216,21 +216,21 @@ BEGIN
 END$$
 
 -- The days holding points written at or after earliestDateToLookFor.
-CREATE PROCEDURE csp_GetDaysWithModifiedDataST(IN siteID VARCHAR(10), IN earliestDateToLookFor DATETIME)
+CREATE PROCEDURE csp_GetDaysWithModifiedDataST(IN siteID VARCHAR(10), IN earliestDateToLookFor DATETIME(3))
 BEGIN
-    SELECT COUNT(*) AS ModifiedCount, CAST(DATE(d.TStamp) AS DATETIME) AS TStampDay FROM DataPointsST d
+    SELECT COUNT(*) AS ModifiedCount, CAST(DATE(d.TStamp) AS DATETIME(3)) AS TStampDay FROM DataPointsST d
     WHERE d.SiteID = siteID AND d.ModifiedDate >= IFNULL(earliestDateToLookFor, '1000-01-01')
     GROUP BY DATE(d.TStamp) ORDER BY DATE(d.TStamp);
 END$$
 
-CREATE PROCEDURE csp_GetDataPointsSTCountByTag(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+CREATE PROCEDURE csp_GetDataPointsSTCountByTag(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     SELECT d.SiteID, d.TagID, d.IntervalType, COUNT(*) AS RecordCount FROM DataPointsST d
     WHERE d.SiteID = siteID AND d.TStamp BETWEEN IFNULL(firstDate, '1000-01-01') AND IFNULL(lastDate, '9999-12-31')
     GROUP BY d.SiteID, d.TagID, d.IntervalType ORDER BY d.TagID, d.IntervalType;
 END$$
 
-CREATE PROCEDURE csp_InsertNewIOAuditGroupST(IN siteID VARCHAR(10), IN tstamp DATETIME, IN xValue LONGTEXT)
+CREATE PROCEDURE csp_InsertNewIOAuditGroupST(IN siteID VARCHAR(10), IN tstamp DATETIME(3), IN xValue LONGTEXT)
 BEGIN
     DECLARE g CHAR(36) DEFAULT UUID();
     INSERT INTO IOAuditGroupST (AuditGroupGUID, SiteID, FirstTStamp, XValue) VALUES (g, siteID, tstamp, xValue);
@@ -249,14 +249,14 @@ BEGIN
 END$$
 
 CREATE PROCEDURE csp_InsertIOAuditDataST(IN auditGroupID CHAR(36), IN siteID VARCHAR(10), IN ioID VARCHAR(50),
-    IN tstamp DATETIME, IN nValue DECIMAL(19,7), IN xValue LONGTEXT)
+    IN tstamp DATETIME(3), IN nValue DECIMAL(19,7), IN xValue LONGTEXT)
 BEGIN
     INSERT INTO IOAuditDataST (AuditGroupGUID, SiteID, TStamp, IOID, NValue, XValue)
     VALUES (auditGroupID, siteID, tstamp, ioID, nValue, xValue);
 END$$
 
 CREATE PROCEDURE csp_InsertIOAuditDataMultipleSTR2(IN auditGroupID CHAR(36), IN siteID VARCHAR(10), IN xIOData LONGTEXT,
-    IN tstamp DATETIME)
+    IN tstamp DATETIME(3))
 BEGIN
     DECLARE i INT DEFAULT 1;
     DECLARE n INT DEFAULT ExtractValue(IFNULL(xIOData, ''), 'count(/IO)');
@@ -269,7 +269,7 @@ BEGIN
 END$$
 
 CREATE PROCEDURE csp_GetIOAuditDataST(IN auditGroupID CHAR(36), IN siteID VARCHAR(10), IN ioIDs LONGTEXT,
-    IN firstDate DATETIME, IN lastDate DATETIME)
+    IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     SELECT a.AuditGroupGUID, a.SiteID, a.TStamp, a.IOID, a.NValue, a.XValue FROM IOAuditDataST a
     WHERE a.SiteID = siteID AND (auditGroupID IS NULL OR a.AuditGroupGUID = auditGroupID)
@@ -289,7 +289,7 @@ BEGIN
 END$$
 
 -- Deletes the range's data, and the groups begun in the range; returns the number of data rows.
-CREATE PROCEDURE csp_DeleteIOAuditDataSTRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+CREATE PROCEDURE csp_DeleteIOAuditDataSTRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     DECLARE n INT;
     DELETE FROM IOAuditDataST

@@ -124,10 +124,10 @@ public class DataShortTermTests
         Assert.True(Guid.TryParse(strGroup, out _));
         Assert.True(db.InsertIOAuditDataPoint(strGroup, S, "IO1", t, 1.5, "<x/>"));
         Assert.True(db.InsertIOAuditDataPoint2(new IOAuditDataPointClass { AuditGroupGUID = strGroup, SiteID = S, IOID = "IO2", TStamp = t.AddMinutes(1), NValue = 2 }));
-        Assert.True(db.InsertIOAuditDataPointMultiple(strGroup, S, "<IO id=\"IO3\" nv=\"3\"/><IO id=\"IO4\" xv=\"&lt;y/&gt;\"/>", t.AddMinutes(2)));
+        Assert.True(db.InsertIOAuditDataPointMultiple(strGroup, S, "<IO id=\"IO3\" nv=\"3\"/><IO id=\"IO4\" xv=\"&lt;y/&gt;\"/>", t.AddMinutes(2).AddMilliseconds(250)));
 
         IOAuditGroup group = db.GetIOAuditGroup(S, strGroup);
-        Assert.Equal((S, t, t.AddMinutes(2), "first"), (group.SiteID, group.FirstTStamp, group.LastTStamp, group.get_Description(site.Main)));
+        Assert.Equal((S, t, t.AddMinutes(2).AddMilliseconds(250), "first"), (group.SiteID, group.FirstTStamp, group.LastTStamp, group.get_Description(site.Main)));
         group.set_Description(site.Main, "second");
         Assert.Equal("<Desc>second</Desc>", group.XValue);
         Assert.Contains(db.GetIOAuditGroups(S).ToList<IOAuditGroup>(), g => g.AuditGroupGUID == strGroup);
