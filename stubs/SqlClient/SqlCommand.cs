@@ -2,7 +2,6 @@
 // to MySqlConnector's MySqlCommand against MariaDB. On its way it rewrites the one T-SQL-only form,
 // [Col].value('(Node)[1]','type'), to CAST(ExtractValue([Col],'/Node[1]') AS <MariaDB type>), and
 // sends SqlXml and DbType.Xml values as text, and a declared procedure parameter that is not sent as NULL.
-using System.Data;
 using System.Data.Common;
 using System.Data.SqlTypes;
 using System.Text.RegularExpressions;

@@ -1,7 +1,6 @@
 // Stand-in for SQL Server's client SqlConnection: SQL Server cannot run here, so every call is handed
 // on to MySqlConnector's MySqlConnection against MariaDB. The session runs in sql_mode MSSQL so that
 // the given SQL's [bracket] names parse.
-using System.Data;
 using System.Data.Common;
 using System.Threading;
 using System.Threading.Tasks;
