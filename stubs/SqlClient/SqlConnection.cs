@@ -31,7 +31,6 @@ namespace System.Data.SqlClient
         public override string DataSource { get { return Inner.DataSource; } }
         public override string ServerVersion { get { return Inner.ServerVersion; } }
         public override ConnectionState State { get { return Inner.State; } }
-        public override int ConnectionTimeout { get { return Inner.ConnectionTimeout; } }
 
         public override void Open()
         {
@@ -46,7 +45,6 @@ namespace System.Data.SqlClient
         }
 
         public override void Close() { Inner.Close(); }
-        public override Task CloseAsync() { return Inner.CloseAsync(); }
         public override void ChangeDatabase(string databaseName) { Inner.ChangeDatabase(databaseName); }
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
