@@ -1,7 +1,6 @@
 // Stand-in for SQL Server's client SqlConnection: SQL Server cannot run here, so every call is handed
 // on to MySqlConnector's MySqlConnection against MariaDB. The session runs in sql_mode MSSQL so that
 // the given SQL's [bracket] names parse.
-using System.Data;
 using System.Data.Common;
 using System.Threading;
 using System.Threading.Tasks;
@@ -32,7 +31,6 @@ namespace System.Data.SqlClient
         public override string DataSource { get { return Inner.DataSource; } }
         public override string ServerVersion { get { return Inner.ServerVersion; } }
         public override ConnectionState State { get { return Inner.State; } }
-        public override int ConnectionTimeout { get { return Inner.ConnectionTimeout; } }
 
         public override void Open()
         {
@@ -47,7 +45,6 @@ namespace System.Data.SqlClient
         }
 
         public override void Close() { Inner.Close(); }
-        public override Task CloseAsync() { return Inner.CloseAsync(); }
         public override void ChangeDatabase(string databaseName) { Inner.ChangeDatabase(databaseName); }
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel isolationLevel)
