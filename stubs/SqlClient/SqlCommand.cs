@@ -1,7 +1,8 @@
 // Stand-in for SQL Server's client SqlCommand: SQL Server cannot run here, so every call is handed on
 // to MySqlConnector's MySqlCommand against MariaDB. On its way it rewrites the one T-SQL-only form,
 // [Col].value('(Node)[1]','type'), to CAST(ExtractValue([Col],'/Node[1]') AS <MariaDB type>), and
-// sends SqlXml and DbType.Xml values as text, and a declared procedure parameter that is not sent as NULL.
+// sends SqlXml and DbType.Xml values as text, text cut to its parameter's size, and a declared
+// procedure parameter that is not sent as NULL.
 using System.Data.Common;
 using System.Data.SqlTypes;
 using System.Text.RegularExpressions;
@@ -105,6 +106,8 @@ namespace System.Data.SqlClient
             {
                 if (p.Value is SqlXml) { p.Value = ((SqlXml)p.Value).IsNull ? (object)DBNull.Value : ((SqlXml)p.Value).Value; }
                 if (p.DbType == DbType.Xml) { p.DbType = DbType.String; }
+                // As SQL Server's client does, text longer than the parameter's size is cut to it.
+                if (p.Value is string && p.Size > 0 && ((string)p.Value).Length > p.Size) { p.Value = ((string)p.Value).Substring(0, p.Size); }
             }
             return mInner;
         }
