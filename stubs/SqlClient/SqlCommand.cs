@@ -3,6 +3,8 @@
 // [Col].value('(Node)[1]','type'), to CAST(ExtractValue([Col],'/Node[1]') AS <MariaDB type>), and
 // sends SqlXml and DbType.Xml values as text, text cut to its parameter's size, and a declared
 // procedure parameter that is not sent as NULL.
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.SqlTypes;
 using System.Text.RegularExpressions;
@@ -14,6 +16,9 @@ namespace System.Data.SqlClient
     {
         private static readonly Regex XmlValue = new Regex(
             @"(\[[^\]]+\]|\w+)\.value\(\s*'\(([^']+)\)\[1\]'\s*,\s*'([^']+)'\s*\)", RegexOptions.IgnoreCase);
+
+        private static readonly ConcurrentDictionary<string, List<string>> ProcedureInputs =
+            new ConcurrentDictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
 
         private readonly MySqlCommand mInner = new MySqlCommand();
         private SqlConnection mConnection;
@@ -121,20 +126,28 @@ namespace System.Data.SqlClient
 
         // SQL Server gives a procedure parameter that the caller does not send its default, and the
         // procedures here take NULL for "not given": so each declared input parameter that the
-        // command does not carry is sent as NULL.
+        // command does not carry is sent as NULL. The declared names are read once per procedure.
         private void AddMissingProcedureParameters()
         {
+            string strKey = mInner.Connection.DataSource + "/" + mInner.Connection.Database + "/" + mInner.CommandText;
+            foreach (string strName in ProcedureInputs.GetOrAdd(strKey, _ => ReadProcedureInputs()))
+            {
+                if (!mInner.Parameters.Contains(strName)) { mInner.Parameters.AddWithValue(strName, DBNull.Value); }
+            }
+        }
+
+        private List<string> ReadProcedureInputs()
+        {
+            List<string> colNames = new List<string>();
             using (MySqlCommand cmd = new MySqlCommand("SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @name AND PARAMETER_MODE = 'IN'", mInner.Connection))
             {
                 cmd.Parameters.AddWithValue("@name", mInner.CommandText);
                 using (MySqlDataReader dr = cmd.ExecuteReader())
                 {
-                    while (dr.Read())
-                    {
-                        if (!mInner.Parameters.Contains("@" + dr.GetString(0))) { mInner.Parameters.AddWithValue("@" + dr.GetString(0), DBNull.Value); }
-                    }
+                    while (dr.Read()) { colNames.Add("@" + dr.GetString(0)); }
                 }
             }
+            return colNames;
         }
     }
 }
