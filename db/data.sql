@@ -62,6 +62,11 @@ BEGIN
     RETURN NULLIF(CONCAT(strXValue, COALESCE(xValueToAppend, '')), '');
 END$$
 
+-- ExtractValue gives text as it stands in the XML; this undoes the five entity references.
+DROP FUNCTION IF EXISTS fn_XmlText$$
+CREATE FUNCTION fn_XmlText(x LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
+    RETURN REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(x, '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&')$$
+
 -- ---- Reading data points -------------------------------------------------------------------
 
 DROP PROCEDURE IF EXISTS csp_GetDataPoints_Basic_R2$$
@@ -262,7 +267,7 @@ BEGIN
     SET nodeCount = 0, updatedCount = 0, insertedCount = 0, deletedCount = 0, lockedCount = 0;
     WHILE i <= lngNodes DO
         SET lngTagID = NULLIF(ExtractValue(xNewData, '/DataPoint[$i]/TagID'), ''),
-            strIntervalType = NULLIF(ExtractValue(xNewData, '/DataPoint[$i]/IntervalType'), ''),
+            strIntervalType = NULLIF(fn_XmlText(ExtractValue(xNewData, '/DataPoint[$i]/IntervalType')), ''),
             dtmStart = NULLIF(ExtractValue(xNewData, '/DataPoint[$i]/StartDate'), ''),
             strNValue = ExtractValue(xNewData, '/DataPoint[$i]/NValue'),
             strMC = ExtractValue(xNewData, '/DataPoint[$i]/MC');
@@ -545,7 +550,7 @@ CREATE TABLE Cylinders (
     ExpDate DATE NULL,
     VendorID VARCHAR(50) NULL,
     EpaGasTypeCode VARCHAR(50) NULL,
-    -- Text as sent: quotes may stand as &quot;, which the reader turns back into ".
+    -- Quotes may stand as &quot;, which the reader turns back into ".
     ComponentGases LONGTEXT NULL,
     UsedForQA BOOLEAN NOT NULL DEFAULT FALSE,
     CreatedByHmiEdit BOOLEAN NOT NULL DEFAULT FALSE,
@@ -618,7 +623,7 @@ CREATE PROCEDURE csp_Cylinder_SaveOne(IN strSiteID VARCHAR(10), IN strCylID VARC
 -- Saves a cylinder list, each cylinder with the given state (NULL: kept). The XML form: <Cylinders>
 -- holding one <Cylinder> a cylinder, with the elements SiteId (read only where no site is passed),
 -- CylId, ExpDate (yyyy-MM-dd), VendorId, EpaGasTypeCode, ComponentGases, UsedForQA and
--- CreatedByHmiEdit (1 or 0), and ErrorInfo; text is kept as sent, and an element left out keeps the
+-- CreatedByHmiEdit (1 or 0), and ErrorInfo; text is decoded, and an element left out keeps the
 -- stored value. The JSON form (blnJson): an array of objects with those names as keys, the flags as
 -- true or false.
 DROP PROCEDURE IF EXISTS csp_Cylinder_SaveList$$
@@ -635,15 +640,15 @@ BEGIN
         END FOR;
     END IF;
     WHILE NOT blnJson AND i <= ExtractValue(COALESCE(strCyls, ''), 'count(/Cylinders/Cylinder)') DO
-        CALL csp_Cylinder_SaveOne(COALESCE(strSiteID, ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/SiteId')),
-                                  ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/CylId'),
+        CALL csp_Cylinder_SaveOne(COALESCE(strSiteID, fn_XmlText(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/SiteId'))),
+                                  fn_XmlText(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/CylId')),
                                   NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/ExpDate'), ''),
-                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/VendorId'), ''),
-                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/EpaGasTypeCode'), ''),
-                                  NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/ComponentGases'), ''),
+                                  NULLIF(fn_XmlText(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/VendorId')), ''),
+                                  NULLIF(fn_XmlText(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/EpaGasTypeCode')), ''),
+                                  NULLIF(fn_XmlText(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/ComponentGases')), ''),
                                   NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/UsedForQA'), ''),
                                   NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/CreatedByHmiEdit'), ''),
-                                  strState, NULLIF(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/ErrorInfo'), ''));
+                                  strState, NULLIF(fn_XmlText(ExtractValue(strCyls, '/Cylinders/Cylinder[$i]/ErrorInfo')), ''));
         SET i = i + 1;
     END WHILE;
 END$$

@@ -44,7 +44,7 @@ CREATE TABLE IOAuditDataST (
 );
 
 DROP FUNCTION IF EXISTS fn_AddHistoryST;
-DROP FUNCTION IF EXISTS fn_XmlAttrST;
+DROP FUNCTION IF EXISTS fn_XmlText;
 DROP PROCEDURE IF EXISTS csp_GetDataPointsST_Basic;
 DROP PROCEDURE IF EXISTS csp_GetDataPointsST_BasicVMC;
 DROP PROCEDURE IF EXISTS csp_GetDataPointsST_BasicVMCX;
@@ -81,9 +81,9 @@ BEGIN
                   '</NValue><MC>', IFNULL(mc, ''), '</MC></History>');
 END$$
 
--- The text of an attribute that ExtractValue returns still escaped ('' gives NULL).
-CREATE FUNCTION fn_XmlAttrST(s LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
-    RETURN NULLIF(REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(s, '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&'), '')$$
+-- ExtractValue gives text as it stands in the XML; this undoes the five entity references.
+CREATE FUNCTION fn_XmlText(x LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
+    RETURN REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(x, '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&')$$
 
 CREATE PROCEDURE csp_GetDataPointsST_Basic(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
     IN firstDate DATETIME(3), IN lastDate DATETIME(3))
@@ -175,7 +175,7 @@ BEGIN
     SET nodeCount = ExtractValue(IFNULL(xNewData, ''), 'count(/DP)');
     SET updatedCount = 0, insertedCount = 0, deletedCount = 0, lockedCount = 0;
     WHILE i <= nodeCount DO
-        SET vTag = ExtractValue(xNewData, '/DP[$i]/@tag'), vIT = ExtractValue(xNewData, '/DP[$i]/@it'),
+        SET vTag = ExtractValue(xNewData, '/DP[$i]/@tag'), vIT = fn_XmlText(ExtractValue(xNewData, '/DP[$i]/@it')),
             vTS = ExtractValue(xNewData, '/DP[$i]/@ts'), vLocked = NULL;
         SELECT d.IsLocked INTO vLocked FROM DataPointsST d
         WHERE d.SiteID = siteID AND d.TagID = vTag AND d.IntervalType = vIT AND d.TStamp = vTS;
@@ -188,7 +188,7 @@ BEGIN
             IF vLocked IS NULL THEN SET insertedCount = insertedCount + 1; ELSE SET updatedCount = updatedCount + 1; END IF;
             REPLACE INTO DataPointsST (SiteID, TagID, IntervalType, TStamp, NValue, MC, XValue)
             VALUES (siteID, vTag, vIT, vTS, NULLIF(ExtractValue(xNewData, '/DP[$i]/@nv'), ''),
-                    NULLIF(ExtractValue(xNewData, '/DP[$i]/@mc'), ''), fn_XmlAttrST(ExtractValue(xNewData, '/DP[$i]/@xv')));
+                    NULLIF(ExtractValue(xNewData, '/DP[$i]/@mc'), ''), NULLIF(fn_XmlText(ExtractValue(xNewData, '/DP[$i]/@xv')), ''));
         END IF;
         SET i = i + 1;
     END WHILE;
@@ -262,8 +262,8 @@ BEGIN
     DECLARE n INT DEFAULT ExtractValue(IFNULL(xIOData, ''), 'count(/IO)');
     WHILE i <= n DO
         INSERT INTO IOAuditDataST (AuditGroupGUID, SiteID, TStamp, IOID, NValue, XValue)
-        VALUES (auditGroupID, siteID, tstamp, ExtractValue(xIOData, '/IO[$i]/@id'),
-                NULLIF(ExtractValue(xIOData, '/IO[$i]/@nv'), ''), fn_XmlAttrST(ExtractValue(xIOData, '/IO[$i]/@xv')));
+        VALUES (auditGroupID, siteID, tstamp, fn_XmlText(ExtractValue(xIOData, '/IO[$i]/@id')),
+                NULLIF(ExtractValue(xIOData, '/IO[$i]/@nv'), ''), NULLIF(fn_XmlText(ExtractValue(xIOData, '/IO[$i]/@xv')), ''));
         SET i = i + 1;
     END WHILE;
 END$$

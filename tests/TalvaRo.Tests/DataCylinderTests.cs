@@ -56,13 +56,13 @@ public class DataCylinderTests
         Assert.Equal(0, db.GetDBCylinderCheckSum(SITE));
         Assert.True(db.SaveCylinderCoordinatorXmlResults(SITE,
             Cylinders("<CylId>CYL1</CylId><ExpDate>2031-05-01</ExpDate><VendorId>V1</VendorId><EpaGasTypeCode>SO2</EpaGasTypeCode>"
-                      + "<ComponentGases>[{&quot;Gas&quot;:&quot;SO2&quot;}]</ComponentGases><UsedForQA>1</UsedForQA><CreatedByHmiEdit>0</CreatedByHmiEdit>"),
+                      + "<ComponentGases>[{&quot;Gas&quot;:&quot;NO &amp; NO2 &lt;5%&quot;}]</ComponentGases><UsedForQA>1</UsedForQA><CreatedByHmiEdit>0</CreatedByHmiEdit>"),
             Cylinders("<CylId>CYL2</CylId><CreatedByHmiEdit>1</CreatedByHmiEdit>"), Cylinders("<CylId>CYL3</CylId>")));
 
         List<IDBCylinder> lstCylinders = db.GetDBCylinderRecords(SITE, Factory);
         Assert.Equal("CYL1:INUSE,CYL2:NEWINUSE,CYL3:SPARE", States(lstCylinders));
         IDBCylinder c = lstCylinders[0];
-        Assert.Equal((SITE, "2031-05-01", "V1", "SO2", "[{\"Gas\":\"SO2\"}]", true, false),
+        Assert.Equal((SITE, "2031-05-01", "V1", "SO2", "[{\"Gas\":\"NO & NO2 <5%\"}]", true, false),
             (c.SiteId, c.CylExpDate, c.CylVendorId, c.CylEpaGasTypeCode, c.CylComponentGases, c.UsedForQA, c.CreatedByHmiEdit));
         Assert.Matches("^[0-9a-f-]{36}$", c.RecordId);
         Assert.Equal(("", false, true), (lstCylinders[1].CylExpDate, lstCylinders[1].UsedForQA, lstCylinders[1].CreatedByHmiEdit));

@@ -124,7 +124,7 @@ public class DataShortTermTests
         Assert.True(Guid.TryParse(strGroup, out _));
         Assert.True(db.InsertIOAuditDataPoint(strGroup, S, "IO1", t, 1.5, "<x/>"));
         Assert.True(db.InsertIOAuditDataPoint2(new IOAuditDataPointClass { AuditGroupGUID = strGroup, SiteID = S, IOID = "IO2", TStamp = t.AddMinutes(1), NValue = 2 }));
-        Assert.True(db.InsertIOAuditDataPointMultiple(strGroup, S, "<IO id=\"IO3\" nv=\"3\"/><IO id=\"IO4\" xv=\"&lt;y/&gt;\"/>", t.AddMinutes(2).AddMilliseconds(250)));
+        Assert.True(db.InsertIOAuditDataPointMultiple(strGroup, S, "<IO id=\"IO&amp;3\" nv=\"3\"/><IO id=\"IO4\" xv=\"&lt;y/&gt;\"/>", t.AddMinutes(2).AddMilliseconds(250)));
 
         IOAuditGroup group = db.GetIOAuditGroup(S, strGroup);
         Assert.Equal((S, t, t.AddMinutes(2).AddMilliseconds(250), "first"), (group.SiteID, group.FirstTStamp, group.LastTStamp, group.get_Description(site.Main)));
@@ -133,7 +133,7 @@ public class DataShortTermTests
         Assert.Contains(db.GetIOAuditGroups(S).ToList<IOAuditGroup>(), g => g.AuditGroupGUID == strGroup);
 
         List<IOAuditDataPoint> data = db.GetIOAuditDataPoints(strGroup, S, "", t, t.AddDays(1)).ToList<IOAuditDataPoint>();
-        Assert.Equal(new[] { "IO1", "IO2", "IO3", "IO4" }, data.Select(p => p.IOID));
+        Assert.Equal(new[] { "IO1", "IO2", "IO&3", "IO4" }, data.Select(p => p.IOID));
         Assert.Equal((1.5m, "<x/>", 3m, DBNull.Value, "<y/>"), ((decimal)data[0].NValue, data[0].XValue, (decimal)data[2].NValue, data[3].NValue, data[3].XValue));
 
         Assert.Equal(4, db.DeleteIOAuditDataSTRecords(strGroup, S));
