@@ -394,7 +394,7 @@ DELIMITER $$
 
 -- The QA readers of one table (qaTable). NULL (an empty string or a zero ID on the caller's side)
 -- means "any"; the tag lists and testTypes are comma lists; the dates bound QAStartDate.
--- timeStatus: 0 every record, 1 the latest and 2 the earliest record of each tag and test type
+-- timeStatus: 0 every record, 1 the latest and 2 the earliest record of all those found
 -- (ties kept). sortOrder: 0 by time, 1 by tag, 2 by source tag, then by time.
 DROP PROCEDURE IF EXISTS csp_QAReadCore$$
 CREATE PROCEDURE csp_QAReadCore(IN qaTable VARCHAR(10), IN timeStatus INT, IN siteID VARCHAR(10),
@@ -402,8 +402,7 @@ CREATE PROCEDURE csp_QAReadCore(IN qaTable VARCHAR(10), IN timeStatus INT, IN si
         IN testTypes LONGTEXT, IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN result VARCHAR(30),
         IN sortOrder INT, IN onlyNonOk BOOLEAN)
     SELECT q.*
-    FROM (SELECT r.*, RANK() OVER (PARTITION BY r.TagID, r.TestType
-                                   ORDER BY CASE WHEN timeStatus = 2 THEN r.QAStartDate END, r.QAStartDate DESC) AS Rk
+    FROM (SELECT r.*, RANK() OVER (ORDER BY CASE WHEN timeStatus = 2 THEN r.QAStartDate END, r.QAStartDate DESC) AS Rk
           FROM vwQARecords r
           WHERE r.QATable = qaTable AND r.SiteID = siteID
             AND (tagIDs IS NULL OR FIND_IN_SET(r.TagID, REPLACE(tagIDs, ' ', '')) > 0)

@@ -146,20 +146,18 @@ public class DataQATests
     }
 
     [Fact]
-    public void TheLatestAndEarliestRecordsAreThoseOfEachTagAndTestType()
+    public void TheLatestAndEarliestRecordsAreThoseOfTheWholeFilteredSet()
     {
         using var site = new TestSite();
         CedarDBData db = WriteDailyRecords(site);
         Assert.Equal("A3", db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, D3, "C5CAL", TAG).Parameter);
         Assert.Equal("A1", db.GetQARecordEarliest(SITE, QATableEnum.QADaily, D0, D3, "C5CAL").Parameter);
-        Assert.Equal(new[] {"B1", "A3"}, Names(db.GetQARecordsLatest(SITE, QATableEnum.QADaily, D0, D3)));
-        Assert.Equal(new[] {"A1", "B1"}, Names(db.GetQARecordsEarliest(SITE, QATableEnum.QADaily, D0, D3)));
+        Assert.Equal(("A3", "A1"), (db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, D3).Parameter, db.GetQARecordEarliest(SITE, QATableEnum.QADaily, D0, D3).Parameter));
+        Assert.Equal(new[] {"A3"}, Names(db.GetQARecordsLatest(SITE, QATableEnum.QADaily, D0, D3)));
+        Assert.Equal(new[] {"A1"}, Names(db.GetQARecordsEarliest(SITE, QATableEnum.QADaily, D0, D3)));
         Assert.Equal("A2", db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, D0.AddDays(1).AddHours(8), "C5CAL", lngSourceTagID: SRC).Parameter);
         Assert.Null(db.GetQARecordLatest(SITE, QATableEnum.QATests, D0, D3));
         Assert.Empty(site.Msgs);
-
-        Assert.Equal("B1", db.GetQARecordLatest(SITE, QATableEnum.QADaily, D0, D3).Parameter);
-        Assert.True(site.Raised("DBIL-0175"));
     }
 
     [Fact]
