@@ -691,7 +691,7 @@ CREATE PROCEDURE csp_Cylinder_SaveCylinderErrorInfo(IN errorInfo LONGTEXT)
 
 DROP PROCEDURE IF EXISTS csp_DeleteRange$$
 CREATE PROCEDURE csp_DeleteRange(IN strTable VARCHAR(64), IN strDateColumn VARCHAR(64), IN siteID VARCHAR(10),
-                                 IN firstDate DATETIME, IN lastDate DATETIME)
+                                 IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
     EXECUTE IMMEDIATE CONCAT('DELETE FROM ', strTable, ' WHERE SiteID = ? AND ', strDateColumn, ' BETWEEN ? AND ?')
         USING siteID, firstDate, lastDate;
@@ -705,10 +705,10 @@ DROP PROCEDURE IF EXISTS csp_DeleteDataPointsRangeR2$$
 CREATE PROCEDURE csp_DeleteDataPointsRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
     CALL csp_DeleteRange('DataPoints', 'StartDate', siteID, firstDate, lastDate)$$
 DROP PROCEDURE IF EXISTS csp_DeleteQADailyRangeR2$$
-CREATE PROCEDURE csp_DeleteQADailyRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+CREATE PROCEDURE csp_DeleteQADailyRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3))
     CALL csp_DeleteRange('QADaily', 'QAStartDate', siteID, firstDate, lastDate)$$
 DROP PROCEDURE IF EXISTS csp_DeleteQATestsRangeR2$$
-CREATE PROCEDURE csp_DeleteQATestsRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME)
+CREATE PROCEDURE csp_DeleteQATestsRangeR2(IN siteID VARCHAR(10), IN firstDate DATETIME(3), IN lastDate DATETIME(3))
     CALL csp_DeleteRange('QATests', 'QAStartDate', siteID, firstDate, lastDate)$$
 
 -- ---- Changed days and database info -------------------------------------------------------------
@@ -716,7 +716,7 @@ CREATE PROCEDURE csp_DeleteQATestsRangeR2(IN siteID VARCHAR(10), IN firstDate DA
 -- One row a day of the site's data points written since earliestDateToLookFor (ever when NULL): the
 -- day's latest write, then its latest time stamp.
 DROP PROCEDURE IF EXISTS csp_GetDaysWithModifiedData$$
-CREATE PROCEDURE csp_GetDaysWithModifiedData(IN siteID VARCHAR(10), IN earliestDateToLookFor DATETIME)
+CREATE PROCEDURE csp_GetDaysWithModifiedData(IN siteID VARCHAR(10), IN earliestDateToLookFor DATETIME(3))
     SELECT MAX(d.ModDate) AS LatestModDate, MAX(d.StartDate) AS LatestTStamp
     FROM DataPoints d
     WHERE d.SiteID = siteID AND (earliestDateToLookFor IS NULL OR d.ModDate >= earliestDateToLookFor)

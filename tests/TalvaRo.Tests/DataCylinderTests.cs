@@ -149,13 +149,13 @@ public class DataCylinderTests
         strGUID = "";
         db.SaveConstantRecord(ref strGUID, SITE, "ZZCLASS", "ZZPURGE", T1.AddMonths(1), VB6Helpers.EmptyDate, 2, "");
         foreach (DateTime dtmStart in new[] {T1, T1.AddHours(1), T1.AddMonths(1)}) {db.InsertDataPoint(SITE, 4000601, "1H", dtmStart, 1, 1, "");}
-        foreach ((string strTable, string strSiteID, DateTime dtmStart) in new[] {("QADaily", SITE, T1), ("QADaily", SITE, T1.AddHours(5)),
-                                                                                     ("QATests", SITE, T1.AddHours(2)), ("QATests", "ZZ6", T1)})
+        foreach ((string strTable, string strSiteID, DateTime dtmStart) in new[] {("QADaily", SITE, T1), ("QADaily", SITE, T1.AddDays(1).AddMilliseconds(-500)),
+                                                                                     ("QATests", SITE, T1.AddDays(1).AddMilliseconds(-500)), ("QATests", "ZZ6", T1)})
         {
             Clear(site, "INSERT INTO " + strTable + " (RecordID, SiteID, TagID, QAStartDate) VALUES (UUID(), @first, 4000601, @last)", strSiteID, dtmStart);
         }
 
-        Assert.Equal((1m, 2m, 2m, 1m), Purge(db, T1, T1.AddDays(1)));
+        Assert.Equal((1m, 2m, 2m, 1m), Purge(db, T1, T1.AddDays(1).AddMilliseconds(-1)));
         Assert.Equal((0m, 0m, 0m, 0m), Purge(db, T1, T1.AddDays(1)));
         Assert.Equal((1m, 1m, 0m, 0m), Purge(db, T1, T1.AddYears(1)));
         Assert.Empty(site.Msgs);
@@ -169,11 +169,12 @@ public class DataCylinderTests
         DateTime T2 = new DateTime(2033, 3, 1, 10, 0, 0);
         db.DeleteDataPointsRecords(SITE, T2.AddDays(-1), T2.AddDays(5));
         for (int i = 0; i < 4; i++) {db.InsertDataPoint(SITE, 4000602, "1H", T2.AddDays(i), i, 1, "");}
-        Clear(site, "UPDATE DataPoints SET ModDate = @last WHERE StartDate = @first", T2.AddDays(3), new DateTime(2000, 1, 1));
+        Clear(site, "UPDATE DataPoints SET ModDate = @last WHERE StartDate = @first", T2.AddDays(3), new DateTime(2000, 1, 1, 0, 0, 0, 500));
 
         string[] Days(DateTime dtmModSince) => db.GetDaysWithModifiedData2(SITE, dtmModSince, T2.AddDays(1)).Split(',').Where(d => d.StartsWith("2033-03")).ToArray();
         Assert.Equal(new[] {"2033-03-02", "2033-03-03"}, Days(DateTime.Now.AddDays(-1)));
         Assert.Equal(new[] {"2033-03-02", "2033-03-03", "2033-03-04"}, Days(new DateTime(1999, 1, 1)));
+        Assert.Equal(new[] {"2033-03-02", "2033-03-03"}, Days(new DateTime(2000, 1, 1, 0, 0, 0, 600)));
         Assert.Empty(site.Msgs);
     }
 
