@@ -731,13 +731,20 @@ DROP PROCEDURE IF EXISTS csp_GetDBInfo$$
 CREATE PROCEDURE csp_GetDBInfo()
     SELECT DATABASE() AS DatabaseName, VERSION() AS ServerVersion$$
 
+-- Whether each cylinder table exists, and its latest ModDate (NULL without the table); a table is only
+-- read when it exists.
 DROP PROCEDURE IF EXISTS csp_DatabaseBackupUtility_VerifyDataDB$$
 CREATE PROCEDURE csp_DatabaseBackupUtility_VerifyDataDB()
-    SELECT EXISTS (SELECT 1 FROM information_schema.TABLES t
-                   WHERE t.TABLE_SCHEMA = DATABASE() AND t.TABLE_NAME = 'Cylinders') AS CylindersTableExists,
-           EXISTS (SELECT 1 FROM information_schema.TABLES t
-                   WHERE t.TABLE_SCHEMA = DATABASE() AND t.TABLE_NAME = 'CylinderCertImages') AS CylinderCertImageTableExists,
-           (SELECT MAX(c.ModDate) FROM Cylinders c) AS CylindersLatestModDate,
-           (SELECT MAX(i.ModDate) FROM CylinderCertImages i) AS CylinderCertImagesLatestModDate$$
+BEGIN
+    DECLARE blnCylinders BOOLEAN DEFAULT EXISTS (SELECT 1 FROM information_schema.TABLES t
+                                                 WHERE t.TABLE_SCHEMA = DATABASE() AND t.TABLE_NAME = 'Cylinders');
+    DECLARE blnCertImages BOOLEAN DEFAULT EXISTS (SELECT 1 FROM information_schema.TABLES t
+                                                  WHERE t.TABLE_SCHEMA = DATABASE() AND t.TABLE_NAME = 'CylinderCertImages');
+    DECLARE dtmCylinders, dtmCertImages DATETIME(3);
+    IF blnCylinders THEN SELECT MAX(c.ModDate) INTO dtmCylinders FROM Cylinders c; END IF;
+    IF blnCertImages THEN SELECT MAX(i.ModDate) INTO dtmCertImages FROM CylinderCertImages i; END IF;
+    SELECT blnCylinders AS CylindersTableExists, blnCertImages AS CylinderCertImageTableExists,
+           dtmCylinders AS CylindersLatestModDate, dtmCertImages AS CylinderCertImagesLatestModDate;
+END$$
 
 DELIMITER ;

@@ -129,6 +129,11 @@ public class DataCylinderTests
         Assert.Equal((true, true), (objInfo.CylindersTableExists, objInfo.CylinderCertImageTableExists));
         Assert.InRange(objInfo.CylindersTableLatestModDate, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1));
         Assert.InRange(objInfo.CylinderCertImageTableLatestModDate, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1));
+        Clear(site, "RENAME TABLE CylinderCertImages TO ZZCertImagesAway", null, null);
+        objInfo = db.GetCedarDBDataInfo(SITE);
+        Clear(site, "RENAME TABLE ZZCertImagesAway TO CylinderCertImages", null, null);
+        Assert.Equal((true, false, DateTime.MinValue), (objInfo.CylindersTableExists, objInfo.CylinderCertImageTableExists, objInfo.CylinderCertImageTableLatestModDate));
+        Assert.InRange(objInfo.CylindersTableLatestModDate, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1));
         Assert.Empty(site.Msgs);
     }
 
