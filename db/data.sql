@@ -72,7 +72,7 @@ CREATE FUNCTION fn_XmlText(x LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
 DROP PROCEDURE IF EXISTS csp_GetDataPoints_Basic_R2$$
 CREATE PROCEDURE csp_GetDataPoints_Basic_R2(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
                                             IN firstDate DATETIME, IN lastDate DATETIME)
-    SELECT d.StartDate, d.NValue, d.MC, d.XValue, d.OccData, d.IsLocked, d.OccStatus
+    SELECT d.StartDate, d.NValue, d.MC, COALESCE(d.XValue, '') AS XValue, d.OccData, d.IsLocked, d.OccStatus
     FROM DataPoints d
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
       AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)
@@ -149,7 +149,7 @@ DROP PROCEDURE IF EXISTS csp_GetDataPoints_Occurrences$$
 CREATE PROCEDURE csp_GetDataPoints_Occurrences(IN siteID VARCHAR(10), IN firstDate DATETIME, IN lastDate DATETIME,
                                                IN showDowntime BOOLEAN, IN showExcursion BOOLEAN, IN orderBySourceTagID BOOLEAN)
     SELECT d.RecordID, d.SiteID, d.TagID, d.IntervalType, d.StartDate, d.NValue, d.MC, d.EditCount,
-           d.XValue, d.OccData, d.IsLocked
+           COALESCE(d.XValue, '') AS XValue, d.OccData, d.IsLocked
     FROM DataPoints d
     WHERE d.SiteID = siteID
       AND (firstDate IS NULL OR d.StartDate >= firstDate) AND (lastDate IS NULL OR d.StartDate <= lastDate)

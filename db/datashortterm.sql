@@ -88,7 +88,7 @@ CREATE FUNCTION fn_XmlText(x LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
 CREATE PROCEDURE csp_GetDataPointsST_Basic(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
     IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
-    SELECT d.TStamp, d.NValue, d.MC, d.XValue, d.IsLocked FROM DataPointsST d
+    SELECT d.TStamp, d.NValue, d.MC, IFNULL(d.XValue, '') AS XValue, d.IsLocked FROM DataPointsST d
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
       AND d.TStamp BETWEEN IFNULL(firstDate, '1000-01-01') AND IFNULL(lastDate, '9999-12-31')
     ORDER BY d.TStamp;
@@ -106,7 +106,7 @@ END$$
 CREATE PROCEDURE csp_GetDataPointsST_BasicVMCX(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
     IN firstDate DATETIME(3), IN lastDate DATETIME(3))
 BEGIN
-    SELECT d.TStamp, d.NValue, d.MC, d.XValue FROM DataPointsST d
+    SELECT d.TStamp, d.NValue, d.MC, IFNULL(d.XValue, '') AS XValue FROM DataPointsST d
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType
       AND d.TStamp BETWEEN IFNULL(firstDate, '1000-01-01') AND IFNULL(lastDate, '9999-12-31')
     ORDER BY d.TStamp;

@@ -38,7 +38,7 @@ public class DataShortTermTests
         Assert.Equal((1.5m, DBNull.Value), ((decimal)history[0].NValue, history[1].NValue));
 
         DataPointRowSet rs = db.GetDataPointsRowSet(S, 701, IT, t, t.AddDays(1), true);
-        Assert.Equal((2, pts[0].XValue, 4), (rs.RowCount, rs.GetXValue(0), Convert.ToInt32(rs.GetMC(1))));
+        Assert.Equal((2, pts[0].XValue, "", "", 4), (rs.RowCount, rs.GetXValue(0), rs.GetXValue(1), pts[1].XValue, Convert.ToInt32(rs.GetMC(1))));
         Assert.Equal("", db.GetDataPointsRowSet(S, 701, IT, t, t.AddDays(1), false).GetXValue(0));
         Assert.Equal(3, Convert.ToInt32(db.GetDataPointsHistoryRowSet(S, 701, IT, t, t.AddDays(1), "Original").GetMC(0)));
         Assert.Equal(0, db.GetDataPointsRowSet(S, 701, IT, t.AddHours(1), t.AddHours(2), true).RowCount);

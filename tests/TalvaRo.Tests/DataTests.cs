@@ -51,7 +51,7 @@ public class DataTests
         DataPointBasic[] arrPoints = Points(db, 4000101, "1H", T0, T0.AddHours(5));
         Assert.Equal(new object[] {10.5m, 20m}, arrPoints.Select(p => p.NValue));
         Assert.Equal(new object[] {1, 2}, arrPoints.Select(p => p.MC));
-        Assert.Equal("first", arrPoints[0].get_TextValue(site.Main));
+        Assert.Equal(("first", ""), (arrPoints[0].get_TextValue(site.Main), arrPoints[1].XValue));
         Assert.Equal(T0.AddHours(1), db.GetDataPoint(SITE, 4000101, "1H", T0.AddHours(1), T0.AddHours(5)).StartDate);
         Assert.Equal(T0, db.GetEarliestTStampDataPoints(SITE, 4000101, "1H"));
         Assert.InRange(db.GetEarliestTStampDataPoints(SITE), new DateTime(1900, 1, 1), T0);
@@ -223,6 +223,7 @@ public class DataTests
         Assert.Matches("^[0-9a-f-]{36}$", arrRecords[0].RecordGUID);
         Assert.Equal(new[] {4000108, 4000109}, OccurrenceTags(db, blnOrderByTag: true));
         Assert.Equal(2, db.GetDataPointsRowSet(SITE, 4000109, "1H", new DateTime(2030, 2, 1), new DateTime(2030, 2, 2), false, true).GetOccStatus(0));
+        Assert.Equal("", arrRecords[0].get_TextValue(site.Main));
         Assert.Empty(site.Msgs);
     }
 
