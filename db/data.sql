@@ -16,6 +16,7 @@ CREATE TABLE DataPoints (
     XValue LONGTEXT NULL,
     -- An XML fragment: <Downtime> and/or <Excursion>, each with <SourceTagID> and <IsExcludable>.
     OccData LONGTEXT NULL,
+    DasRole VARCHAR(20) NULL,
     IsLocked BOOLEAN NOT NULL DEFAULT FALSE,
     -- 1 for a downtime, 2 for an excursion, 3 for both, 0 for none.
     OccStatus INT AS (IF(ExtractValue(COALESCE(OccData, ''), 'count(/Downtime)') > 0, 1, 0)
@@ -229,13 +230,18 @@ BEGIN
     END IF;
 END$$
 
+-- Edits the point's occurrence data and DAS role (and value and MC with updateNValueAndMC); a missing point is an error.
 DROP PROCEDURE IF EXISTS csp_UpdateDataPoint_VMCO_R2$$
 CREATE PROCEDURE csp_UpdateDataPoint_VMCO_R2(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
                                              IN nValue DECIMAL(19,7), IN mc INT, IN occData LONGTEXT,
                                              IN updateNValueAndMC BOOLEAN, IN historyDesc VARCHAR(30), IN dasRole VARCHAR(20))
 BEGIN
+    IF NOT EXISTS (SELECT 1 FROM DataPoints d WHERE d.SiteID = siteID AND d.TagID = tagID
+                   AND d.IntervalType = intervalType AND d.StartDate = startDate) THEN
+        SIGNAL SQLSTATE '45000' SET MESSAGE_TEXT = 'No such data point';
+    END IF;
     UPDATE DataPoints d
-    SET d.OccData = occData
+    SET d.OccData = occData, d.DasRole = dasRole
     WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.StartDate = startDate
       AND NOT d.IsLocked;
     CALL csp_EditDataPoints(siteID, tagID, intervalType, startDate, startDate, nValue, mc, updateNValueAndMC, updateNValueAndMC,

@@ -11,8 +11,9 @@ public class DataTests
     private const string SITE = TestSite.SITE;
     private static readonly DateTime T0 = new DateTime(2030, 1, 1);
 
-    // Deletes what a test wrote before; the statement names two parameters, @first and @last.
-    internal static void Clear(TestSite site, string strSql, object varFirst, object varLast)
+    // Deletes what a test wrote before, or reads back a value no call reads; the statement names two
+    // parameters, @first and @last. Gives the first value the statement returns.
+    internal static object Clear(TestSite site, string strSql, object varFirst, object varLast)
     {
         using var cn = UtilityDbFunctions.GetNewConnection(site.Main, site.Main.GetConnectionString_DataDB(SITE), true);
         using var cmd = cn.CreateCommand();
@@ -24,7 +25,7 @@ public class DataTests
             p.Value = varValue;
             cmd.Parameters.Add(p);
         }
-        cmd.ExecuteNonQuery();
+        return cmd.ExecuteScalar();
     }
 
     private static CedarDBData NewData(TestSite site, int lngFirstTag, int lngLastTag)
@@ -194,7 +195,7 @@ public class DataTests
         db.InsertDataPoint(SITE, 4000109, "1H", dtmDay.AddHours(1), 1, 1, "");
         db.InsertDataPoint(SITE, 4000109, "1H", dtmDay.AddHours(2), 1, 1, "");
         Assert.True(db.UpdateOccurrenceData(SITE, 4000108, "1H", dtmDay.AddHours(3), 3, 9, true,
-            "<Downtime><SourceTagID>4000150</SourceTagID><IsExcludable>true</IsExcludable></Downtime>"));
+            "<Downtime><SourceTagID>4000150</SourceTagID><IsExcludable>true</IsExcludable></Downtime>", strDasRole: "Primary"));
         Assert.True(db.UpdateOccurrenceData(SITE, 4000109, "1H", dtmDay.AddHours(1), null, null, false,
             "<Excursion><SourceTagID>5000150</SourceTagID><IsExcludable>false</IsExcludable></Excursion>"));
         return db;
@@ -224,7 +225,11 @@ public class DataTests
         Assert.Equal(new[] {4000108, 4000109}, OccurrenceTags(db, blnOrderByTag: true));
         Assert.Equal(2, db.GetDataPointsRowSet(SITE, 4000109, "1H", new DateTime(2030, 2, 1), new DateTime(2030, 2, 2), false, true).GetOccStatus(0));
         Assert.Equal("", arrRecords[0].get_TextValue(site.Main));
+        Assert.Equal("Primary", Clear(site, "SELECT DasRole FROM DataPoints WHERE RecordID = @first", arrRecords[1].RecordGUID, null));
         Assert.Empty(site.Msgs);
+
+        Assert.False(db.UpdateOccurrenceData(SITE, 4000108, "1H", new DateTime(2030, 2, 1, 4, 0, 0), 1, 1, true, ""));
+        Assert.True(site.Raised("DBIL-0742"));
     }
 
     [Fact]
