@@ -135,7 +135,8 @@ BEGIN
         NValue = nValue, MC = mc;
 END$$
 
--- Updates one point (inserting it when missing); the flags say which of value and MC to write.
+-- Updates one point (inserting it when missing); the flags say which of value and MC to write. A
+-- locked point is left as it is.
 CREATE PROCEDURE csp_UpdateDataPointST_VMCXa(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
     IN startDate DATETIME(3), IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN, IN updateMC BOOLEAN,
     IN xValueToAppend LONGTEXT, IN historyDesc VARCHAR(30))
@@ -143,12 +144,12 @@ BEGIN
     INSERT INTO DataPointsST (SiteID, TagID, IntervalType, TStamp, NValue, MC, XValue)
     VALUES (siteID, tagID, intervalType, startDate, IF(updateNValue, nValue, NULL), IF(updateMC, mc, NULL), xValueToAppend)
     ON DUPLICATE KEY UPDATE
-        XValue = NULLIF(CONCAT(IFNULL(fn_AddHistoryST(XValue, historyDesc, DataPointsST.NValue, DataPointsST.MC), ''),
-                               IFNULL(xValueToAppend, '')), ''),
-        NValue = IF(updateNValue, nValue, DataPointsST.NValue), MC = IF(updateMC, mc, DataPointsST.MC);
+        XValue = IF(IsLocked, XValue, NULLIF(CONCAT(IFNULL(fn_AddHistoryST(XValue, historyDesc, DataPointsST.NValue, DataPointsST.MC), ''),
+                                                    IFNULL(xValueToAppend, '')), '')),
+        NValue = IF(updateNValue AND NOT IsLocked, nValue, DataPointsST.NValue), MC = IF(updateMC AND NOT IsLocked, mc, DataPointsST.MC);
 END$$
 
--- Updates the range's existing points and returns how many there were.
+-- Updates the range's existing points that are not locked and returns how many points there were.
 CREATE PROCEDURE csp_UpdateDataPointsST_VMCXa(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4),
     IN firstDate DATETIME(3), IN lastDate DATETIME(3), IN nValue DECIMAL(19,7), IN mc INT, IN updateNValue BOOLEAN,
     IN updateMC BOOLEAN, IN historyDesc VARCHAR(30))
@@ -159,7 +160,8 @@ BEGIN
     UPDATE DataPointsST d
     SET d.XValue = fn_AddHistoryST(d.XValue, historyDesc, d.NValue, d.MC),
         d.NValue = IF(updateNValue, nValue, d.NValue), d.MC = IF(updateMC, mc, d.MC)
-    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.TStamp BETWEEN firstDate AND lastDate;
+    WHERE d.SiteID = siteID AND d.TagID = tagID AND d.IntervalType = intervalType AND d.TStamp BETWEEN firstDate AND lastDate
+      AND NOT d.IsLocked;
     SELECT n AS UpdatedCount;
 END$$
 

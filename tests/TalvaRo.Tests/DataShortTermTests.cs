@@ -57,6 +57,8 @@ public class DataShortTermTests
         Assert.True(db.UpdateXValue(S, 702, IT, t, "<c/>"));
         Assert.True(db.UpdateDataPoints(S, 702, IT, t, t, 3, 7, blnUpdateNValue: false, strHistoryDesc: ""));
         Assert.True(db.UpdateDataPointsRecordLockStatus(S, 702, IT, t, t, true));
+        db.UpdateDataPoint(S, 702, IT, t, 9, 9, strXValueToAppend: "<z/>");
+        db.UpdateDataPoints(S, 702, IT, t, t, 9, 9);
         DataPointBasic p = Points(db, 702, t)[0];
         Assert.Equal((2m, 7, "<c/>", true), ((decimal)p.NValue, (int)p.MC, p.XValue, p.IsLocked));
 
