@@ -6,7 +6,8 @@
 -- procedure reads them back from there.
 -- Batch XML (no root): csp_UpdateDataPointSTMultiple takes
 --   <DP tag="101" it="15M" ts="2024-01-01 00:15:00" nv="1.5" mc="1" xv="..." del="1"/>
--- (nv, mc, xv optional; del="1" deletes the point); csp_InsertIOAuditDataMultipleSTR2 takes
+-- (nv, mc, xv optional; without xv a point keeps its XValue; del="1" deletes the point);
+-- csp_InsertIOAuditDataMultipleSTR2 takes
 --   <IO id="IO1" nv="1.5" xv="..."/>
 -- The IO ID list of csp_GetIOAuditDataST is comma separated; NULL selects every IO.
 
@@ -188,9 +189,10 @@ BEGIN
             SET deletedCount = deletedCount + ROW_COUNT();
         ELSE
             IF vLocked IS NULL THEN SET insertedCount = insertedCount + 1; ELSE SET updatedCount = updatedCount + 1; END IF;
-            REPLACE INTO DataPointsST (SiteID, TagID, IntervalType, TStamp, NValue, MC, XValue)
+            INSERT INTO DataPointsST (SiteID, TagID, IntervalType, TStamp, NValue, MC, XValue)
             VALUES (siteID, vTag, vIT, vTS, NULLIF(ExtractValue(xNewData, '/DP[$i]/@nv'), ''),
-                    NULLIF(ExtractValue(xNewData, '/DP[$i]/@mc'), ''), NULLIF(fn_XmlText(ExtractValue(xNewData, '/DP[$i]/@xv')), ''));
+                    NULLIF(ExtractValue(xNewData, '/DP[$i]/@mc'), ''), NULLIF(fn_XmlText(ExtractValue(xNewData, '/DP[$i]/@xv')), ''))
+            ON DUPLICATE KEY UPDATE NValue = VALUES(NValue), MC = VALUES(MC), XValue = IFNULL(VALUES(XValue), XValue);
         END IF;
         SET i = i + 1;
     END WHILE;

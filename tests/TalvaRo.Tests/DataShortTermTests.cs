@@ -64,7 +64,7 @@ public class DataShortTermTests
 
         // The locked point is kept; 00:15 is inserted then updated; 00:30 is inserted then deleted.
         string DP(int lngMin, string strRest) => $"<DP tag=\"702\" it=\"{IT}\" ts=\"{t.AddMinutes(lngMin):yyyy-MM-dd HH:mm:ss}\" {strRest}/>";
-        string strXml = DP(0, "nv=\"8\"") + DP(15, "nv=\"4\" mc=\"1\"") + DP(15, "nv=\"6\" xv=\"&lt;d/&gt;\"") + DP(30, "nv=\"1\"") + DP(30, "del=\"1\"");
+        string strXml = DP(0, "nv=\"8\"") + DP(15, "nv=\"4\" xv=\"&lt;d/&gt;\"") + DP(15, "nv=\"6\" mc=\"1\"") + DP(30, "nv=\"1\"") + DP(30, "del=\"1\"");
         int n = 0, u = 0, i = 0, d = 0, l = 0;
         Assert.True(db.UpdateDataPointMultiple(S, strXml, ref n, ref u, ref i, ref d, ref l));
         Assert.Equal((5, 1, 2, 1, 1), (n, u, i, d, l));
