@@ -230,7 +230,8 @@ BEGIN
     END IF;
 END$$
 
--- Edits the point's occurrence data and DAS role (and value and MC with updateNValueAndMC); a missing point is an error.
+-- Edits the point's occurrence data and DAS role, and with updateNValueAndMC its value and MC; a
+-- missing point is an error.
 DROP PROCEDURE IF EXISTS csp_UpdateDataPoint_VMCO_R2$$
 CREATE PROCEDURE csp_UpdateDataPoint_VMCO_R2(IN siteID VARCHAR(10), IN tagID INT, IN intervalType VARCHAR(4), IN startDate DATETIME,
                                              IN nValue DECIMAL(19,7), IN mc INT, IN occData LONGTEXT,
