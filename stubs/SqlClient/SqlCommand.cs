@@ -1,6 +1,7 @@
 // Stand-in for SQL Server's client SqlCommand: SQL Server cannot run here, so every call is handed on
 // to MySqlConnector's MySqlCommand against MariaDB. On its way it rewrites the one T-SQL-only form,
-// [Col].value('(Node)[1]','type'), to CAST(ExtractValue([Col],'/Node[1]') AS <MariaDB type>), and
+// [Col].value('(Node)[1]','type'), to CAST(fn_XmlText(ExtractValue([Col],'/Node[1]')) AS <MariaDB type>)
+// (fn_XmlText, in db/config.sql, decodes the text as .value( ) does), and
 // sends SqlXml and DbType.Xml values as text, text cut to its parameter's size, and a declared
 // procedure parameter that is not sent as NULL.
 using System.Collections.Concurrent;
@@ -100,8 +101,8 @@ namespace System.Data.SqlClient
             if (mInner.CommandType == CommandType.Text && mInner.CommandText != null)
             {
                 mInner.CommandText = XmlValue.Replace(mInner.CommandText, m =>
-                    "CAST(ExtractValue(" + m.Groups[1].Value + ",'" + (m.Groups[2].Value.StartsWith("/") ? "" : "/")
-                    + m.Groups[2].Value + "[1]') AS " + MariaDbType(m.Groups[3].Value) + ")");
+                    "CAST(fn_XmlText(ExtractValue(" + m.Groups[1].Value + ",'" + (m.Groups[2].Value.StartsWith("/") ? "" : "/")
+                    + m.Groups[2].Value + "[1]')) AS " + MariaDbType(m.Groups[3].Value) + ")");
             }
             else if (mInner.CommandType == CommandType.StoredProcedure && mInner.Connection != null)
             {

@@ -193,7 +193,8 @@ public class ConfigTests
         const string C = "C5LOOKUPTEST";
         Assert.True(db.SaveLookupValue3(S, UT, C, "Color", "red", "", true, false));
         Assert.True(db.SaveLookupValue3(S, UT, C, "Color", "blue & grey", "", true, false));
-        Assert.True(db.SaveLookupValue3(S, UT, C, "Size", "L", "size", true, false));
+        Assert.True(db.SaveLookupValue3(S, UT, C, "R&D <x>", "M", "size", true, false));
+        Assert.True(db.SaveLookupValue3(S, UT, C, "R&D <x>", "L", "size", true, false));
         ConfigLookupItem objColor = db.GetLookupRecord(S, UT, C, "Color");
         Assert.Equal("blue & grey", objColor.ItemValue);
         Assert.NotEqual(DateTime.MinValue, objColor.ItemModDate);
@@ -202,11 +203,11 @@ public class ConfigTests
         Assert.True(db.SaveLookupRecord(UT, C, objColor));
 
         Collection6 col = db.GetLookupRecords(S, UT, C);
-        ((ConfigLookupItem)col["Size"]).ItemValue = "<XL>";
+        ((ConfigLookupItem)col["R&D <x>"]).ItemValue = "<XL>";
         col.Add(new ConfigLookupItem {SiteID = S, ItemName = "Shape", ItemValue = "round"}, "Shape");
         Assert.True(db.SaveUserConfigLookupItems(S, UT, C, col));
-        Assert.Equal(new[] {"Color=green", "Shape=round", "Size=<XL>"}, db.GetLookupRecordsAsList(S, UT, C).Select(i => i.ItemName + "=" + i.ItemValue).Order());
-        Assert.Equal("size", db.GetLookupRecord(S, UT, C, "Size").ItemDescription);
+        Assert.Equal(new[] {"Color=green", "R&D <x>=<XL>", "Shape=round"}, db.GetLookupRecordsAsList(S, UT, C).Select(i => i.ItemName + "=" + i.ItemValue).Order());
+        Assert.Equal("size", db.GetLookupRecord(S, UT, C, "R&D <x>").ItemDescription);
 
         Assert.Equal(1, db.DeleteUserConfigLookupRecord(S, C, "Shape"));
         Assert.Equal(2, db.GetLookupRecords(S, UT, C).Count);
