@@ -65,7 +65,7 @@ BEGIN
     WHERE v.SiteID = siteID
       AND (lastDate IS NULL OR v.ActiveDate <= lastDate)
       AND (firstDate IS NULL OR v.InactiveDate IS NULL OR v.InactiveDate >= firstDate)
-      AND (alarmCategories IS NULL OR FIND_IN_SET(v.Category, REPLACE(alarmCategories, ' ', '')) > 0)
+      AND (alarmCategories IS NULL OR FIND_IN_SET(v.Category, REGEXP_REPLACE(alarmCategories, ' *, *', ',')) > 0)
       AND ((includeSeriousSeverity AND v.Severity = 1) OR (includeWarningSeverity AND v.Severity = 2)
         OR (includeInfoSeverity AND v.Severity = 3) OR (includeLogOnlySeverity AND v.Severity = 4))
     ORDER BY CASE WHEN useDescendingOrder THEN v.ActiveDate END DESC, v.ActiveDate, v.RecordGUID;

@@ -49,9 +49,9 @@ public class AlarmsTests
         Create(db, AlarmSeverityEnum.Serious, 1, "STACK");
         Create(db, AlarmSeverityEnum.Info, 2, "FLOW");
         Create(db, AlarmSeverityEnum.LogOnly, 3, "STATUS");
-        Create(db, AlarmSeverityEnum.Warning, 4, "FLOW");
+        Create(db, AlarmSeverityEnum.Warning, 4, "LOW FLOW");
 
-        Assert.Equal(new[] {"STACK", "FLOW"}, db.GetAlarms(SITE, T0, T0.AddHours(1), "FLOW, STACK").ToList<Alarm>().Select(a => a.Category));
+        Assert.Equal(new[] {"STACK", "LOW FLOW"}, db.GetAlarms(SITE, T0, T0.AddHours(1), "LOW FLOW , STACK").ToList<Alarm>().Select(a => a.Category));
         Assert.Equal(new[] {AlarmSeverityEnum.Info, AlarmSeverityEnum.LogOnly},
             db.GetAlarms(SITE, T0, T0.AddHours(1), "", false, false, true, true).ToList<Alarm>().Select(a => a.Severity));
         Assert.Equal(0, db.GetAlarms(SITE, T0, T0.AddHours(1), "NONE").Count);
