@@ -49,7 +49,7 @@ CREATE TABLE CurrentHealth (
     PRIMARY KEY (SiteID, ItemName)
 );
 
--- An IO ID can have a normal and an HDR channel, one row each.
+-- One row an IO ID; IsHDR is set by its last update.
 DROP TABLE IF EXISTS CurrentIO;
 CREATE TABLE CurrentIO (
     RecordID CHAR(36) NOT NULL DEFAULT UUID(),
@@ -59,7 +59,7 @@ CREATE TABLE CurrentIO (
     TStamp DATETIME(3) NULL,
     NValue DECIMAL(19,7) NULL,
     XValue LONGTEXT NULL,
-    PRIMARY KEY (SiteID, IOID, IsHDR)
+    PRIMARY KEY (SiteID, IOID)
 );
 
 DROP TABLE IF EXISTS CurrentUI;
@@ -265,7 +265,7 @@ CREATE PROCEDURE csp_UpdateCurrentIO2(IN siteID VARCHAR(10), IN ioID VARCHAR(50)
 BEGIN
     INSERT INTO CurrentIO (RecordID, SiteID, IOID, IsHDR, TStamp, NValue, XValue)
     VALUES (UUID(), siteID, ioID, isHDR, tstamp, nValue, xValue)
-    ON DUPLICATE KEY UPDATE TStamp = VALUES(TStamp), NValue = VALUES(NValue), XValue = VALUES(XValue);
+    ON DUPLICATE KEY UPDATE IsHDR = VALUES(IsHDR), TStamp = VALUES(TStamp), NValue = VALUES(NValue), XValue = VALUES(XValue);
 END$$
 
 CREATE PROCEDURE csp_UpdateCurrentIOMultipleR2(IN siteID VARCHAR(10), IN xNewIO LONGTEXT)
@@ -277,7 +277,7 @@ BEGIN
         VALUES (UUID(), siteID, fn_XmlText(ExtractValue(xNewIO, '/IO[$i]/@id')), ExtractValue(xNewIO, '/IO[$i]/@hdr') = '1',
                 fn_XmlText(ExtractValue(xNewIO, '/IO[$i]/@ts')), fn_XmlText(ExtractValue(xNewIO, '/IO[$i]/@nv')),
                 fn_XmlText(ExtractValue(xNewIO, '/IO[$i]/@xv')))
-        ON DUPLICATE KEY UPDATE TStamp = VALUES(TStamp), NValue = VALUES(NValue), XValue = VALUES(XValue);
+        ON DUPLICATE KEY UPDATE IsHDR = VALUES(IsHDR), TStamp = VALUES(TStamp), NValue = VALUES(NValue), XValue = VALUES(XValue);
         SET i = i + 1;
     END WHILE;
 END$$

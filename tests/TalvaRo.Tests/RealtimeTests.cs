@@ -69,7 +69,7 @@ public class RealtimeTests
         CedarDBRealtime db = site.Main.CedarDBRealtime;
         Assert.True(db.ClearCurrentIO(S, S));
         Assert.True(db.UpdateCurrentIO(S, "IO1", false, T0, 1.25m, "<a/>"));
-        Assert.True(db.UpdateCurrentIOMultiple(S, "<IO id=\"IO1\" hdr=\"1\" ts=\"2024-03-01 10:05:00\" nv=\"7\"/><IO id=\"IO2\" ts=\"2024-03-01 09:00:00\" nv=\"8\"/>"));
+        Assert.True(db.UpdateCurrentIOMultiple(S, "<IO id=\"IO3\" hdr=\"1\" ts=\"2024-03-01 10:05:00\" nv=\"7\"/><IO id=\"IO2\" ts=\"2024-03-01 09:00:00\" nv=\"8\"/>"));
 
         var col = db.GetCurrentIORecords(S, false);
         Assert.Equal(2, col.Count);
@@ -81,23 +81,28 @@ public class RealtimeTests
         Assert.Equal(3, rs.RowCount);
         Assert.Equal(("IO1", T0, 1.25m, "<a/>", ""), (rs.GetIOID(0), rs.GetTStamp(0), (decimal)rs.GetNValue(0), rs.GetXValue(0), rs.GetRecordGUID(0)));
         Assert.Equal(2, db.GetCurrentIORowSet2(S, true, T0).RowCount);
+
+        // An HDR update of an IO with a normal row makes that row HDR.
+        Assert.True(db.UpdateCurrentIO(S, "IO2", true, T0, 9m, ""));
+        Assert.Equal(new[] {"IO1"}, db.GetCurrentIORecords(S, false).Cast<RealtimeCurrentIO>().Select(r => r.IOID));
+        Assert.Equal(3, db.GetCurrentIORowSet(S, true).RowCount);
         Assert.Empty(site.Msgs);
     }
 
     [Fact]
-    public void CurrentIOByIDListGivesRecordIDsAndReportsADuplicateIOID()
+    public void CurrentIOByIDListGivesRecordIDsAndOneRowAnIOID()
     {
         using var site = new TestSite();
         CedarDBRealtime db = site.Main.CedarDBRealtime;
         Assert.True(db.ClearCurrentIO(S, S));
         Assert.True(db.UpdateCurrentIOMultiple(S, "<IO id=\"IO1\" hdr=\"0\" ts=\"2024-03-01 10:00:00\" nv=\"1\"/><IO id=\"IO1\" hdr=\"1\" nv=\"2\"/><IO id=\"IO2\" nv=\"3\"/><IO id=\"IO3\" nv=\"4\"/>"));
 
-        // The normal and the HDR channel of IO1 share the key; the second is reported and dropped.
+        // IO1's HDR update replaces its normal row.
         var col = db.GetCurrentIORecords3(S, VB6Helpers.EmptyDate, "IO1, IO3", true);
         Assert.Equal(new[] {"IO1", "IO3"}, col.Cast<RealtimeCurrentIO>().Select(r => r.IOID));
-        Assert.Equal(1m, ((RealtimeCurrentIO)col["IO1"]).NValue);
+        Assert.Equal(2m, ((RealtimeCurrentIO)col["IO1"]).NValue);
+        Assert.Equal(new[] {"IO2", "IO3"}, db.GetCurrentIORecords(S, false).Cast<RealtimeCurrentIO>().Select(r => r.IOID));
         Assert.True(Guid.TryParse(((RealtimeCurrentIO)col["IO3"]).RecordGUID, out _));
-        Assert.True(site.Raised("DBIL-0217"));
 
         CurrentIORowSet rs = db.GetCurrentIORowSet3(S, VB6Helpers.EmptyDate, "IO2", true);
         Assert.Equal(1, rs.RowCount);
