@@ -242,15 +242,17 @@ BEGIN
                 fn_XmlText(ExtractValue(xData, '/Health[$i]/@ok')), fn_XmlText(ExtractValue(xData, '/Health[$i]/@value')),
                 fn_XmlText(ExtractValue(xData, '/Health[$i]/@timeout')))
         ON DUPLICATE KEY UPDATE AffectsSiteHealth = VALUES(AffectsSiteHealth), IsOk = VALUES(IsOk), ItemValue = VALUES(ItemValue),
-            Timeout = VALUES(Timeout), ModDate = CURRENT_TIMESTAMP;
+            Timeout = VALUES(Timeout), ModDate = NOW(3);
         SET i = i + 1;
     END WHILE;
 END$$
 
+-- An item whose timeout (seconds, when above 0) has passed since its last update reads as not OK.
 CREATE PROCEDURE csp_GetCurrentHealth_Basic(IN siteID VARCHAR(10), OUT clock DATETIME(3))
 BEGIN
     SET clock = NOW(3);
-    SELECT h.ItemName, h.IsOk, h.ItemValue FROM CurrentHealth h WHERE h.SiteID = siteID ORDER BY h.ItemName;
+    SELECT h.ItemName, IF(h.Timeout > 0 AND h.ModDate < clock - INTERVAL h.Timeout SECOND, FALSE, h.IsOk) AS IsOk, h.ItemValue
+    FROM CurrentHealth h WHERE h.SiteID = siteID ORDER BY h.ItemName;
 END$$
 
 CREATE PROCEDURE csp_APICommon_GetIsOkFromCurrentHealth(IN siteId VARCHAR(10), IN healthType VARCHAR(50), OUT isOk BOOLEAN)

@@ -48,10 +48,13 @@ public class RealtimeTests
         using var site = new TestSite();
         CedarDBRealtime db = site.Main.CedarDBRealtime;
         string strXml = CurrentHealthFunctions.CreateCurrentHealthUpdateXmlNode("IOSx.AutoOutputsEnabled", true, HealthStatusEnum.Healthy, "", 60)
-            + CurrentHealthFunctions.CreateCurrentHealthUpdateXmlNode("RtTest.Pump", false, HealthStatusEnum.Unknown, "a<b & c", 0);
+            + CurrentHealthFunctions.CreateCurrentHealthUpdateXmlNode("RtTest.Pump", false, HealthStatusEnum.Unknown, "a<b & c", 0)
+            + CurrentHealthFunctions.CreateCurrentHealthUpdateXmlNode("RtTest.Stale", false, HealthStatusEnum.Healthy, "", 1);
         Assert.True(db.UpdateCurrentHealthMultiple(S, strXml));
+        Thread.Sleep(1100);
 
         var colHealth = db.GetCurrentHealthBasic(S);
+        Assert.False(((RealtimeCurrentHealthBasic)colHealth["RtTest.Stale"]).IsOk);
         var objPump = (RealtimeCurrentHealthBasic)colHealth["RtTest.Pump"];
         Assert.Equal((false, "a<b & c"), (objPump.IsOk, objPump.ItemValue));
         Assert.True(((RealtimeCurrentHealthBasic)colHealth["IOSx.AutoOutputsEnabled"]).IsOk);
