@@ -10,6 +10,7 @@ CREATE TABLE ConfigData (
     ConfigClass VARCHAR(50) NOT NULL,
     XValue      LONGTEXT    NULL,
     ModDate     DATETIME(3) NULL,
+    MustPropagateToOtherDas BOOLEAN NOT NULL DEFAULT 0,
     KEY IX_ConfigData_Site (SiteID, ConfigClass)
 );
 CREATE TABLE UserConfigData LIKE ConfigData;
@@ -42,18 +43,20 @@ CREATE FUNCTION fn_XmlText(x LONGTEXT) RETURNS LONGTEXT DETERMINISTIC
     RETURN REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(x, '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&')$$
 
 -- Inserts a record into tbl, under a new GUID when id is empty, or updates the row with that GUID
--- when the overwrite flag is set; id comes back as the record's GUID.
-CREATE PROCEDURE cspx_PutEntry(IN tbl VARCHAR(20), INOUT id CHAR(36), IN siteID VARCHAR(10), IN configClass VARCHAR(50), IN xValue LONGTEXT, IN overwriteExistingValue BOOLEAN)
+-- when the overwrite flag is set; id comes back as the record's GUID. The propagation flag (for other
+-- data acquisition systems) is kept with the record.
+CREATE PROCEDURE cspx_PutEntry(IN tbl VARCHAR(20), INOUT id CHAR(36), IN siteID VARCHAR(10), IN configClass VARCHAR(50), IN xValue LONGTEXT, IN overwriteExistingValue BOOLEAN, IN mustPropagate BOOLEAN)
 BEGIN
     IF id IS NULL OR id = '' OR id = '00000000-0000-0000-0000-000000000000' THEN
         SET id = UUID();
     END IF;
-    SET @id = id, @siteID = siteID, @configClass = configClass, @xValue = xValue, @overwrite = overwriteExistingValue;
-    SET @sql = CONCAT('INSERT INTO ', tbl, ' (RecordID, SiteID, ConfigClass, XValue, ModDate) VALUES (?, ?, ?, ?, NOW()) ',
+    SET @id = id, @siteID = siteID, @configClass = configClass, @xValue = xValue, @overwrite = overwriteExistingValue, @mp = mustPropagate;
+    SET @sql = CONCAT('INSERT INTO ', tbl, ' (RecordID, SiteID, ConfigClass, XValue, ModDate, MustPropagateToOtherDas) VALUES (?, ?, ?, ?, NOW(), ?) ',
         'ON DUPLICATE KEY UPDATE SiteID = IF(@overwrite, VALUES(SiteID), SiteID), ConfigClass = IF(@overwrite, VALUES(ConfigClass), ConfigClass), ',
-        'XValue = IF(@overwrite, VALUES(XValue), XValue), ModDate = IF(@overwrite, NOW(), ModDate)');
+        'XValue = IF(@overwrite, VALUES(XValue), XValue), ModDate = IF(@overwrite, NOW(), ModDate), ',
+        'MustPropagateToOtherDas = IF(@overwrite, VALUES(MustPropagateToOtherDas), MustPropagateToOtherDas)');
     PREPARE stmt FROM @sql;
-    EXECUTE stmt USING @id, @siteID, @configClass, @xValue;
+    EXECUTE stmt USING @id, @siteID, @configClass, @xValue, @mp;
     DEALLOCATE PREPARE stmt;
 END$$
 
@@ -66,7 +69,7 @@ BEGIN
     WHILE i <= n DO
         SET id = ExtractValue(xNewData, '/ConfigX[$i]/@rid');
         CALL cspx_PutEntry(tbl, id, siteID, fn_XmlText(ExtractValue(xNewData, '/ConfigX[$i]/@cc')),
-            fn_XmlText(ExtractValue(xNewData, '/ConfigX[$i]/@xvalue')), TRUE);
+            fn_XmlText(ExtractValue(xNewData, '/ConfigX[$i]/@xvalue')), TRUE, ExtractValue(xNewData, '/ConfigX[$i]/@mp') = '1');
         SET i = i + 1;
     END WHILE;
 END$$
@@ -103,15 +106,14 @@ CREATE PROCEDURE csp_GetUserConfigLookup3(IN siteID VARCHAR(10), IN configClass 
 CREATE PROCEDURE csp_UpdateConfigEntry(IN recordID CHAR(36), IN siteID VARCHAR(10), IN configClass VARCHAR(50), IN xValue LONGTEXT, IN overwriteExistingValue BOOLEAN)
 BEGIN
     DECLARE id CHAR(36) DEFAULT recordID;
-    CALL cspx_PutEntry('ConfigData', id, siteID, configClass, xValue, overwriteExistingValue);
+    CALL cspx_PutEntry('ConfigData', id, siteID, configClass, xValue, overwriteExistingValue, FALSE);
     SELECT id AS RecordID;
 END$$
 
--- The propagation flag is for other data acquisition systems, which this database does not serve.
 CREATE PROCEDURE csp_UpdateUserConfigEntryR2(IN recordID CHAR(36), IN siteID VARCHAR(10), IN configClass VARCHAR(50), IN xValue LONGTEXT, IN overwriteExistingValue BOOLEAN, IN mustPropagateToOtherDas BOOLEAN)
 BEGIN
     DECLARE id CHAR(36) DEFAULT recordID;
-    CALL cspx_PutEntry('UserConfigData', id, siteID, configClass, xValue, overwriteExistingValue);
+    CALL cspx_PutEntry('UserConfigData', id, siteID, configClass, xValue, overwriteExistingValue, mustPropagateToOtherDas);
     SELECT id AS RecordID;
 END$$
 

@@ -1989,6 +1989,7 @@ namespace TalvaRo
             string strXML = "";
             Int32 lngElemCount = 0;
             bool blnHasMustPropagateRecords = false;
+            bool blnBatchSaved = false;
             bool blnStartedTiming = false;
             string strStoredProc = "";
             DbConnection cn = null;
@@ -2102,10 +2103,11 @@ namespace TalvaRo
 
                         // A single '&' keeps any failure from the single saves above even when the
                         // batch call succeeds.
-                        blnRetVal = blnRetVal & ZaltaDex.UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, cn, "DBIL-0625", "Save C5LOOKUP records");
+                        blnBatchSaved = ZaltaDex.UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, cn, "DBIL-0625", "Save C5LOOKUP records");
+                        blnRetVal = blnRetVal & blnBatchSaved;
 
                         // If the save was succesfull the records have been accepted for propagation; remove the flag.
-                        if (blnHasMustPropagateRecords)
+                        if (blnHasMustPropagateRecords && blnBatchSaved)
                         {
                             foreach (ConfigLookupItem objItemTemp in col)
                             {
@@ -2197,6 +2199,8 @@ namespace TalvaRo
                 objRecord.ItemValue = strItemValue;
                 if (VB6Helpers.Len(strItemDescription) != 0)
                     objRecord.ItemDescription = strItemDescription;
+                if (blnMustPropagateToOtherDas)
+                    objRecord.SetMustPropagateToOtherDas();
                 return SaveLookupRecord(lngTable, strConfigClass, objRecord, blnOverwriteExistingValue);
             }
             catch (Exception ex)

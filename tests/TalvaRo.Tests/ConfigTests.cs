@@ -194,7 +194,8 @@ public class ConfigTests
         Assert.True(db.SaveLookupValue3(S, UT, C, "Color", "red", "", true, false));
         Assert.True(db.SaveLookupValue3(S, UT, C, "Color", "blue & grey", "", true, false));
         Assert.True(db.SaveLookupValue3(S, UT, C, "R&D <x>", "M", "size", true, false));
-        Assert.True(db.SaveLookupValue3(S, UT, C, "R&D <x>", "L", "size", true, false));
+        Assert.True(db.SaveLookupValue3(S, UT, C, "R&D <x>", "L", "size", true, true));
+        Assert.Equal("2,1", Sql(site, "SELECT CONCAT(COUNT(*), ',', SUM(MustPropagateToOtherDas)) FROM UserConfigData WHERE SiteID = @p0", S)[0][0]);
         ConfigLookupItem objColor = db.GetLookupRecord(S, UT, C, "Color");
         Assert.Equal("blue & grey", objColor.ItemValue);
         Assert.NotEqual(DateTime.MinValue, objColor.ItemModDate);
@@ -204,16 +205,25 @@ public class ConfigTests
 
         Collection6 col = db.GetLookupRecords(S, UT, C);
         ((ConfigLookupItem)col["R&D <x>"]).ItemValue = "<XL>";
+        ((ConfigLookupItem)col["Color"]).SetMustPropagateToOtherDas();
         col.Add(new ConfigLookupItem {SiteID = S, ItemName = "Shape", ItemValue = "round"}, "Shape");
         Assert.True(db.SaveUserConfigLookupItems(S, UT, C, col));
         Assert.Equal(new[] {"Color=green", "R&D <x>=<XL>", "Shape=round"}, db.GetLookupRecordsAsList(S, UT, C).Select(i => i.ItemName + "=" + i.ItemValue).Order());
         Assert.Equal("size", db.GetLookupRecord(S, UT, C, "R&D <x>").ItemDescription);
+        Assert.Equal("green", Sql(site, "SELECT ExtractValue(XValue, '/ItemValue') FROM UserConfigData WHERE MustPropagateToOtherDas")[0][0]);
 
         Assert.Equal(1, db.DeleteUserConfigLookupRecord(S, C, "Shape"));
         Assert.Equal(2, db.GetLookupRecords(S, UT, C).Count);
         Assert.True(db.SaveLookupValue3(S, CT, "C5LOOKUP", "Mode", "auto", "", true, false));
         Assert.Equal("auto", db.GetLookupRecord(S, CT, "C5LOOKUP", "Mode").ItemValue);
         Assert.Empty(site.Msgs);
+
+        // A failed batch save keeps the propagation flags.
+        ConfigLookupItem objBad = new ConfigLookupItem {SiteID = S, ItemName = "Bad", RecordGUID = new string('9', 40)};
+        objBad.SetMustPropagateToOtherDas();
+        col.Add(objBad, "Bad");
+        Assert.False(db.SaveUserConfigLookupItems(S, UT, C, col));
+        Assert.True(objBad.MustPropagateToOtherDas && site.Raised("DBIL-0625"));
     }
 
     [Fact]
