@@ -485,7 +485,8 @@ BEGIN
     SELECT DATABASE() AS DatabaseName, VERSION() AS ServerVersion;
 END$$
 
--- Reports the parts asked for: ResultValue adds 1 data points, 2 short-term data points, 4 QA daily,
+-- A stand-in: the site-data sync that a resync asks of the master cannot run here, so this only
+-- reports the parts asked for: ResultValue adds 1 data points, 2 short-term data points, 4 QA daily,
 -- 8 QA tests, 16 user config (-1 for a range that ends before it starts); ResultDesc names them;
 -- the latest date a resync may reach is the range's end, but not after now.
 CREATE PROCEDURE csp_SyncSiteData_ResyncMaster(IN siteID VARCHAR(10), IN start DATETIME(3), IN `end` DATETIME(3), IN processDataPoints INT,
