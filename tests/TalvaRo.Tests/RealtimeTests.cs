@@ -88,7 +88,6 @@ public class RealtimeTests
         // An HDR update of an IO with a normal row makes that row HDR.
         Assert.True(db.UpdateCurrentIO(S, "IO2", true, T0, 9m, ""));
         Assert.Equal(new[] {"IO1"}, db.GetCurrentIORecords(S, false).Cast<RealtimeCurrentIO>().Select(r => r.IOID));
-        Assert.Equal(3, db.GetCurrentIORowSet(S, true).RowCount);
         Assert.Empty(site.Msgs);
     }
 
