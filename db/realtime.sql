@@ -49,7 +49,7 @@ CREATE TABLE CurrentHealth (
     PRIMARY KEY (SiteID, ItemName)
 );
 
--- An IO ID can have a normal and an HDR channel, one row each.
+-- One row an IO ID; IsHDR is set by its last update.
 DROP TABLE IF EXISTS CurrentIO;
 CREATE TABLE CurrentIO (
     RecordID CHAR(36) NOT NULL DEFAULT UUID(),
@@ -59,7 +59,7 @@ CREATE TABLE CurrentIO (
     TStamp DATETIME(3) NULL,
     NValue DECIMAL(19,7) NULL,
     XValue LONGTEXT NULL,
-    PRIMARY KEY (SiteID, IOID, IsHDR)
+    PRIMARY KEY (SiteID, IOID)
 );
 
 DROP TABLE IF EXISTS CurrentUI;
@@ -242,15 +242,17 @@ BEGIN
                 fn_XmlText(ExtractValue(xData, '/Health[$i]/@ok')), fn_XmlText(ExtractValue(xData, '/Health[$i]/@value')),
                 fn_XmlText(ExtractValue(xData, '/Health[$i]/@timeout')))
         ON DUPLICATE KEY UPDATE AffectsSiteHealth = VALUES(AffectsSiteHealth), IsOk = VALUES(IsOk), ItemValue = VALUES(ItemValue),
-            Timeout = VALUES(Timeout), ModDate = CURRENT_TIMESTAMP;
+            Timeout = VALUES(Timeout), ModDate = NOW(3);
         SET i = i + 1;
     END WHILE;
 END$$
 
+-- An item whose timeout (seconds, when above 0) has passed since its last update reads as not OK.
 CREATE PROCEDURE csp_GetCurrentHealth_Basic(IN siteID VARCHAR(10), OUT clock DATETIME(3))
 BEGIN
     SET clock = NOW(3);
-    SELECT h.ItemName, h.IsOk, h.ItemValue FROM CurrentHealth h WHERE h.SiteID = siteID ORDER BY h.ItemName;
+    SELECT h.ItemName, IF(h.Timeout > 0 AND h.ModDate < clock - INTERVAL h.Timeout SECOND, FALSE, h.IsOk) AS IsOk, h.ItemValue
+    FROM CurrentHealth h WHERE h.SiteID = siteID ORDER BY h.ItemName;
 END$$
 
 CREATE PROCEDURE csp_APICommon_GetIsOkFromCurrentHealth(IN siteId VARCHAR(10), IN healthType VARCHAR(50), OUT isOk BOOLEAN)
@@ -265,7 +267,7 @@ CREATE PROCEDURE csp_UpdateCurrentIO2(IN siteID VARCHAR(10), IN ioID VARCHAR(50)
 BEGIN
     INSERT INTO CurrentIO (RecordID, SiteID, IOID, IsHDR, TStamp, NValue, XValue)
     VALUES (UUID(), siteID, ioID, isHDR, tstamp, nValue, xValue)
-    ON DUPLICATE KEY UPDATE TStamp = VALUES(TStamp), NValue = VALUES(NValue), XValue = VALUES(XValue);
+    ON DUPLICATE KEY UPDATE IsHDR = VALUES(IsHDR), TStamp = VALUES(TStamp), NValue = VALUES(NValue), XValue = VALUES(XValue);
 END$$
 
 CREATE PROCEDURE csp_UpdateCurrentIOMultipleR2(IN siteID VARCHAR(10), IN xNewIO LONGTEXT)
@@ -277,7 +279,7 @@ BEGIN
         VALUES (UUID(), siteID, fn_XmlText(ExtractValue(xNewIO, '/IO[$i]/@id')), ExtractValue(xNewIO, '/IO[$i]/@hdr') = '1',
                 fn_XmlText(ExtractValue(xNewIO, '/IO[$i]/@ts')), fn_XmlText(ExtractValue(xNewIO, '/IO[$i]/@nv')),
                 fn_XmlText(ExtractValue(xNewIO, '/IO[$i]/@xv')))
-        ON DUPLICATE KEY UPDATE TStamp = VALUES(TStamp), NValue = VALUES(NValue), XValue = VALUES(XValue);
+        ON DUPLICATE KEY UPDATE IsHDR = VALUES(IsHDR), TStamp = VALUES(TStamp), NValue = VALUES(NValue), XValue = VALUES(XValue);
         SET i = i + 1;
     END WHILE;
 END$$
@@ -483,7 +485,8 @@ BEGIN
     SELECT DATABASE() AS DatabaseName, VERSION() AS ServerVersion;
 END$$
 
--- Reports the parts asked for: ResultValue adds 1 data points, 2 short-term data points, 4 QA daily,
+-- A stand-in: the site-data sync that a resync asks of the master cannot run here, so this only
+-- reports the parts asked for: ResultValue adds 1 data points, 2 short-term data points, 4 QA daily,
 -- 8 QA tests, 16 user config (-1 for a range that ends before it starts); ResultDesc names them;
 -- the latest date a resync may reach is the range's end, but not after now.
 CREATE PROCEDURE csp_SyncSiteData_ResyncMaster(IN siteID VARCHAR(10), IN start DATETIME(3), IN `end` DATETIME(3), IN processDataPoints INT,
