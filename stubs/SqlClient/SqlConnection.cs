@@ -2,8 +2,6 @@
 // on to MySqlConnector's MySqlConnection against MariaDB. The session runs in sql_mode MSSQL so that
 // the given SQL's [bracket] names parse.
 using System.Data.Common;
-using System.Threading;
-using System.Threading.Tasks;
 using MySqlConnector;
 
 namespace System.Data.SqlClient
@@ -36,12 +34,6 @@ namespace System.Data.SqlClient
         {
             Inner.Open();
             using (var cmd = new MySqlCommand(MssqlMode, Inner)) { cmd.ExecuteNonQuery(); }
-        }
-
-        public override async Task OpenAsync(CancellationToken cancellationToken)
-        {
-            await Inner.OpenAsync(cancellationToken);
-            using (var cmd = new MySqlCommand(MssqlMode, Inner)) { await cmd.ExecuteNonQueryAsync(cancellationToken); }
         }
 
         public override void Close() { Inner.Close(); }
