@@ -17,11 +17,9 @@ namespace CodeArchitects.VB6Library
 
         public void Add(object NewItem, string Key = null, object Before = null, object After = null)
         {
-            if (Before != null && After != null) throw new ArgumentException("Invalid procedure call or argument");
             if (Key != null && byKey.ContainsKey(Key))
                 throw new ArgumentException("This key is already associated with an element of this collection");
-            int pos = Before != null ? PositionOf(Before) : After != null ? PositionOf(After) + 1 : items.Count;
-            items.Insert(pos, (Key, NewItem));
+            items.Add((Key, NewItem));
             if (Key != null) byKey.Add(Key, NewItem);
         }
 
