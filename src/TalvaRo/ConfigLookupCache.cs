@@ -1,6 +1,8 @@
 #pragma warning disable 162
 using System;
+using System.ComponentModel;
 using CodeArchitects.VB6Library;
+using Microsoft.VisualBasic.CompilerServices;
 using Microsoft.VisualBasic;
 
 namespace TalvaRo

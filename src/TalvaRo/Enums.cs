@@ -1,4 +1,8 @@
 using CodeArchitects.VB6Library;
+using System.Data.SqlClient;
+using C7mMsgs;
+using TalvaRo;
+using ZaltaDex;
 
 namespace TalvaRo
 {

@@ -1,3 +1,6 @@
+using C7mMsgs;
+using ZaltaDex;
+
 namespace TalvaRo
 {
     /// <summary>
