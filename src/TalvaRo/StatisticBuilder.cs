@@ -5,15 +5,14 @@ namespace TalvaRo
 {
     /// <summary>
     /// Times one operation of a database class. StopTiming measures the time since StartTiming and,
-    /// when it is given an IRaiseMsg, reports the last and the average time under the Description.
+    /// when it is given an IRaiseMsg, reports it under the Description.
     /// </summary>
     internal class StatisticBuilder
     {
         private readonly Stopwatch mobjWatch = new Stopwatch();
-        private int mlngCount;
-        private long mlngTotalMs;
+        private string mstrDescription;
 
-        public string Description { get; set; }
+        public string Description { get => mstrDescription; set => mstrDescription = value; }
 
         public void StartTiming(IRaiseMsg irm)
         {
@@ -24,9 +23,7 @@ namespace TalvaRo
         {
             if (!mobjWatch.IsRunning) {return;}
             mobjWatch.Stop();
-            mlngCount++;
-            mlngTotalMs += mobjWatch.ElapsedMilliseconds;
-            if (irm != null) {irm.RaiseMsg(MsgTypeEnum.Diag1Msg, Description + ": " + mobjWatch.ElapsedMilliseconds + " ms; " + mlngCount + " calls averaging " + (mlngTotalMs / mlngCount) + " ms");}
+            if (irm != null) {irm.RaiseMsg(MsgTypeEnum.Diag1Msg, mstrDescription + ": " + mobjWatch.ElapsedMilliseconds + " ms");}
         }
     }
 }
