@@ -16,8 +16,11 @@ namespace TalvaRo
     {
         private XmlDocument mobjXValueDoc = UtilityXMLDOMFunctions.CreateDOMDocumentWithBogusRootElement();
 
-        public string RecordGUID { get; set; }
-        public string SiteID { get; set; }
+        private string mstrRecordGUID;
+        private string mstrSiteID;
+
+        public string RecordGUID { get => mstrRecordGUID; set => mstrRecordGUID = value; }
+        public string SiteID { get => mstrSiteID; set => mstrSiteID = value; }
 
         /// <summary>
         /// False, with a message from the parser and the record unchanged, when strXValue is not XML.
@@ -116,9 +119,12 @@ namespace TalvaRo
 
     public class ConfigRptDef2 : ConfigXValueRecord
     {
+        private string mstrRecordConfigClass;
+        private DateTime mdtmRecordModDate;
+
         // The stored class without its language suffix, and the row's ModDate.
-        public string RecordConfigClass { get; set; }
-        public DateTime RecordModDate { get; set; }
+        public string RecordConfigClass { get => mstrRecordConfigClass; set => mstrRecordConfigClass = value; }
+        public DateTime RecordModDate { get => mdtmRecordModDate; set => mdtmRecordModDate = value; }
         public int ReportID => GetInt("ReportID");
     }
 
@@ -187,15 +193,18 @@ namespace TalvaRo
     /// </summary>
     public class ConfigLookupItem : ConfigXValueRecord
     {
+        private DateTime mdtmItemModDate;
+        private bool mblnMustPropagateToOtherDas;
+
         public string ItemName { get => GetText("ItemName"); set => SetText("ItemName", value); }
         public string ItemValue { get => GetText("ItemValue"); set => SetText("ItemValue", value); }
         public string ItemDescription { get => GetText("ItemDescription"); set => SetText("ItemDescription", value); }
-        public DateTime ItemModDate { get; set; }
+        public DateTime ItemModDate { get => mdtmItemModDate; set => mdtmItemModDate = value; }
 
         // Set by a cached change that other data acquisition systems must receive; a save clears it.
-        public bool MustPropagateToOtherDas { get; private set; }
-        public void SetMustPropagateToOtherDas() => MustPropagateToOtherDas = true;
-        public void ClearMustPropagateToOtherDas() => MustPropagateToOtherDas = false;
+        public bool MustPropagateToOtherDas => mblnMustPropagateToOtherDas;
+        public void SetMustPropagateToOtherDas() => mblnMustPropagateToOtherDas = true;
+        public void ClearMustPropagateToOtherDas() => mblnMustPropagateToOtherDas = false;
     }
 
     /// <summary>
@@ -203,10 +212,15 @@ namespace TalvaRo
     /// </summary>
     public class ConfigRecord : IConfigRecord
     {
-        public string RecordGUID { get; set; }
-        public string SiteID { get; set; }
-        public string ConfigClass { get; set; }
-        public string XValue { get; set; }
+        private string mstrRecordGUID;
+        private string mstrSiteID;
+        private string mstrConfigClass;
+        private string mstrXValue;
+
+        public string RecordGUID { get => mstrRecordGUID; set => mstrRecordGUID = value; }
+        public string SiteID { get => mstrSiteID; set => mstrSiteID = value; }
+        public string ConfigClass { get => mstrConfigClass; set => mstrConfigClass = value; }
+        public string XValue { get => mstrXValue; set => mstrXValue = value; }
     }
 
     public class ConfigReasonAndAction : ConfigRecord {}
@@ -219,10 +233,12 @@ namespace TalvaRo
     /// </summary>
     public class ConfigIosXChannelInfo
     {
-        public int ChannelID { get; private set; }
+        private int mlngChannelID;
 
-        public void SetupFromIOS6Channel(ConfigIos6Channel objChannel) => ChannelID = objChannel.ChannelID;
-        public void SetupFromIOS2Block(ConfigIos2Block objBlock) => ChannelID = objBlock.ImplicitChannelID;
-        public void SetupFromIOS2Channel(ConfigIos2Channel objChannel) => ChannelID = objChannel.ChannelID;
+        public int ChannelID => mlngChannelID;
+
+        public void SetupFromIOS6Channel(ConfigIos6Channel objChannel) => mlngChannelID = objChannel.ChannelID;
+        public void SetupFromIOS2Block(ConfigIos2Block objBlock) => mlngChannelID = objBlock.ImplicitChannelID;
+        public void SetupFromIOS2Channel(ConfigIos2Channel objChannel) => mlngChannelID = objChannel.ChannelID;
     }
 }

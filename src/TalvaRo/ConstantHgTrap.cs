@@ -4,10 +4,12 @@ namespace TalvaRo;
 public partial class ConstantHgTrap
 {
     // The record this trap was loaded from: what the caller of GetConstantClasses reads.
-    public ConstantRecord Record {get; private set;}
+    private ConstantRecord mobjRecord;
+
+    public ConstantRecord Record => mobjRecord;
 
     public void LoadFromConstantRecord(ConstantRecord objRecord, Main objMain)
     {
-        Record = objRecord;
+        mobjRecord = objRecord;
     }
 }
