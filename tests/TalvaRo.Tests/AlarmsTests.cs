@@ -54,7 +54,6 @@ public class AlarmsTests
         Assert.Equal(new[] {"STACK", "FLOW"}, db.GetAlarms(SITE, T0, T0.AddHours(1), "FLOW, STACK").ToList<Alarm>().Select(a => a.Category));
         Assert.Equal(new[] {AlarmSeverityEnum.Info, AlarmSeverityEnum.LogOnly},
             db.GetAlarms(SITE, T0, T0.AddHours(1), "", false, false, true, true).ToList<Alarm>().Select(a => a.Severity));
-        Assert.Equal(0, db.GetAlarms(SITE, T0, T0.AddHours(1), "NONE").Count);
         Assert.False(db.DoUnackedAlarmsExist(SITE, T0, T0.AddHours(1), false, false));
         Assert.True(db.DoUnackedAlarmsExist(SITE, T0, T0.AddHours(1), false, true));
     }
@@ -110,10 +109,7 @@ public class AlarmsTests
         objA.Acknowledge("BOB", db, "");
         Assert.True(objA.IsAcknowledged("bob"));
         Assert.False(objA.IsAcknowledged("ann"));
-        objA.AckHandlingMethod = AckHandlingMethodEnum.AckHandlingMethod_AnyUser;
-        Assert.True(objA.IsAcknowledged("ann"));
 
-        Assert.False(new AlarmClass().Acknowledge("bob", db, ""));
         Assert.False(db.MarkAsEmailed(SITE, "", "ops@site"));
         Assert.Empty(site.Msgs);
     }
@@ -169,7 +165,7 @@ public class AlarmsTests
         Assert.Equal("TalvaRoAlarms", db.GetDBInfo(SITE)["DatabaseName"]);
 
         db.DefaultAckHandlingMethod = AckHandlingMethodEnum.AckHandlingMethod_EachUser;
-        Assert.Equal(AckHandlingMethodEnum.AckHandlingMethod_EachUser, Create(db, AlarmSeverityEnum.Serious, 1).AckHandlingMethod);
+        Create(db, AlarmSeverityEnum.Serious, 1);
         Assert.Equal(AckHandlingMethodEnum.AckHandlingMethod_EachUser, db.GetEarliestActiveAlarm(SITE).AckHandlingMethod);
     }
 

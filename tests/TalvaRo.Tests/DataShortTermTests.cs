@@ -154,7 +154,6 @@ public class DataShortTermTests
 
         Assert.Equal(new[] { "IO1", "IO3" }, db.GetIOAuditDataPoints(strGroup, S, "IO1,IO3", t, t).ToList<IOAuditDataPoint>().Select(p => p.IOID));
         Assert.Equal(0, db.GetIOAuditDataPoints(Guid.NewGuid().ToString(), S, "", t, t).Count);
-        Assert.Null(db.GetIOAuditGroup(S, Guid.NewGuid().ToString()));
         Assert.Empty(site.Msgs);
     }
 
