@@ -123,7 +123,9 @@ namespace TalvaRo
 							if (objUnitsToMatchList.Count > 0)
 							{
 								// If the value we get from the query isn't unit ONLY, a Parse call needs to be done.
-								blnAddCurrentDPDRecordToCollection = objUnitsToMatchList.Exists(PIDFunctions.GetPIDPart(lngDowntimeTagID, PIDPartEnum.clngPIDPart_Unit))
+								// A record that matched a listed tag above is kept as well.
+								blnAddCurrentDPDRecordToCollection = (objTagsToMatchList.Count > 0 && blnAddCurrentDPDRecordToCollection)
+										|| objUnitsToMatchList.Exists(PIDFunctions.GetPIDPart(lngDowntimeTagID, PIDPartEnum.clngPIDPart_Unit))
 										|| objUnitsToMatchList.Exists(PIDFunctions.GetPIDPart(lngExcursionTagID, PIDPartEnum.clngPIDPart_Unit));
 							}
 						}

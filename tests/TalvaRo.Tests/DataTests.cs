@@ -244,6 +244,7 @@ public class DataTests
         Assert.Equal(new[] {4000108}, OccurrenceTags(db, varList: new[] {4000150}));
         Assert.Equal(new[] {4000109}, OccurrenceTags(db, varList: new[] {5}));
         Assert.Equal(new[] {4000108}, OccurrenceTags(db, varList: 4));
+        Assert.Equal(new[] {4000109, 4000108}, OccurrenceTags(db, varList: new[] {4000150, 5}));
         Assert.Empty(site.Msgs);
 
         Assert.Null(db.GetOccurrenceDataPoints("", new DateTime(2030, 2, 1), new DateTime(2030, 2, 2)));
