@@ -153,7 +153,7 @@ namespace TalvaRo
 				// Parsing is not guarded by a length check here, so an empty XValue goes to
 				// ParseXmlFragment as is. Any failure leaves XValue unchanged.
 				xdReturn = UtilityXMLDOMFunctions.ParseXmlFragment(null, XValue);
-				UtilityXMLDOMFunctions.SetElementText(xdReturn.DocumentElement, "/TextValue", value);
+				UtilityXMLDOMFunctions.SetElementText(xdReturn.DocumentElement, "//TextValue", value);
 				XValue = UtilityXMLDOMFunctions.StripBogusRootElementFromXml(xdReturn.DocumentElement.OuterXml);
 			}
 			catch (Exception eX)

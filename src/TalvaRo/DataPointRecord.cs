@@ -242,7 +242,7 @@ public class DataPointRecord
 			//load XValue into an XML structure
 			XmlDoc = UtilityXMLDOMFunctions.ParseXmlFragment(XValue: XValue);
 			//get/set text value element
-			UtilityXMLDOMFunctions.SetElementText(XmlDoc.DocumentElement, xpath: "/TextValue",  value);
+			UtilityXMLDOMFunctions.SetElementText(XmlDoc.DocumentElement, xpath: "//TextValue",  value);
 			//update XValue
 			XValue = UtilityXMLDOMFunctions.StripBogusRootElementFromXml(XmlDoc.DocumentElement.OuterXml);
 		}

@@ -126,7 +126,7 @@ namespace TalvaRo
                 // The fragment is parsed under a temporary root element, which is removed again
                 // before the XML is stored back.
                 xmldocParsed = UtilityXMLDOMFunctions.ParseXmlFragment(null, this.XValue);
-                UtilityXMLDOMFunctions.SetElementText(xmldocParsed.DocumentElement, "/TextValue", value);
+                UtilityXMLDOMFunctions.SetElementText(xmldocParsed.DocumentElement, "//TextValue", value);
                 this.XValue = UtilityXMLDOMFunctions.StripBogusRootElementFromXml(xmldocParsed.DocumentElement.OuterXml);
             }
             catch (Exception ex)

@@ -64,6 +64,9 @@ public class DataTests
         arrPoints[1].set_TextValue(site.Main, "second");
         Assert.True(db.UpdateXValue(SITE, 4000101, "1H", T0.AddHours(1), arrPoints[1].XValue));
         Assert.Equal("second", Points(db, 4000101, "1H", T0.AddHours(1), T0.AddHours(1))[0].get_TextValue(site.Main));
+        arrPoints[0].XValue = "<Data><TextValue>old</TextValue></Data>";
+        arrPoints[0].set_TextValue(site.Main, "new");
+        Assert.Equal("<Data><TextValue>new</TextValue></Data>", arrPoints[0].XValue);
         Assert.Empty(site.Msgs);
     }
 
@@ -225,6 +228,9 @@ public class DataTests
         Assert.Equal(new[] {4000108, 4000109}, OccurrenceTags(db, blnOrderByTag: true));
         Assert.Equal(2, db.GetDataPointsRowSet(SITE, 4000109, "1H", new DateTime(2030, 2, 1), new DateTime(2030, 2, 2), false, true).GetOccStatus(0));
         Assert.Equal("", arrRecords[0].get_TextValue(site.Main));
+        arrRecords[0].XValue = "<Data><TextValue>old</TextValue></Data>";
+        arrRecords[0].set_TextValue(site.Main, "new");
+        Assert.Equal("<Data><TextValue>new</TextValue></Data>", arrRecords[0].XValue);
         Assert.Equal("Primary", Clear(site, "SELECT DasRole FROM DataPoints WHERE RecordID = @first", arrRecords[1].RecordGUID, null));
         Assert.Empty(site.Msgs);
 

@@ -28,6 +28,9 @@ public class RealtimeTests
         Assert.Equal("a & b", dp2.get_TextValue(null));
         dp2.set_TextValue(null, "off");
         Assert.Equal("off", dp2.get_TextValue(null));
+        dp2.XValue = "<Data><TextValue>old</TextValue></Data>";
+        dp2.set_TextValue(null, "new");
+        Assert.Equal("<Data><TextValue>new</TextValue></Data>", dp2.XValue);
 
         var colHistory = db.GetHistoryData(S, "8101, 8102", "MIN", T0, T0.AddHours(1));
         Assert.Single(colHistory);
