@@ -172,9 +172,10 @@ namespace TalvaRo
         /// <param name="inj">The Linearity Injection to remove.</param>
         public void Remove(QALinearityInjection inj)
         {
-            // Works on the list only, by reference. An injection that is not in the list is
-            // ignored with no error.
-            mcol.Remove(inj);
+            // By reference: the element is detached from the document as well. An injection that
+            // is not in the list is ignored with no error.
+            if (mcol.Remove(inj))
+                mParentNode.RemoveChild(inj.rootNode);
         }
 
     }

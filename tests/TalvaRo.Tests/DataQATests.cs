@@ -131,6 +131,9 @@ public class DataQATests
         gasCopy.CopyFrom(rec.ProtocolGases.Item(1));
         Assert.Equal((LinearityGasLevel.LinearityGasLevel_Mid, "SO2", "CC1", new DateTime(2032, 1, 2), (object)99.5m),
             (gasCopy.GasLevel, gasCopy.GasTypeCode, gasCopy.CylinderID, gasCopy.CylinderExpDate, gasCopy.CylinderGasValue));
+        QALinearityInjectionCollection colInj = rec.Injections;
+        colInj.Remove(colInj.Item(1));
+        Assert.Equal(LinearityGasLevel.LinearityGasLevel_Span, Assert.Single(rec.Injections).GasLevel);
         Assert.Empty(site.Msgs);
     }
 
