@@ -253,6 +253,8 @@ namespace ZaltaDex
 					return true;
 				case cstrQARegs_SCAQMD218:
 					return true;
+				case cstrQARegs_SDAPCD192:
+					return true;
 				case cstrQARegs_EPS1PG7:
 					return true;
 				case cstrQARegs_Alberta:

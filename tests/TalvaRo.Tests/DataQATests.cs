@@ -246,6 +246,7 @@ public class DataQATests
         IList<QALinearityRecord> lstCga = db.GetCgaLinearityRecords(SITE, QATableEnum.QATests, dtmDay, dtmDay.AddDays(1), "C5CGA", strExpectedQATestType: "C5CGA");
         Assert.Equal(new[] {"G1", "G2"}, Names(lstCga));
         Assert.Equal(("40CFR60", 7m), (lstCga[0].Regs, lstCga[0].Injections.Item(1).MeasValue));
+        Assert.True(DBDataQAConstants.IsQARegsRecognized(lstCga[0].Regs) && DBDataQAConstants.IsQARegsRecognized("sdapcd192"));
         Assert.Equal(new[] {"G2"}, Names(db.GetCgaLinearityRecords(SITE, QATableEnum.QATests, dtmDay, dtmDay.AddDays(1), "C5CGA", sourceTagList: new[] {SRC2})));
         Assert.Equal(new[] {"G1", "L1"}, Names(db.GetCgaLinearityRecords(SITE, QATableEnum.QATests, dtmDay, dtmDay.AddDays(1), lngTagID: TAG,
                                                                         sourceTagList: new[] {SRC}, strExpectedQATestType: "C5CGA,C5LINEARITY")));
