@@ -2091,6 +2091,7 @@ namespace TalvaRo
                         if (cn == null)
                         {
                             mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0339: Cannot save '" + strConfigClass + "' records; Cannot open connection");
+                            mobjStatBuilder_SaveUserConfigLookupItems.StopTiming(null);
                             return false;
                         }
 

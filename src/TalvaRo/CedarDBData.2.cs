@@ -47,6 +47,7 @@ namespace TalvaRo
 				// On failure the error is reported and the caller gets null instead of a partly
 				// built command, so callers must check for null before executing.
 				VB6Helpers.SetError(ex);
+				if (objCommand != null) objCommand.Dispose();
 				mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0661b: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
 				functionReturnValue = default(DbCommand);
 				return functionReturnValue;

@@ -320,6 +320,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
+                if (objCommand != null) objCommand.Dispose();
                 mobjMain.RaiseMsg(MsgTypeEnum.mtError, "DBIL-0661a: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }

@@ -13,7 +13,7 @@ namespace ZaltaDex
 		{
 			string strRetXmlNode = "";
 
-			strRetXmlNode = "<Health name=\"" + strItemName + "\" ";
+			strRetXmlNode = "<Health name=\"" + UtilityFunctions.EscapeIllegalXMLChars(strItemName) + "\" ";
 			// CInt(true) is -1 in VB conversion, so Abs makes "ash" either 0 or 1.
 			strRetXmlNode = strRetXmlNode + "ash=\"" + VB6.CStr(VB6.Abs(VB6.CInt(blnAffectsSiteHealth))) + "\" ";
 			// Health values other than UnHealthy and Healthy leave out the "ok" attribute

@@ -86,7 +86,7 @@ namespace ZaltaDex
 
 				if (lngOpeningBraces != 0)
 				{
-					lngClosingBraces = VB6.Instr(strText, "}}", CompareMethod.Binary);
+					lngClosingBraces = VB6.Instr(lngOpeningBraces + 2, strText, "}}", CompareMethod.Binary);
 					// Stopping when there is no closing "}}" after the opening "{{" ends the loop.
 					// Otherwise the same "{{" would be found forever.
 					if (lngClosingBraces != 0 && lngClosingBraces > lngOpeningBraces)

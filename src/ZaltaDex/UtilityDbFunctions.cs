@@ -40,13 +40,14 @@ namespace ZaltaDex
 
             try
             {
-                // The connection object is dropped without being disposed when Open fails, so only
-                // the message and a null result reach the caller.
+                // The connection object is disposed when Open fails, so only the message and a
+                // null result reach the caller.
                 rv.Open();
             }
             catch (Exception q)
             {
                 if (irm != null) {irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "ZZ-0221: Cannot connect to database; " + q.Message);}
+                rv.Dispose();
                 rv = null;
             }
 
@@ -102,6 +103,7 @@ namespace ZaltaDex
             catch (Exception q)
             {
                 if (irm != null) {irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "ZZ-0224: Cannot connect to database; " + q.Message);}
+                rv.Dispose();
                 rv = null;
             }
 
