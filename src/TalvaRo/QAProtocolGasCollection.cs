@@ -124,12 +124,13 @@ namespace TalvaRo
         }
 
         /// <summary>
-        /// This overload takes the object out of the list only; its element stays under the parent
-        /// node.
+        /// This overload takes the object out of the list by reference, and its element from under
+        /// the parent node.
         /// </summary>
         public void Remove(QAProtocolGas gas)
         {
-            mcol.Remove(gas);
+            if (mcol.Remove(gas))
+                mParentNode.RemoveChild(gas.rootNode);
         }
     }
 }

@@ -134,6 +134,9 @@ public class DataQATests
         QALinearityInjectionCollection colInj = rec.Injections;
         colInj.Remove(colInj.Item(1));
         Assert.Equal(LinearityGasLevel.LinearityGasLevel_Span, Assert.Single(rec.Injections).GasLevel);
+        QAProtocolGasCollection colGas = rec.ProtocolGases;
+        colGas.Remove(colGas.Item(1));
+        Assert.Empty(rec.ProtocolGases);
         Assert.Empty(site.Msgs);
     }
 
