@@ -328,7 +328,7 @@ namespace TalvaRo
 			colRecords = GetCollection(strSiteID, lngTable, strConfigClass);
 
 			// A new item is put in both the cache and the dirty collection.
-			// blnOverwriteExistingValue and blnMustPropagateToOtherDas are not used on this path.
+			// blnOverwriteExistingValue is not used on this path.
 			var blnInsertNewRecord = !colRecords.Contains(strItemName);
 
 			if (!blnInsertNewRecord)
@@ -343,6 +343,8 @@ namespace TalvaRo
 				objLookupItem.ItemName = strItemName;
 				objLookupItem.ItemValue = strItemValue;
                 objLookupItem.ItemDescription = strItemDescription;
+				if (blnMustPropagateToOtherDas)
+					objLookupItem.SetMustPropagateToOtherDas();
                 colRecords.Add(objLookupItem, strItemName, null, null);
 				colDirtyRecords = GetDirtyCollection(strSiteID, lngTable, strConfigClass, true);
 				colDirtyRecords.Add(objLookupItem, strItemName, null, null);

@@ -252,13 +252,14 @@ public class ConfigTests
             db.SaveLookupValue3(S, UT, C, "A", "1", "", true, false);
             Assert.Equal("1", cache.GetLookupRecord(S, UT, C, "A").ItemValue);
             cache.SaveLookupValue3(S, UT, C, "A", "2", "", true, true);
-            cache.SaveLookupValue3(S, UT, C, "B", "3", "", true, false);
+            cache.SaveLookupValue3(S, UT, C, "B", "3", "", true, true);
             cache.SaveLookupValue3(S, UT, C, "C", "4", "", true, false);
             Assert.True(cache.IsDirty(S, UT, C));
             Assert.Equal(("2", "1"), (cache.GetLookupRecord(S, UT, C, "A").ItemValue, db.GetLookupRecord(S, UT, C, "A").ItemValue));
             Assert.True(cache.SaveChanges(S, UT, C));
             Assert.False(cache.IsDirty(S, UT, C));
             Assert.Equal(("2", "3"), (db.GetLookupRecord(S, UT, C, "A").ItemValue, db.GetLookupRecord(S, UT, C, "B").ItemValue));
+            Assert.Equal("A,B", Sql(site, "SELECT GROUP_CONCAT(ExtractValue(XValue, '/ItemName') ORDER BY 1) FROM UserConfigData WHERE ConfigClass = @p0 AND MustPropagateToOtherDas", C)[0][0]);
 
             cache.SaveLookupValue3(S, UT, C, "A", "9", "", false, false);
             Assert.False(cache.IsDirty(S, UT, C));
