@@ -109,7 +109,7 @@ namespace TalvaRo
 			}
 
 			try {
-				objCollection = (Collection6)mdicSiteRecordCollections[strKey];
+				objCollection = (Collection6)mdicSiteRecordCollections[strKey] ?? new Collection6();
 			}
 			catch (Exception excep) {
 				VB6Helpers.SetError(excep);
@@ -245,7 +245,8 @@ namespace TalvaRo
 
 			objCollection = mobjConfigDB.GetLookupRecords(strSiteID, lngTable, strConfigClass, "");
 
-			mdicSiteRecordCollections.Add(strKey, objCollection);
+			if (objCollection != null)
+				mdicSiteRecordCollections.Add(strKey, objCollection);
 		}
 
 		[VB6Annotation(GeneratedOverload = true)]
