@@ -8,7 +8,7 @@ namespace TalvaRo
     }
 
     // Which occurrences GetOccurrenceDataPoints keeps, by the Excludable flag of their downtime or
-    // excursion (CedarDBData.4.cs).
+    // excursion (CedarDBData.OccurrenceLoading.cs).
     public enum OccurrenceExclusionFilter
     {
         ShowAll = 0,
