@@ -340,7 +340,7 @@ CREATE PROCEDURE csp_DeleteConstant(IN recordID CHAR(36))
 
 DELIMITER ;
 
--- QA records (issue 5)
+-- QA records
 -- QADaily (daily calibrations and checks) and QATests (linearity, CGA and other tests) share one
 -- layout, in the order the loader reads it. RecordID is indexed but not unique: a record that
 -- arrives twice stays twice, and the readers by GUID report the extra rows. XValue holds the
@@ -543,7 +543,7 @@ CREATE PROCEDURE csp_GetQADailyCombined_TagLists(IN siteID VARCHAR(10), IN tagID
 
 DELIMITER ;
 
--- Cylinders, purges, changed days, DB info (issue 6)
+-- Cylinders, purges, changed days, DB info
 
 DROP TABLE IF EXISTS CylinderCertImages;
 DROP TABLE IF EXISTS Cylinders;

@@ -1,8 +1,8 @@
-// The small types the CedarDBData pieces name: the data point interface, the occurrence filter,
+// The small types that CedarDBData's partial files name: the data point interface, the occurrence filter,
 // the daily value options and the cylinder interfaces a caller supplies.
 namespace TalvaRo
 {
-    // What DataPointBasic is known by to callers; the pieces call nothing through it.
+    // What DataPointBasic is known by to callers; the partial files call nothing through it.
     public interface IDataPointBasic
     {
     }

@@ -5,7 +5,7 @@ using static TalvaRo.Tests.DataTests;
 
 namespace TalvaRo.Tests;
 
-// Data database, issue 6: cylinders, range purges, changed days, user name and DB info, each job through
+// Data database: cylinders, range purges, changed days, user name and DB info, each job through
 // Main's CedarDBData. The cylinder tests own site S1's cylinders and cert images and clear them first;
 // the others work on 2032 and 2033.
 public class DataCylinderTests

@@ -3,7 +3,7 @@ using ZaltaDex;
 
 namespace TalvaRo.Tests;
 
-// Data database, issue 5: QA records, each job through Main's CedarDBData on records first saved
+// Data database: QA records, each job through Main's CedarDBData on records first saved
 // through it. The tests use tags 5500100 to 5500199, which each clears first, and days of 2031.
 public class DataQATests
 {

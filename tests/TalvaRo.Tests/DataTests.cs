@@ -4,7 +4,7 @@ using Daily = TalvaRo.ElriraEnum;
 
 namespace TalvaRo.Tests;
 
-// Data database, issue 4: data points, occurrences and constants, each job through Main's CedarDBData.
+// Data database: data points, occurrences and constants, each job through Main's CedarDBData.
 // Each test works on its own tags (4000100 to 4000199) and days, which it clears first.
 public class DataTests
 {
