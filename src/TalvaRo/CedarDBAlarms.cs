@@ -179,7 +179,7 @@ namespace TalvaRo
                 // Err.Number and Err.Description in the message below are read after SetError, so
                 // SetError has to run first.
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0123: Cannot load alarm records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0123: Cannot load alarm records; " + CStr(Err.Number) + ", " + Err.Description);
                 functionReturnValue = null;
             }
               return functionReturnValue;
@@ -204,7 +204,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0124: Cannot load alarm records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0124: Cannot load alarm records; " + CStr(Err.Number) + ", " + Err.Description);
                 functionReturnValue = null;
             }
               return functionReturnValue;
@@ -232,7 +232,7 @@ namespace TalvaRo
                   
                 if (! LoadAlarmRecordsIntoCollection(strSiteID, cmd, ref col))
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0297: Cannot load Alarm record");
+                    mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0297: Cannot load Alarm record");
                 }
                 else if ((object)col != null && col.Count != 0)
                 {
@@ -249,7 +249,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0298: Cannot load Alarm record; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0298: Cannot load Alarm record; " + CStr(Err.Number) + ", " + Err.Description);
                 functionReturnValue = null;
             }
             finally
@@ -300,7 +300,7 @@ namespace TalvaRo
                   
                 if (! LoadAlarmRecordsIntoCollection(strSiteID, cmd, ref col))
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0299: Cannot load Alarm records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0299: Cannot load Alarm records");
                 }
                   
                 functionReturnValue = col;
@@ -310,7 +310,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0300: Cannot load Alarm records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0300: Cannot load Alarm records; " + CStr(Err.Number) + ", " + Err.Description);
                 functionReturnValue = null;
             }
             finally
@@ -389,7 +389,7 @@ namespace TalvaRo
                         {
                             
                             SetError(exc);
-                            mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0129: Cannot load Alarm record (ID=" + objAlarm.RecordGUID + "); " + CStr(Err.Number) + ", " + Err.Description);
+                            mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0129: Cannot load Alarm record (ID=" + objAlarm.RecordGUID + "); " + CStr(Err.Number) + ", " + Err.Description);
                             // Clearing Err stops this per-row failure from appearing in a later
                             // error message.
                             Err.Clear();
@@ -450,7 +450,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0130: Cannot create alarm record; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0130: Cannot create alarm record; " + CStr(Err.Number) + ", " + Err.Description);
                   
                 functionReturnValue = objReturn;
             }
@@ -488,7 +488,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0131: Cannot create alarm record; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0131: Cannot create alarm record; " + CStr(Err.Number) + ", " + Err.Description);
                   
             }
         }
@@ -533,7 +533,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0132: Cannot create alarm record; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0132: Cannot create alarm record; " + CStr(Err.Number) + ", " + Err.Description);
                   
                 functionReturnValue = objReturn;
             }
@@ -579,7 +579,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0134: Cannot create alarm record; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0134: Cannot create alarm record; " + CStr(Err.Number) + ", " + Err.Description);
             }
         }
         
@@ -651,7 +651,7 @@ namespace TalvaRo
             {
 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0135: Cannot insert alarm record; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0135: Cannot insert alarm record; " + CStr(Err.Number) + ", " + Err.Description);
                 functionReturnValue = false;
             }
             finally 
@@ -706,7 +706,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0136: Cannot ack alarm record (GUID=" + strAlarmRecordGUID + "); " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0136: Cannot ack alarm record (GUID=" + strAlarmRecordGUID + "); " + CStr(Err.Number) + ", " + Err.Description);
                   
                 functionReturnValue = false;
             }
@@ -752,7 +752,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0137: Cannot ack alarm records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0137: Cannot ack alarm records; " + CStr(Err.Number) + ", " + Err.Description);
                   
             }
         }
@@ -777,7 +777,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0138: Cannot ack alarms; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0138: Cannot ack alarms; " + CStr(Err.Number) + ", " + Err.Description);
                   
             }
         }
@@ -812,7 +812,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0139: Cannot inactivate alarm records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0139: Cannot inactivate alarm records; " + CStr(Err.Number) + ", " + Err.Description);
                   
                 functionReturnValue = false;
             }
@@ -859,7 +859,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0140: Cannot inactivate alarm record; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0140: Cannot inactivate alarm record; " + CStr(Err.Number) + ", " + Err.Description);
                   
                 functionReturnValue = false;
             }
@@ -915,7 +915,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0239: Cannot mark alarm as emailed (GUID=" + strAlarmRecordGUID + "); " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0239: Cannot mark alarm as emailed (GUID=" + strAlarmRecordGUID + "); " + CStr(Err.Number) + ", " + Err.Description);
                   
                 functionReturnValue = false;
             }
@@ -953,7 +953,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0141: Cannot refresh alarm record (GUID=" + record.RecordGUID + ")");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0141: Cannot refresh alarm record (GUID=" + record.RecordGUID + ")");
                     }
                     else
                     {
@@ -961,7 +961,7 @@ namespace TalvaRo
                         
                         if (dr.Read())
                         {
-                            mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0142: multiple alarm records returned for GUID '" + record.RecordGUID + "'");
+                            mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0142: multiple alarm records returned for GUID '" + record.RecordGUID + "'");
                         }
                     }
                     dr.Close();
@@ -973,7 +973,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0143: Cannot refresh alarm record; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0143: Cannot refresh alarm record; " + CStr(Err.Number) + ", " + Err.Description);
                   
             }
             finally
@@ -1017,7 +1017,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0144: Cannot determine if unacked alarms exist");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0144: Cannot determine if unacked alarms exist");
                     }
                     else
                     {
@@ -1035,7 +1035,7 @@ namespace TalvaRo
             {
 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0145: Cannot determine if unacked alarms exist; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0145: Cannot determine if unacked alarms exist; " + CStr(Err.Number) + ", " + Err.Description);
                 functionReturnValue = false;
             }
             finally
@@ -1093,7 +1093,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0240: Cannot determine username");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0240: Cannot determine username");
                     }
                     else
                     {
@@ -1110,7 +1110,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0241: Cannot determine username; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0241: Cannot determine username; " + CStr(Err.Number) + ", " + Err.Description);
                 
                 functionReturnValue = "";
             }
@@ -1162,7 +1162,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0276: Cannot determine number of records deleted");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0276: Cannot determine number of records deleted");
                         lngReturn = -1;
                     }
                     else
@@ -1180,7 +1180,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0277: Cannot delete alarm records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0277: Cannot delete alarm records; " + CStr(Err.Number) + ", " + Err.Description);
                 functionReturnValue = -1;
             }
             finally
@@ -1221,7 +1221,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0386: Cannot get database info");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0386: Cannot get database info");
                     }
                     else
                     {
@@ -1238,7 +1238,7 @@ namespace TalvaRo
             {
                 
                 SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.msgCriticalError, "DBIL-0387: Cannot get database info; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0387: Cannot get database info; " + CStr(Err.Number) + ", " + Err.Description);
                 
                 functionReturnValue = objReturn;
             }

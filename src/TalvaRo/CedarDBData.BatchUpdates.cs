@@ -65,7 +65,7 @@ namespace TalvaRo
                 // and still returns true.
                 if (!objReader.Read())
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0166: Unexpected result while saving data point records; record count not returned");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0166: Unexpected result while saving data point records; record count not returned");
                     // ReSharper disable once RedundantAssignment
                     lngCountOfRecordsUpdated = -1;
                 }
@@ -85,7 +85,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0167: Cannot update DataPoint records; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0167: Cannot update DataPoint records; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -158,7 +158,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-1207: Cannot get DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-1207: Cannot get DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 // Out parameters must be assigned on every path, so the failure path sets them to
                 // null.
                 varNValue = null;
@@ -203,7 +203,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0744: Cannot update DataPoint record with occurrence data; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0744: Cannot update DataPoint record with occurrence data; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
         }
@@ -231,7 +231,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0656: Cannot update XValue data on DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0656: Cannot update XValue data on DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -319,7 +319,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0325: Cannot update DataPoint records; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0325: Cannot update DataPoint records; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -363,7 +363,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0169: Cannot update lock status on DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0169: Cannot update lock status on DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -407,7 +407,7 @@ namespace TalvaRo
                         strStoredProcCall = "csp_GetQATests1Guid";
                         break;
                     default:
-                        mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0170: Cannot get QA record; invalid table specified");
+                        mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0170: Cannot get QA record; invalid table specified");
                         return null;
                 }
                 
@@ -421,7 +421,7 @@ namespace TalvaRo
                
                 if (!LoadQARecordsIntoCollection(strSiteID, objCommand, strExpectedQATestType, ref objCollection))
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0171: Cannot load QA record");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0171: Cannot load QA record");
                     return null;
                 }
                 
@@ -441,14 +441,14 @@ namespace TalvaRo
                 // caller can continue. Collection6 indexing is 1-based, so [1] is the first item.
                 if (objCollection.Count > 1)
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0172: Found " + VB6Helpers.CStr((object)objCollection.Count) + " QA records, but only 1 was expected.");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0172: Found " + VB6Helpers.CStr((object)objCollection.Count) + " QA records, but only 1 was expected.");
                     return (IQARecord)objCollection[1];
                 }
             }
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0173: Cannot load QA record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0173: Cannot load QA record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
             finally
@@ -489,7 +489,7 @@ namespace TalvaRo
                 // finding no record.
                 if (objCollection == null)
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0174: Cannot load QA record");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0174: Cannot load QA record");
                     return null;
                 }
                 
@@ -507,14 +507,14 @@ namespace TalvaRo
                 {
                     // The latest-record query should yield one row, so a larger count is reported,
                     // and the first record is returned anyway.
-                    mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0175: Found " + VB6Helpers.CStr((object)objCollection.Count) + " QA records, but only 1 was expected.");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0175: Found " + VB6Helpers.CStr((object)objCollection.Count) + " QA records, but only 1 was expected.");
                     return (IQARecord)objCollection[1];
                 }
             }
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtAlertModal, "DBIL-0176: Cannot load QA record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0176: Cannot load QA record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
             

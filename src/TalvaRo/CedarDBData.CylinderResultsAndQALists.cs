@@ -45,7 +45,7 @@ namespace TalvaRo
             {
                 // Errors are logged and shown through RaiseMsg, and false is returned instead of
                 // rethrowing. A caller can tell a failed save only from the return value.
-                mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay, "DBIL-0775: Cannot save Cylinder Coordinator Results to DB; " + ex.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0775: Cannot save Cylinder Coordinator Results to DB; " + ex.Message);
                 retval = false;
                 return retval;
             }
@@ -81,7 +81,7 @@ namespace TalvaRo
             }
             catch (Exception ex)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay, "DBIL-0810: Cannot save Cylinder Coordinator Results to DB; " + ex.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0810: Cannot save Cylinder Coordinator Results to DB; " + ex.Message);
                 retval = false;
                 return retval;
             }
@@ -112,7 +112,7 @@ namespace TalvaRo
             }
             catch (Exception ex)
             {
-            mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay, "DBIL-0777: Cannot save Cylinder Coordinator Update Results to DB; " + ex.Message);
+            mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0777: Cannot save Cylinder Coordinator Update Results to DB; " + ex.Message);
             retval = false;
             return retval;
             }
@@ -144,7 +144,7 @@ namespace TalvaRo
             }
             catch (Exception ex)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay, "DBIL-0779: Cannot save Cylinder Used By QA Results to DB; " + ex.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0779: Cannot save Cylinder Used By QA Results to DB; " + ex.Message);
                 retval = false;
                 return retval;
             }
@@ -176,7 +176,7 @@ namespace TalvaRo
             }
             catch (Exception ex)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay, "DBIL-0795: Cannot save Cylinder Errors to DB; " + ex.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0795: Cannot save Cylinder Errors to DB; " + ex.Message);
                 retval = false;
                 return retval;
             }
@@ -290,7 +290,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 // A failure while loading is logged with its DBIL code, and null is returned.
-                mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay,
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg,
                     "DBIL-0800: Cannot load QADailyCombinedForTagList records; " + ex.Message);
                 return null;
             }
@@ -323,7 +323,7 @@ namespace TalvaRo
             }
             catch (Exception ex)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay, "DBIL-0801: Cannot load QA records; " + ex.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0801: Cannot load QA records; " + ex.Message);
                 return null;
             }
         }
@@ -358,7 +358,7 @@ namespace TalvaRo
             }
             catch (Exception ex)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay,
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg,
                     "DBIL-0802: Cannot load QA records; " + ex.Message);
                 return null;
             }
@@ -400,7 +400,7 @@ namespace TalvaRo
             }
             catch (Exception ex)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.vb6LogAndDisplay, "DBIL-0803: Cannot load QA records; " + ex.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0803: Cannot load QA records; " + ex.Message);
                 return null;
             }
         }

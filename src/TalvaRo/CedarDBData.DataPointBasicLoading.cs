@@ -43,7 +43,7 @@ namespace TalvaRo
                 {
                     // A missing site ID is reported as a usage message and returns null without
                     // opening a connection.
-                    mobjMain.RaiseMsg(MsgTypeEnum.msgTypeUsage, "DBIL-0220: Unable to get connection data without a SiteID");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0220: Unable to get connection data without a SiteID");
                     return null;
                 }
 
@@ -67,7 +67,7 @@ namespace TalvaRo
 
                 // Load Df objects
                 if (!LoadOccurrenceDataPointRecordsIntoCollection(strSiteID, cmd, lngExcludeFilter, varUnitOrTagIDList, ref colOccurrences))
-                    mobjMain.RaiseMsg(MsgTypeEnum.msgTypeUsage, "DBIL-0221: Cannot load DataPoint records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0221: Cannot load DataPoint records");
 
                 // Returned even when the loader reported failure, so callers can receive an empty
                 // collection rather than null.
@@ -78,7 +78,7 @@ namespace TalvaRo
                 VB6Helpers.SetError(err);
                 // The error number and description come from the VB6 Err state that SetError
                 // filled from the caught exception.
-                mobjMain.RaiseMsg(MsgTypeEnum.msgTypeUsage, "DBIL-0222:  Cannot load DataPoint records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0222:  Cannot load DataPoint records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
             finally

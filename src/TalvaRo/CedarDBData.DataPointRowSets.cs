@@ -48,7 +48,7 @@ namespace TalvaRo
 				// built command, so callers must check for null before executing.
 				VB6Helpers.SetError(ex);
 				if (objCommand != null) objCommand.Dispose();
-				mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0661b: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+				mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0661b: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
 				functionReturnValue = default(DbCommand);
 				return functionReturnValue;
 			}
@@ -120,14 +120,14 @@ namespace TalvaRo
 
 					//read through the records
 					if (!objStream.Read()) {
-						mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0470: Cannot determine the earliest timestamp in DataPoints table");
+						mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0470: Cannot determine the earliest timestamp in DataPoints table");
 
 					} else {
 
 						//check the earliest date
 						if (UtilityFunctions.IsZeroDate(ZZIDbDataReaderExtensions.GetDateTimeSafe(objStream, 0) ?? default(System.DateTime))) {
 							//no record found
-							mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0471: Unable to get the earliest timestamp in DataPoints table");
+							mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0471: Unable to get the earliest timestamp in DataPoints table");
 
 						} else {
 							// The column is read a second time here rather than cached. A NULL
@@ -148,7 +148,7 @@ namespace TalvaRo
 			} catch (Exception ex) {
 				//trapping the error and reporting it
 				VB6Helpers.SetError(ex);
-				mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0472: Cannot determine the earliest timestamp in DataPoints table; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+				mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0472: Cannot determine the earliest timestamp in DataPoints table; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
 				functionReturnValue = VB6Helpers.EmptyDate;
 
 			} finally {
@@ -191,7 +191,7 @@ namespace TalvaRo
 					blnHistorical = true;
 					strSPName = "csp_GetDataPoints_History";
 					if (strHistoryDesc != "Original" && strHistoryDesc != "OriginalNotClipped" && strHistoryDesc != "HDR" && strHistoryDesc != "HDROfflineMC") {
-						mobjMain.RaiseMsg(MsgTypeEnum.msgDebugMessage, "DBIL-0342: History description '" + strHistoryDesc + "' is not common; the query may return all Null data");
+						mobjMain.RaiseMsg(MsgTypeEnum.Diag1Msg, "DBIL-0342: History description '" + strHistoryDesc + "' is not common; the query may return all Null data");
 					}
 
 				}
@@ -225,7 +225,7 @@ namespace TalvaRo
 				if (!LoadDataPointBasicRecordsIntoCollection(strSiteID, objCommand, blnHistorical, ref colDataPoints)) {
 					// A load failure is reported, but execution still falls through, and the
 					// collection is returned as it stands.
-					mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0151: Cannot load DataPoint records");
+					mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0151: Cannot load DataPoint records");
 				}
 
 				//1163a
@@ -237,7 +237,7 @@ namespace TalvaRo
 			} catch (Exception ex) {
 				//trapping any error and reporting it
 				VB6Helpers.SetError(ex);
-				mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0152: Cannot load DataPoint records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+				mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0152: Cannot load DataPoint records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
 				// Timing is stopped on the error path as well, so each StartTiming is matched by a
 				// StopTiming whether or not the load succeeds.
 				mobjStatBuilder_GetDataPointsCore.StopTiming(null);
@@ -283,7 +283,7 @@ namespace TalvaRo
 					blnHistorical = true;
 					strSPName = "csp_GetDataPoints_History";
 					if (strHistoryDesc != "Original" && strHistoryDesc != "OriginalNotClipped" && strHistoryDesc != "HDR" && strHistoryDesc != "HDROfflineMC") {
-						mobjMain.RaiseMsg(MsgTypeEnum.msgDebugMessage, "DBIL-0509: History description '" + strHistoryDesc + "' is not common; the query may return all Null data");
+						mobjMain.RaiseMsg(MsgTypeEnum.Diag1Msg, "DBIL-0509: History description '" + strHistoryDesc + "' is not common; the query may return all Null data");
 					}
 
 				}
@@ -332,7 +332,7 @@ namespace TalvaRo
 					objStream.Close();
 
 				} else {
-					mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0510: Cannot load DataPoints rows");
+					mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0510: Cannot load DataPoints rows");
 				}
 
 				//1097
@@ -348,7 +348,7 @@ namespace TalvaRo
 			} catch (Exception ex) {
 				//trapping any error and reporting it
 				VB6Helpers.SetError(ex);
-				mobjMain.RaiseMsg(MsgTypeEnum.msgErrorMessage, "DBIL-0511: Cannot load DataPoints rows; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+				mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0511: Cannot load DataPoints rows; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
 				mobjStatBuilder_GetDataPointsRowSetCore.StopTiming(null);
 				// On an exception the returned row set may or may not have had Setup called,
 				// depending on where the failure happened.

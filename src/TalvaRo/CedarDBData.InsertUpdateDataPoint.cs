@@ -33,7 +33,7 @@ namespace TalvaRo
 
         /// <summary>
         /// Returns true only when ExecuteCommandNoRecordset reports success. Any exception becomes
-        /// false plus an ERROR message, so callers must check the result because nothing is thrown.
+        /// false plus an error message, so callers must check the result because nothing is thrown.
         /// </summary>
         public bool InsertDataPoint(string strSiteID, int lngTagID, string strIntervalType, DateTime dtmStart, object varNValue, object varMC, string strXValue)
         {
@@ -70,7 +70,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ERROR, "DBIL-0154: Cannot insert DataPoint record; " + VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0154: Cannot insert DataPoint record; " + VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
                 mobjStatBuilder_InsertDataPoint.StopTiming();
 				retVal = false;
             }
@@ -99,14 +99,14 @@ namespace TalvaRo
             try
             {
                 // Delegates to the core routine with a leading selector of 1. Exceptions from that
-                // call, including dynamic binding failures, become an ERROR message and a false
+                // call, including dynamic binding failures, become an error message and a false
                 // return.
                 return UpdateDataPointVMCXaCore(1, strSiteID, lngTagID, strIntervalType, dtmStart, (dynamic)varNValue, (dynamic)varMC, blnUpdateNValue, blnUpdateMC, strXValueToAppend, strHistoryDesc);
             }
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.ERROR, "DBIL-0155: Cannot update DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0155: Cannot update DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
         }
@@ -142,7 +142,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ERROR, "DBIL-0743: Cannot update DataPoint record; " + VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0743: Cannot update DataPoint record; " + VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally

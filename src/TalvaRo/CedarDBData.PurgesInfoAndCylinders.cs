@@ -83,7 +83,7 @@ namespace TalvaRo
                     // count. No row is reported as fatal, and the method returns -1.
                     if (!rds.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0278: Cannot determine number of records deleted");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0278: Cannot determine number of records deleted");
                     }
                     else
                     {
@@ -99,7 +99,7 @@ namespace TalvaRo
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0279: Cannot delete constants records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0279: Cannot delete constants records; " + CStr(Err.Number) + ", " + Err.Description);
                 // Callers should treat -1 as failure. A real count is never negative.
                 DeleteConstantsRecords = decimal.MinusOne;
             }
@@ -155,7 +155,7 @@ namespace TalvaRo
                 {
                     if (!rds.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0280: Cannot determine number of records deleted");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0280: Cannot determine number of records deleted");
                     }
                     else
                     {
@@ -170,7 +170,7 @@ namespace TalvaRo
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0281: Cannot delete data points records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0281: Cannot delete data points records; " + CStr(Err.Number) + ", " + Err.Description);
                 DeleteDataPointsRecords = decimal.MinusOne;
             }
             finally
@@ -224,7 +224,7 @@ namespace TalvaRo
                 {
                     if (!rds.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0282: Cannot determine number of records deleted");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0282: Cannot determine number of records deleted");
                     }
                     else
                     {
@@ -239,7 +239,7 @@ namespace TalvaRo
             catch (Exception e)
             {
 				VB6Helpers.SetError(e);
-				mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0283: Cannot delete QA daily records; " + CStr(Err.Number) + ", " + Err.Description);
+				mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0283: Cannot delete QA daily records; " + CStr(Err.Number) + ", " + Err.Description);
                 DeleteQADailyRecords = decimal.MinusOne;
             }
             finally
@@ -293,7 +293,7 @@ namespace TalvaRo
                 {
                     if (!rds.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0284: Cannot determine number of records deleted");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0284: Cannot determine number of records deleted");
                     }
                     else
                     {
@@ -308,7 +308,7 @@ namespace TalvaRo
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0285: Cannot delete QA test records; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0285: Cannot delete QA test records; " + CStr(Err.Number) + ", " + Err.Description);
                 DeleteQATestRecords = decimal.MinusOne;
             }
             finally
@@ -390,7 +390,7 @@ namespace TalvaRo
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0791: Cannot get list of modified days; " + CStr(Err.Number) + ", " + Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0791: Cannot get list of modified days; " + CStr(Err.Number) + ", " + Err.Description);
                 // An error returns the same empty string as the case with no matching rows.
                 GetDaysWithModifiedData2 = "";
             }
@@ -438,7 +438,7 @@ namespace TalvaRo
                     // any further rows are ignored.
                     if (!rds.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0388: Cannot get database info");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0388: Cannot get database info");
                     }
                     else
                     {
@@ -451,7 +451,7 @@ namespace TalvaRo
             catch (Exception e)
             {
 				VB6Helpers.SetError(e);
-				mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0389: Cannot get database info; " + CStr(Err.Number) + ", " + Err.Description);
+				mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0389: Cannot get database info; " + CStr(Err.Number) + ", " + Err.Description);
                 // Returns the same object as the success path, so callers get default field values
                 // rather than null.
                 GetDBInfo = DBInfo;
@@ -501,7 +501,7 @@ namespace TalvaRo
 
                     if (!rds.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0800: Cannot get Cedar5Data DB info");
+                        mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0800: Cannot get Cedar5Data DB info");
                         // Clears the local so that the null is what gets returned to the caller.
                         CedarDBDataInfo = null;
                     }
@@ -521,7 +521,7 @@ namespace TalvaRo
             catch (Exception e)
             {
 				VB6Helpers.SetError(e);
-				mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0798: Cannot get Cedar5Data DB Info; " + CStr(Err.Number) + ", " + Err.Description);
+				mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0798: Cannot get Cedar5Data DB Info; " + CStr(Err.Number) + ", " + Err.Description);
                 GetCedarDBDataInfo = null;
             }
             finally
@@ -571,13 +571,13 @@ namespace TalvaRo
                 // possibly none. Null is returned only when an exception is caught here.
                 if (!LoadDBCylinderRecordsIntoCollection(strSiteId, cmd, ref cyl,factory))
                 {
-                    this.mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0771: Cannot load DB Cylinder records");
+                    this.mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0771: Cannot load DB Cylinder records");
                 }
                 return cyl;
             }
             catch (Exception e)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0772: Cannot load DB Cylinder records; " + e.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0772: Cannot load DB Cylinder records; " + e.Message);
                 return null;
             }
             finally
@@ -615,7 +615,7 @@ namespace TalvaRo
 
                 if (!LoadDBCylinderRecordsIntoCollection(strSiteId, cmd, ref cyl,factory))
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0792: Cannot load DB Cylinder records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0792: Cannot load DB Cylinder records");
                 }
 
                 return cyl;
@@ -623,7 +623,7 @@ namespace TalvaRo
             }
             catch (Exception e)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0793: Cannot load DB Cylinder records; " + e.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0793: Cannot load DB Cylinder records; " + e.Message);
                 return null;
             }
             finally
@@ -790,7 +790,7 @@ namespace TalvaRo
             }
             catch (Exception e)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.Fatal, "DBIL-0770: Cannot retrieve DBCylinder checksum; " + e.Message);
+                mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0770: Cannot retrieve DBCylinder checksum; " + e.Message);
                 return 0;
             }
             finally

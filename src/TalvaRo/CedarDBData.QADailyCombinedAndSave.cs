@@ -46,13 +46,13 @@ namespace TalvaRo
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
 
                 if (!LoadQADailyCombinedCalRecordsIntoCollection(strSiteID, cmd, ref col))
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0723: Cannot load QADailyCombinedTop records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0723: Cannot load QADailyCombinedTop records");
                 return col;
             }
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0724: Cannot load QADailyCombinedTop records; " +
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0724: Cannot load QADailyCombinedTop records; " +
                             VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
                 return null;
 
@@ -101,13 +101,13 @@ namespace TalvaRo
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 
                 if (!LoadQADailyCombinedCalRecordsIntoCollection(strSiteID, cmd, ref col))
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0740: Cannot load QADailyCombinedForTagList records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0740: Cannot load QADailyCombinedForTagList records");
                 return col;
             }
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0741: Cannot load QADailyCombinedForTagList records; " +
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0741: Cannot load QADailyCombinedForTagList records; " +
                             VB6Helpers.Err.Number + ", " + VB6Helpers.Err.Description);
                 return null;
             }
@@ -204,7 +204,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0187: Cannot save QA record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", "
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0187: Cannot save QA record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", "
                             + VB6Helpers.Err.Description);
                 return false;
             }
@@ -239,7 +239,7 @@ namespace TalvaRo
                         break;
                     // An unknown table value returns false before any connection is opened.
                     default:
-                        mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0188: Cannot insert or update QA record; invalid table specified");
+                        mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0188: Cannot insert or update QA record; invalid table specified");
                         return blnOk;
                 }
 
@@ -279,7 +279,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0189: Unexpected result while saving QA record; GUID not returned");
+                        mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0189: Unexpected result while saving QA record; GUID not returned");
                     }
                     else
                     {
@@ -298,7 +298,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0190: Cannot save QA record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0190: Cannot save QA record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -331,7 +331,7 @@ namespace TalvaRo
                         strSqlStatementName = "csp_DeleteQATest";
                         break;
                     default:
-                        mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0191: Cannot delete QA record; invalid table specified");
+                        mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0191: Cannot delete QA record; invalid table specified");
                         return blnOk;
                 }
 
@@ -347,7 +347,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0192: Cannot delete QA record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0192: Cannot delete QA record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -394,7 +394,7 @@ namespace TalvaRo
                     }
                     else
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0484:  Unknown class specified for constants table.");
+                        mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0484:  Unknown class specified for constants table.");
                     }
                 }
                 return col2;
@@ -402,7 +402,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBILDatabaseError, "DBIL-0485:  Cannot load Constant classes; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0485:  Cannot load Constant classes; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
         }

@@ -51,7 +51,7 @@ namespace TalvaRo {
                 {
                     // A null from the core call is reported here as well as inside it, so one
                     // failure may raise two messages. Null is still passed back to the caller.
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBError, "DBIL-0292: Cannot load QA records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0292: Cannot load QA records");
                 }
 
                 returnValue = colQARecords;
@@ -60,7 +60,7 @@ namespace TalvaRo {
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0293: Cannot load QA records; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0293: Cannot load QA records; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
             }
 
             returnValue = null;
@@ -79,7 +79,7 @@ namespace TalvaRo {
 
                 if (colQARecords == null)
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBError, "DBIL-0465: Cannot load QA record");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0465: Cannot load QA record");
                     // Null covers three cases: a load failure, no match, or an exception. Callers
                     // cannot tell them apart from the return value alone.
                     return null;
@@ -102,7 +102,7 @@ namespace TalvaRo {
                 // procedure order is returned.
                 if (colQARecords.Count > 1)
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0466: Found " + (VB6Helpers.CStr(colQARecords.Count) + " QA records, but only 1 was expected.")));
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0466: Found " + (VB6Helpers.CStr(colQARecords.Count) + " QA records, but only 1 was expected.")));
                     return (IQARecord)colQARecords[1];
                 }
 
@@ -111,7 +111,7 @@ namespace TalvaRo {
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0467: Cannot load QA record; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0467: Cannot load QA record; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
             }
 
             return null;
@@ -130,7 +130,7 @@ namespace TalvaRo {
 
                 if (colQARecords == null)
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBError, "DBIL-0468: Cannot load QA records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0468: Cannot load QA records");
                 }
 
                 returnValue = colQARecords;
@@ -139,7 +139,7 @@ namespace TalvaRo {
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0469: Cannot load QA records; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0469: Cannot load QA records; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
             }
 
             returnValue = null;
@@ -190,7 +190,7 @@ namespace TalvaRo {
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0728: Cannot load QA record count; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0728: Cannot load QA record count; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
                 // Errors are reported and return 0, so 0 does not prove the range is empty.
                 return 0;
             }
@@ -285,7 +285,7 @@ namespace TalvaRo {
 
                     default:
                         {
-                            mobjMain.RaiseMsg(MsgTypeEnum.DBError, "DBIL-0177: Cannot get QA records; invalid table specified");
+                            mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0177: Cannot get QA records; invalid table specified");
                             returnValue = null;
                             return returnValue;
                         }
@@ -333,7 +333,7 @@ namespace TalvaRo {
                 // not null.
                 if (!LoadQARecordsIntoCollection(strSiteID, cmd, strExpectedQATestType, ref colQARecords))
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBError, "DBIL-0178: Cannot load QA records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0178: Cannot load QA records");
                 }
 
                 returnValue = colQARecords;
@@ -342,7 +342,7 @@ namespace TalvaRo {
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0179: Cannot load QA records; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0179: Cannot load QA records; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
             }
             finally
             {
@@ -384,7 +384,7 @@ namespace TalvaRo {
 
                     default:
                         {
-                            mobjMain.RaiseMsg(MsgTypeEnum.DBError, "DBIL-0180: Cannot get QA records; invalid table specified");
+                            mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0180: Cannot get QA records; invalid table specified");
                             returnValue = null;
                             return returnValue;
                         }
@@ -419,7 +419,7 @@ namespace TalvaRo {
 
                 if (!LoadQARecordsIntoCollection(strSiteID, cmd, strExpectedQATestType, ref colQARecords))
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBError, "DBIL-0181: Cannot load QA records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0181: Cannot load QA records");
                 }
 
                 returnValue = colQARecords;
@@ -428,7 +428,7 @@ namespace TalvaRo {
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0182: Cannot load QA records; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0182: Cannot load QA records; " + (VB6Helpers.CStr(VB6Helpers.Err.Number) + (", " + VB6Helpers.Err.Description))));
             }
             finally
             {
@@ -513,7 +513,7 @@ namespace TalvaRo {
             // record, and the remaining rows are still read.
             if (VB6Helpers.Len(strTestType) == 0)
             {
-                mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0759: Cannot load QA record; test type is missing; RecID=" + qarRecordGuid));
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0759: Cannot load QA record; test type is missing; RecID=" + qarRecordGuid));
                 return null;
             }
 
@@ -525,7 +525,7 @@ namespace TalvaRo {
                 // all three checks is reported and dropped rather than loaded as a generic record.
                 if (VB6Helpers.StrComp(strExpectedQATestType, strTestType, CompareMethod.Text) != 0 && (VB6Helpers.Instr(1, strExpectedQATestType, strTestType, CompareMethod.Text) == 0) && !VB6Helpers.Like(strTestType, strExpectedQATestType, false))
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.DBError, ("DBIL-0186: Cannot load QA record; test type '" + (strTestType + ("' is not an expected test type (" + (strExpectedQATestType + (") RecID=" + qarRecordGuid))))));
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, ("DBIL-0186: Cannot load QA record; test type '" + (strTestType + ("' is not an expected test type (" + (strExpectedQATestType + (") RecID=" + qarRecordGuid))))));
                     return null;
                 }
 

@@ -97,7 +97,7 @@ namespace TalvaRo
                         //
                         //        For now this is not allowed because the raw interval assumes the Startdate and EndDates are
                         //        already in a list of records modified
-                        mobjMain.RaiseMsg(MsgTypeEnum.mtmError, "DBIL-0159: Cannot update DataPoint records; unrecognized interval type '" +
+                        mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0159: Cannot update DataPoint records; unrecognized interval type '" +
                               strIntervalType + "'");
                         // Returns false without running the interval loop, although the first
                         // record at dtmStart has already been updated; the finally block still
@@ -141,7 +141,7 @@ namespace TalvaRo
                 // SetError loads the exception into VB6Helpers.Err so its Number and Description
                 // can be read for the message below.
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtmError, "DBIL-0160: Cannot update DataPoint record; " +
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0160: Cannot update DataPoint record; " +
                       VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
 
                 // Timing is stopped here as well as at the end of the try block, because an
@@ -192,14 +192,14 @@ namespace TalvaRo
                       blnUpdateNValue, blnUpdateMC, strHistoryDesc))
                 {
                     // A failed bulk update returns false at once, with no per-interval retry.
-                    mobjMain.RaiseMsg(MsgTypeEnum.mtmError, "DBIL-0161: Cannot update DataPoint records");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0161: Cannot update DataPoint records");
                     UpdateDataPoints = blnRetVal;
                 }
                 else
                 {
                     if (!IntervalFunctions.ParseIntervalTypeForVB6DateAdd(strIntervalType, ref intIntervalMultiplier, ref strIntervalAppliedByVB6DateAdd))
                     {
-                        mobjMain.RaiseMsg(MsgTypeEnum.mtmError, "DBIL-0162: Cannot update DataPoint records; unrecognized interval type '" +
+                        mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0162: Cannot update DataPoint records; unrecognized interval type '" +
                               strIntervalType + "'");
                         UpdateDataPoints = blnRetVal;
                     }
@@ -224,7 +224,7 @@ namespace TalvaRo
                             {
                                 // Only an overshoot raises a message; a shortfall is repaired
                                 // silently by the re-update.
-                                mobjMain.RaiseMsg(MsgTypeEnum.mtmError, "DBIL-0163: " +
+                                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0163: " +
                                       VB6Helpers.CStr(lngNumberOfRecordsUpdated) + " DataPoint records were updated, but expected " +
                                       VB6Helpers.CStr(lngNumberOfRecordsExpected) + " to be updated");
                             }
@@ -234,7 +234,7 @@ namespace TalvaRo
                             // update already changed are updated again.
                             if (!UpdateDataPointVMCXaCore(lngNumberOfRecordsExpected, strSiteID, lngTagID, strIntervalType, dtmFirst, varNValue, varMC, blnUpdateNValue, blnUpdateMC, "", strHistoryDesc))
                             {
-                                mobjMain.RaiseMsg(MsgTypeEnum.mtmError, "DBIL-0164: Cannot update DataPoint records");
+                                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0164: Cannot update DataPoint records");
                                 UpdateDataPoints = false;
                             }
                             else
@@ -248,7 +248,7 @@ namespace TalvaRo
             catch (Exception e)
             {
                 VB6Helpers.SetError(e);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtmError, "DBIL-0165: Cannot update DataPoint records; " +
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0165: Cannot update DataPoint records; " +
                       VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 UpdateDataPoints = false;
             }

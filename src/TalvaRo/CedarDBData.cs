@@ -169,7 +169,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtError, "DBIL-0150: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0150: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return objDataPoint;
             }
         }
@@ -251,7 +251,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(MsgTypeEnum.mtError, "DBIL-0660: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0660: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 objDataPoint = null;
                 return objDataPoint;
             }
@@ -321,7 +321,7 @@ namespace TalvaRo
             {
                 VB6Helpers.SetError(exc);
                 if (objCommand != null) objCommand.Dispose();
-                mobjMain.RaiseMsg(MsgTypeEnum.mtError, "DBIL-0661a: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0661a: Cannot load DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
         }

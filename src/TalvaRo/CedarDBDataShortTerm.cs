@@ -184,7 +184,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0242: Cannot load DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0242: Cannot load DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return functionReturnValue;
             }
         }
@@ -216,7 +216,7 @@ namespace TalvaRo
                     && !(Operators.CompareString(strHistoryDesc, "HDROfflineMC", false) == 0)
                     )
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiDebug, "DBIL-0343: History description '" + strHistoryDesc + "' is not common; the query may return all Null data");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.Diag1Msg, "DBIL-0343: History description '" + strHistoryDesc + "' is not common; the query may return all Null data");
                     }
                 }
 
@@ -243,7 +243,7 @@ namespace TalvaRo
                 // stamp, value and maintenance code, and XValue and lock state stay unset.
                 if (!LoadDataPointBasicRecordsIntoCollection(strSiteID, cmd, blnHistory, ref functionReturnValue))
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0243: Cannot load DataPointST records");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0243: Cannot load DataPointST records");
                 }
 
                 // Timing stops on both the success and exception paths so the statistic is never
@@ -255,7 +255,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0244: Cannot load DataPointST records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0244: Cannot load DataPointST records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 mobjStatBuilder_GetDataPointsCore.StopTiming();
                 // On an exception the caller gets null, while a load failure above still returns
                 // the possibly empty collection.
@@ -311,7 +311,7 @@ namespace TalvaRo
                     && !(Operators.CompareString(strHistoryDesc, "HDROfflineMC", false) == 0)
                     )
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiDebug, "DBIL-0513: History description '" + strHistoryDesc + "' is not common; the query may return all Null data");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.Diag1Msg, "DBIL-0513: History description '" + strHistoryDesc + "' is not common; the query may return all Null data");
                     }
                 }
 
@@ -352,7 +352,7 @@ namespace TalvaRo
                 }
                 else
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0514: Cannot load DataPointsST rows");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0514: Cannot load DataPointsST rows");
                 }
 
                 // Do not close the connection
@@ -365,7 +365,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0515: Cannot load DataPointsST rows; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0515: Cannot load DataPointsST rows; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 mobjStatBuilder_GetDataPointsRowSetCore.StopTiming();
                 // Unlike GetDataPointsCore, this returns the row set object on failure rather than
                 // null, so callers must not rely on null to detect errors.
@@ -513,7 +513,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0246: Cannot insert DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0246: Cannot insert DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 mobjStatBuilder_InsertDataPoint.StopTiming();
                 return false;
             }
@@ -551,7 +551,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0247: Cannot update DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0247: Cannot update DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
         }
@@ -623,7 +623,7 @@ namespace TalvaRo
                     // Get the interval specification to be used in DateAdd so the next increace can be made to dtmStartToUpdate
                     if (!ZaltaDex.IntervalFunctions.ParseIntervalTypeForVB6DateAdd(strIntervalType, ref intPeriodsBetweenIntervals, ref strIntervalGranularity))
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0249: Cannot update DataPointST records; unrecognized interval type '" + strIntervalType + "'");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0249: Cannot update DataPointST records; unrecognized interval type '" + strIntervalType + "'");
                         // blnSuccess is still false at this point, so this path reports failure.
                         return blnSuccess;
                     }
@@ -653,7 +653,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0250: Cannot update DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0250: Cannot update DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 mobjStatBuilder_UpdateDataPointVMCXCore.StopTiming();
                 return false;
             }
@@ -696,7 +696,7 @@ namespace TalvaRo
                 // decides whether the per-instant pass below is needed.
                 if (!UpdateDataPoints_BulkRecordsOneVMC(ref lngCountOfRecordsUpdated, strSiteID, lngTagID, strIntervalType, dtmFirst, dtmLast, varNValue, varMC, blnUpdateNValue, blnUpdateMC, strHistoryDesc))
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0251: Cannot update DataPointST records");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0251: Cannot update DataPointST records");
                     return false;
                 }
 
@@ -705,7 +705,7 @@ namespace TalvaRo
                 // though the bulk update already ran.
                 if (!ZaltaDex.IntervalFunctions.ParseIntervalTypeForVB6DateAdd(strIntervalType, ref intPeriodDuration, ref strDateAddIntervalSpec))
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0252: Cannot update DataPointST records; unrecognized interval type '" + strIntervalType + "'");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0252: Cannot update DataPointST records; unrecognized interval type '" + strIntervalType + "'");
                     return false;
                 }
 
@@ -721,7 +721,7 @@ namespace TalvaRo
                 }
                 else if (lngCountOfRecordsUpdated > lngExpectedRecordCount)
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0253: " + VB6Helpers.CStr(lngCountOfRecordsUpdated) + " DataPointST records were updated, but expected " + VB6Helpers.CStr(lngExpectedRecordCount) + " to be updated");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0253: " + VB6Helpers.CStr(lngCountOfRecordsUpdated) + " DataPointST records were updated, but expected " + VB6Helpers.CStr(lngExpectedRecordCount) + " to be updated");
                 }
 
                 // This second pass starts at dtmFirst and steps one interval at a time for
@@ -729,7 +729,7 @@ namespace TalvaRo
                 // updated one by one; an empty XValue is passed so no XValue is appended here.
                 if (!UpdateDataPointVMCXCore(lngExpectedRecordCount, strSiteID, lngTagID, strIntervalType, dtmFirst, varNValue, varMC, blnUpdateNValue, blnUpdateMC, "", strHistoryDesc))
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0254: Cannot update DataPointST records");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0254: Cannot update DataPointST records");
                     return false;
                 }
                 return true;
@@ -737,7 +737,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0255: Cannot update DataPointST records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0255: Cannot update DataPointST records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
             }
 
             return false;
@@ -790,7 +790,7 @@ namespace TalvaRo
                     // never equal the expected count.
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0256: Unexpected result while saving data point records; record count not returned");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0256: Unexpected result while saving data point records; record count not returned");
                         lngCountOfRecordsUpdated = -1;
                     }
                     else
@@ -814,7 +814,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0257: Cannot update DataPointST records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0257: Cannot update DataPointST records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -881,7 +881,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0326: Cannot update DataPointST records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0326: Cannot update DataPointST records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -929,7 +929,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0658: Cannot update XValue data on DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0658: Cannot update XValue data on DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -975,7 +975,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0258: Cannot update lock status on DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0258: Cannot update lock status on DataPointST record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -1030,7 +1030,7 @@ namespace TalvaRo
                     if (!dr.Read())
                     {
                         // With no row the method returns an empty string.
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0259: Cannot determine username");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0259: Cannot determine username");
                     }
                     else
                     {
@@ -1043,7 +1043,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0260: Cannot determine username; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0260: Cannot determine username; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return "";
             }
             finally
@@ -1090,7 +1090,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0268: Cannot determine number of records deleted");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0268: Cannot determine number of records deleted");
                     }
                     else
                     {
@@ -1104,7 +1104,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0269: Cannot delete data points records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0269: Cannot delete data points records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return -1;
             }
             finally
@@ -1167,7 +1167,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0483: Cannot get list of modified days; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0483: Cannot get list of modified days; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 // Failure returns an empty string, the same as when no day matches.
                 return "";
             }
@@ -1218,7 +1218,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0308: Cannot load IOAuditGroup record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0308: Cannot load IOAuditGroup record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
         }
@@ -1242,7 +1242,7 @@ namespace TalvaRo
 
                 if (!LoadIOAuditGroupRecordsIntoCollection(strSiteID, cmd, ref functionReturnValue))
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0309: Cannot load IOAuditGroup records");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0309: Cannot load IOAuditGroup records");
                 }
 
                 return functionReturnValue;
@@ -1250,7 +1250,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0310: Cannot load IOAuditGroup records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0310: Cannot load IOAuditGroup records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
             finally
@@ -1364,7 +1364,7 @@ namespace TalvaRo
 
                 if (!LoadIOAuditDataPointRecordsIntoCollection(strSiteID, cmd, ref functionReturnValue))
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0312: Cannot load IOAuditDataPoint records");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0312: Cannot load IOAuditDataPoint records");
                 }
 
                 return functionReturnValue;
@@ -1372,7 +1372,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0313: Cannot load IOAuditDataPoint records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0313: Cannot load IOAuditDataPoint records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
             finally
@@ -1489,7 +1489,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0315: Cannot determine number of records deleted");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0315: Cannot determine number of records deleted");
                     }
                     else
                     {
@@ -1503,7 +1503,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0316: Cannot delete IOAuditData records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0316: Cannot delete IOAuditData records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return 0;
             }
             finally
@@ -1540,7 +1540,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0317: Cannot determine number of records deleted");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0317: Cannot determine number of records deleted");
                     }
                     else
                     {
@@ -1556,7 +1556,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0318: Cannot delete IOAuditData records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0318: Cannot delete IOAuditData records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return -1;
             }
             finally
@@ -1601,7 +1601,7 @@ namespace TalvaRo
                     // There is only 1 row in the result, containing the new Guid
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0319: Cannot get GUID for new audit group");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0319: Cannot get GUID for new audit group");
                     }
                     else
                     {
@@ -1616,7 +1616,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0320: Cannot insert new IOAuditGroup; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0320: Cannot insert new IOAuditGroup; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 // An empty string is the failure value, the same as when no GUID row is returned.
                 return "";
             }
@@ -1667,7 +1667,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0321: Cannot insert new IOAuditData record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0321: Cannot insert new IOAuditData record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -1713,7 +1713,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0322: Cannot insert new IOAuditData records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0322: Cannot insert new IOAuditData records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -1756,7 +1756,7 @@ namespace TalvaRo
 
                 if (!LoadDataPointRecordCountsIntoCollection(strSiteID, cmd, ref functionReturnValue))
                 {
-                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0360: Cannot load DataPointST record counts");
+                    mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0360: Cannot load DataPointST record counts");
                 }
 
                 return functionReturnValue;
@@ -1764,7 +1764,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0361: Cannot load DataPointST record counts; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0361: Cannot load DataPointST record counts; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
             finally
@@ -1867,7 +1867,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0363: Cannot load record counts; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0363: Cannot load record counts; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
         }
@@ -1893,7 +1893,7 @@ namespace TalvaRo
                 {
                     if (!dr.Read())
                     {
-                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0392: Cannot get database info");
+                        mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0392: Cannot get database info");
                     }
                     else
                     {
@@ -1909,7 +1909,7 @@ namespace TalvaRo
             catch (Exception exc)
             {
                 VB6Helpers.SetError(exc);
-                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.cliiError, "DBIL-0393: Cannot get database info; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(C7mMsgs.MsgTypeEnum.ErrorMsg, "DBIL-0393: Cannot get database info; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 // The DBInfo object is returned even after an error, so a caller gets defaults
                 // rather than null.
                 return dbInfo;

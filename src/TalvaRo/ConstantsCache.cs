@@ -93,7 +93,7 @@ namespace TalvaRo
 				{
 					// Parse failures leave the out values empty and the dirty flag false rather
 					// than rethrowing, so RefreshAllCaches goes on with empty IDs.
-					mirm.RaiseMsg(MsgTypeEnum.E_STANDARD_VB_ERROR, "DBIL-0763: Cannot parse key '" + strKey + "'; " + CStr(Err.Number) + ", " + Err.Description);
+					mirm.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0763: Cannot parse key '" + strKey + "'; " + CStr(Err.Number) + ", " + Err.Description);
 				}
 			}
 

@@ -120,7 +120,7 @@ namespace TalvaRo
                 VB6Helpers.SetError(ex);
                 // With no message sink the failure is dropped silently and the caller carries on
                 // as if the add worked; the item is simply not in the collection.
-                if (irm != null) irm.RaiseMsg(MsgTypeEnum.mtt_gerror, "DBIL-0721: " + strMsg + "; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                if (irm != null) irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0721: " + strMsg + "; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
             }
         }
 

@@ -223,7 +223,7 @@ public class DataPointRecord
 			
             if (irm != null)
             {
-                irm.RaiseMsg(MsgTypeEnum.vb68_MSGBOX_DisplayLog_DisplayExclamation_ButtonsOk, "DBIL-0797: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0797: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
             }
 		}
 		return s;
@@ -252,7 +252,7 @@ public class DataPointRecord
 			
             if (irm != null)
             {
-                irm.RaiseMsg(MsgTypeEnum.vb68_MSGBOX_DisplayLog_DisplayExclamation_ButtonsOk, "DBIL-0787: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0787: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
             }
 		}
 	}
@@ -293,7 +293,7 @@ public class DataPointRecord
             
 			if (irm != null)
 			{
-                irm.RaiseMsg(MsgTypeEnum.vb68_MSGBOX_DisplayLog_DisplayExclamation_ButtonsOk, "DBIL-0788: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0788: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
             }
 			
 			// A parse failure gives the same Null result as a missing Original entry.

@@ -64,7 +64,7 @@ namespace TalvaRo
 				VB6Helpers.SetError(exc);
 				// On a parse failure a critical message is raised when irm is given, and "" is
 				// returned.
-				if (irm != null) irm.RaiseMsg(MsgTypeEnum.ERRMSGTYPE_CRITICALERROR, "DBIL-0344: Cannot parse IOAudit XValue (AuditID=" + this.mAuditGroupGUID + "); " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+				if (irm != null) irm.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0344: Cannot parse IOAudit XValue (AuditID=" + this.mAuditGroupGUID + "); " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
 			}
 			return retval;
 		}
@@ -86,7 +86,7 @@ namespace TalvaRo
 			catch (Exception exc) 
 			{
 				VB6Helpers.SetError(exc);
-				if (irm != null) irm.RaiseMsg(MsgTypeEnum.ERRMSGTYPE_CRITICALERROR, "DBIL-0345: Cannot parse IOAudit XValue (AuditID=" + this.mAuditGroupGUID + "); " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+				if (irm != null) irm.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0345: Cannot parse IOAudit XValue (AuditID=" + this.mAuditGroupGUID + "); " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
 			}
 		}
 

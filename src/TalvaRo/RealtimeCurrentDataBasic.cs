@@ -111,7 +111,7 @@ namespace TalvaRo
                 VB6Helpers.SetError(ex);
                 if (irm is object)
                 {
-                    irm.RaiseMsg(MsgTypeEnum.MsgTypeError, "DBIL-0305: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                    irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0305: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 }
             }
             return funcRet;
@@ -134,7 +134,7 @@ namespace TalvaRo
                 VB6Helpers.SetError(ex);
                 if (irm is object)
                 {
-                    irm.RaiseMsg(MsgTypeEnum.MsgTypeError, "DBIL-0306: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                    irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0306: " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 }
             }
         }

@@ -32,7 +32,7 @@ namespace ZaltaDex
 					col.Add(chb, chb.ItemName, null, null);
 				} catch (Exception exc) {
 					VB6.SetError(exc);
-					irm.RaiseMsg(MsgTypeEnum.Err, "DBIL-0737: Cannot load CurrentHealth record; " + VB6.CStr(VB6.Err.Number) + ", " + VB6.Err.Description);
+					irm.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0737: Cannot load CurrentHealth record; " + VB6.CStr(VB6.Err.Number) + ", " + VB6.Err.Description);
 					// Clearing the error keeps it from leaking into the next row or the caller.
 					VB6.Err.Clear();
 				}
