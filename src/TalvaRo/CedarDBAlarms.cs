@@ -12,6 +12,7 @@ using static TalvaRo.DBILInternalConstants;
 using static TalvaRo.ZZIDbCommandExtensions;
 using static TalvaRo.ZZIDbDataReaderExtensions;
 using static CodeArchitects.VB6Library.VB6Helpers;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -228,7 +229,7 @@ namespace TalvaRo
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                   
                 cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetEarliestActiveAlarm");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                   
                 if (! LoadAlarmRecordsIntoCollection(strSiteID, cmd, ref col))
                 {
@@ -281,7 +282,7 @@ namespace TalvaRo
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                   
                 cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetAlarms2");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // ReplaceMinDateWithNull sends DateTime.MinValue as SQL NULL, so an unset start or
                 // end date reaches the procedure as NULL.
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -605,7 +606,7 @@ namespace TalvaRo
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(record.SiteID), true);
                   
                 cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_InsertAlarm");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, record.SiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, record.SiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // Size limits sent for these parameters: category 20, alarm group 20, alarm source
                 // 255 and site 10 characters. Empty strings become NULL.
                 cmd.AddNewParameter("@category", DbType.AnsiString, 20, record.Category, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -800,7 +801,7 @@ namespace TalvaRo
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                   
                 cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_InactivateAllAlarms");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 
                 cmd.AddNewParameter("@dasMsg", DbType.AnsiString, 255, strDasMsg, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 
@@ -1007,7 +1008,7 @@ namespace TalvaRo
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                   
                 cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetUnackedAlarmCount");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmEnd, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@includeSeriousSeverity", DbType.Boolean, blnIncludeSeriousSeverity, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -1149,7 +1150,7 @@ namespace TalvaRo
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                   
                 cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_DeleteAlarmsRange");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // DateTime.MinValue for either bound is sent as NULL.
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate), ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate), ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);

@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.Common;
 using MsgTypeEnum = C7mMsgs.MsgTypeEnum;
 using CompareMethod = Microsoft.VisualBasic.CompareMethod;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -1056,7 +1057,7 @@ namespace TalvaRo
                 }
                 objConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                 objCommand = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConnection, "csp_GetReasonsAndActions");
-                objCommand.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+                objCommand.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                 // A false result only adds a message. The possibly empty collection is still
                 // returned.
                 if (!LoadReasonActionRecordsIntoCollection(strSiteID, objConnection, objCommand, ref objNewCol))
@@ -1138,7 +1139,7 @@ namespace TalvaRo
                 }
                 conn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, conn, "csp_GetEventCustomTexts");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                 if (!LoadCustomTextRecordsIntoCollection(strSiteID, conn, cmd, ref col))
                 {
                     mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0517: Cannot load EventDBDataIO custom text records");
@@ -1805,7 +1806,7 @@ namespace TalvaRo
                 conn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID?.Trim()), false);
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, conn, strStoredProc);
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                 cmd.AddNewParameter("@configClass", DbType.AnsiString, 50, strConfigClass);
                 cmd.AddNewParameter("@itemName", DbType.AnsiString, 200, strItemName);
 
@@ -2097,7 +2098,7 @@ namespace TalvaRo
 
                         cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, strStoredProc);
 
-                        cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+                        cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                         // Size -1 sends the concatenated XML as an unbounded string parameter, so
                         // large batches are not truncated.
                         cmd.AddNewParameter("@xNewData", DbType.String, -1, strXML);
@@ -2342,7 +2343,7 @@ namespace TalvaRo
                     cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, conn, strStoredProc);
 
                     cmd.AddNewParameter("@recordID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strRecordGUID));
-                    cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+                    cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                     cmd.AddNewParameter("@configClass", DbType.AnsiString, 50, strConfigClass);
                     cmd.AddNewParameter("@xValue", DbType.String, -1, strXValue);
                     cmd.AddNewParameter("@overwriteExistingValue", DbType.Boolean, blnOverwriteExistingValue);
@@ -2548,7 +2549,7 @@ namespace TalvaRo
             }
 
             strSQL = strSQL + "FROM [" + strTableName + "] WHERE ([SiteID]=@siteID ";
-            cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+            cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
 
             if (VB6Helpers.Len(strConfigClass2) == 0)
             {
@@ -2736,7 +2737,7 @@ namespace TalvaRo
                 conn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, conn, "csp_DeleteConfigDataAll");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                 // Deleting a whole site's data can take longer than the default timeout, so 120
                 // seconds is allowed.
                 cmd.CommandTimeout = 120;
@@ -2779,7 +2780,7 @@ namespace TalvaRo
                 conn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, conn, "csp_DeleteUserConfigDataAllR2");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                 // These deletes are always marked for propagation to other DAS.
                 cmd.AddNewParameter("@mustPropagateToOtherDas", DbType.Boolean, true);
                 cmd.CommandTimeout = 120;
@@ -2830,7 +2831,7 @@ namespace TalvaRo
                 conn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, conn, "csp_DeleteUserConfigLookupR3");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                 cmd.AddNewParameter("@configClass", DbType.AnsiString, 50, strConfigClass);
                 cmd.AddNewParameter("@itemName", DbType.AnsiString, 200, strItemName);
                 // The lookup delete is always marked for propagation.

@@ -4,6 +4,7 @@ using CodeArchitects.VB6Library;
 using System;
 using System.Data;
 using System.Data.Common;
+using static ZaltaDex.DBConstants;
 
 
 namespace TalvaRo
@@ -35,22 +36,22 @@ namespace TalvaRo
                 // Empty site and interval strings are sent as null, and the minimum DateTime is
                 // sent as null for the dates, so "not given" reaches the procedure as null rather
                 // than as an empty value.
-                objCommand.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objCommand.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
-                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objCommand.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 objCommand.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // Values arrive as untyped objects so a caller can pass null or a numeric variant;
                 // they are converted to nullable decimal and int so that a missing value reaches
                 // the procedure as a database null. The decimal is sent with precision 19 and
                 // scale 7, so any finer fraction is rounded by the provider.
-                objCommand.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), 19, 7, ParameterDirection.Input);
+                objCommand.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
                 objCommand.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt((dynamic)varMC), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
                 // The update flags let the procedure change only the value, only the MC, or both
                 // across the date range; passing false for both leaves both untouched.
                 objCommand.AddNewParameter("@updateNValue", DbType.Boolean, blnUpdateNValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 objCommand.AddNewParameter("@updateMC", DbType.Boolean, blnUpdateMC, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                objCommand.AddNewParameter("@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 
                 // When execution fails, the helper has already reported the error under the given
                 // code, so this method only returns false and the count stays 0.
@@ -133,12 +134,12 @@ namespace TalvaRo
             {
                 objConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                 objCommand = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConnection, "csp_UpdateDayNVMC_4AllParams_Xa");
-                objCommand.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objCommand.AddNewParameterInteger("@dailyTagID", DbType.Int32, lngDailyTagID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
-                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objCommand.AddNewParameter("@enumQtrHrBckupBehav", DbType.Int32, enumQtrHrBckupBehav, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
                 objCommand.AddNewParameter("@enumDayTrailingIntPrec", DbType.Int32, enumDayTrailingIntPrec, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
-                objCommand.AddNewParameterDecimal("@nValueOutput", DbType.Decimal, null, 19, 7, ParameterDirection.Output);
+                objCommand.AddNewParameterDecimal("@nValueOutput", DbType.Decimal, null, clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Output);
                 objCommand.AddNewParameterInteger("@mcOutput", DbType.Int32, null, ParameterDirection.Output, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
                 
                 // Both computed outputs are produced by the stored procedure; this method sends no
@@ -218,9 +219,9 @@ namespace TalvaRo
             {
                 objConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                 objCommand = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConnection, "csp_UpdateDataPoint_X");
-                objCommand.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objCommand.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
-                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objCommand.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // Size -1 sends the text as an unbounded string, so X values of any length are
                 // passed through whole; an empty string is sent as null.
@@ -287,7 +288,7 @@ namespace TalvaRo
                 lngLockedCount = 0;
                 objConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                 objCommand = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConnection, "csp_UpdateDataPointMultiple");
-                objCommand.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // The whole column of edits travels as one XML string. The procedure reports
                 // through the outputs how many nodes it accepted and how many records it updated,
                 // inserted, deleted or skipped because they were locked.
@@ -348,9 +349,9 @@ namespace TalvaRo
             {
                 objConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                 objCommand = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConnection, "csp_UpdateDataPoints_LockStatus");
-                objCommand.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objCommand.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
-                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objCommand.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 objCommand.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // The lock flag applies to every record of the tag and interval between the first

@@ -5,6 +5,7 @@ using Microsoft.VisualBasic;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -39,7 +40,7 @@ namespace TalvaRo
 
                 // Empty class and ID are passed through unchanged; the procedure decides what an
                 // empty filter matches.
-                cmd.AddNewParameter("@siteID", System.Data.DbType.AnsiString, 10, strSiteID);
+                cmd.AddNewParameter("@siteID", System.Data.DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                 cmd.AddNewParameter("@constClass", System.Data.DbType.AnsiString, 50, strConstClass);
                 cmd.AddNewParameter("@constID", System.Data.DbType.AnsiString, 100, strConstID);
                 // Null or missing bounds go to the procedure as NULL, which leaves that side of
@@ -177,7 +178,7 @@ namespace TalvaRo
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_UpdateConstant");
 
                 cmd.AddNewParameter("@recordID", System.Data.DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strRecordGUID));
-                cmd.AddNewParameter("@siteID", System.Data.DbType.AnsiString, 10, strSiteID);
+                cmd.AddNewParameter("@siteID", System.Data.DbType.AnsiString, clngSiteIDMaxLength, strSiteID);
                 cmd.AddNewParameter("@constClass", System.Data.DbType.AnsiString, 50, strConstClass);
                 cmd.AddNewParameter("@constID", System.Data.DbType.AnsiString, 100, strConstID);
 

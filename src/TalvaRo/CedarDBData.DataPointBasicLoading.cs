@@ -6,6 +6,7 @@ using System.Data.Common;
 using CodeArchitects.VB6Library;
 using C7mMsgs;
 using ZaltaDex;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -54,7 +55,7 @@ namespace TalvaRo
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_GetDataPoints_Occurrences");
                 // An empty site ID is sent as NULL; the guard above already rejects empty values,
                 // so this only matters if that check changes.
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // DateTime.MinValue is sent as NULL, so an unset date reaches the procedure as
                 // NULL.
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirst), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);

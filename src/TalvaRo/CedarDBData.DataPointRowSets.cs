@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Common;
 using C7mMsgs;
 using ZaltaDex;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -30,9 +31,9 @@ namespace TalvaRo
 					strMCList = VB6Helpers.CStr(UtilityFunctions.Nz_(varMoreArgs[1]));
 				}
 
-				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				ZZIDbCommandExtensions.AddNewParameterInteger(objCommand, "@tagID", DbType.Int32, lngTagID);
-				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@targetDate", DbType.DateTime, 0, dtmTStamp, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				// Zero goes to the procedure as NULL, so only a nonzero value sends
 				// @sortDescTStamp at all.
@@ -98,7 +99,7 @@ namespace TalvaRo
 				objCommand = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConnection, "csp_GetEarliestTStamp_DataPoints");
 
 				//all calls must have a SiteID
-				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
 				//optional TagID parameter
 				if (lngTagID > 0) {
@@ -112,7 +113,7 @@ namespace TalvaRo
 				if (VB6Helpers.Len(strIntervalType == null ? (string)null : strIntervalType.Trim()) > 0) {
 					// A value made only of blanks is skipped, but a value with content is passed
 					// untrimmed, so surrounding spaces count against the 4-character size.
-					ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+					ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				}
 
 				//Execute the commmand
@@ -206,10 +207,10 @@ namespace TalvaRo
 				objCommand = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConnection, strSPName);
 
 				//create the parameters
-				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				// Unlike GetEarliestTStampDataPoints, @tagID is always sent here, including zero.
 				ZZIDbCommandExtensions.AddNewParameterInteger(objCommand, "@tagID", DbType.Int32, lngTagID);
-				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				// DateTime.MinValue for either bound is sent as NULL, which leaves that end of the
 				// range open to the procedure.
 				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -218,7 +219,7 @@ namespace TalvaRo
 				if (blnHistorical) {
 					// @historyDesc is added only for the history procedure. The basic procedure is
 					// given no such parameter.
-					ZZIDbCommandExtensions.AddNewParameter(objCommand, "@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+					ZZIDbCommandExtensions.AddNewParameter(objCommand, "@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				}
 
 				//Get the DataPoints record
@@ -298,14 +299,14 @@ namespace TalvaRo
 				objCommand = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConnection, strSPName);
 
 				//create the parameters
-				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				ZZIDbCommandExtensions.AddNewParameterInteger(objCommand, "@tagID", DbType.Int32, lngTagID);
-				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				ZZIDbCommandExtensions.AddNewParameter(objCommand, "@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 
 				if (blnHistorical) {
-					ZZIDbCommandExtensions.AddNewParameter(objCommand, "@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+					ZZIDbCommandExtensions.AddNewParameter(objCommand, "@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				} else {
 					//V5.18 Added the @loadXValue and @loadOccStatus options
 					ZZIDbCommandExtensions.AddNewParameter(objCommand, "@loadXValue", DbType.Boolean, blnLoadXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);

@@ -4,6 +4,7 @@ using System.Data.Common;
 using C7mMsgs;
 using ZaltaDex;
 using CodeArchitects.VB6Library;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -49,15 +50,15 @@ namespace TalvaRo
                 objComm = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConn, "csp_InsertDataPoint_VMCX");
                 // An empty site ID is sent as NULL rather than as an empty string, and the size of
                 // 10 caps the parameter length.
-                objComm.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objComm.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objComm.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
-                objComm.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objComm.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // DateTime.MinValue is sent as NULL. This matches the loader, which turns a null
                 // start date back into MinValue.
                 objComm.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // The loosely typed value goes through dynamic conversion to decimal with
                 // precision 19 and scale 7. For example, 12.5 is stored as 12.5000000.
-                objComm.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), 19, 7, ParameterDirection.Input);
+                objComm.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
                 objComm.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt((dynamic)varMC), ParameterDirection.Input);
                 // A size of -1 gives an unbounded string parameter. The text is passed as
                 // @xValueToAppend, so the procedure appends it rather than replacing the stored
@@ -121,11 +122,11 @@ namespace TalvaRo
                 bool retVal;
                 objConn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID));
                 objComm = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objConn, "csp_UpdateDataPoint_VMCO_R2");
-                objComm.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objComm.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objComm.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
-                objComm.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objComm.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objComm.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                objComm.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), 19, 7, ParameterDirection.Input);
+                objComm.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
                 objComm.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt((dynamic)varMC), ParameterDirection.Input);
                 objComm.AddNewParameter("@occData", DbType.String, -1, strOccData, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // This overload takes no size. The min-date replacement option has no visible
@@ -133,8 +134,8 @@ namespace TalvaRo
                 objComm.AddNewParameter("@updateNValueAndMC", DbType.Boolean, blnUpdateNValueAndMC, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // @historyDesc is capped at 30 ANSI characters, and an empty description is sent
                 // as NULL.
-                objComm.AddNewParameter("@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                objComm.AddNewParameter("@dasRole", DbType.AnsiString, 20, strDasRole, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objComm.AddNewParameter("@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objComm.AddNewParameter("@dasRole", DbType.AnsiString, clngDBFieldLength_DataPoints_DasRole, strDasRole, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 retVal = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, objComm, objConn, "DBIL-0742", "Update DataPoint record");
                 return retVal;

@@ -6,6 +6,7 @@ using C7mMsgs;
 using ZaltaDex;
 using CodeArchitects.VB6Library;
 using static CodeArchitects.VB6Library.VB6Helpers;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -68,7 +69,7 @@ namespace TalvaRo
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_DeleteConstantsRangeR2");
                 // An empty site ID is sent to the procedure as NULL, not as an empty string.
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,ParameterDirection.Input,     ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID,ParameterDirection.Input,     ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // DateTime.MinValue (the default date) is sent as NULL, so an unset bound reaches
                 // the procedure as NULL.
                 cmd.AddNewParameter("@firstDate", DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -145,7 +146,7 @@ namespace TalvaRo
                 oConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_DeleteDataPointsRangeR2");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,     ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID,     ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate",  DbType.DateTime,      0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate) ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // Timeout in seconds for a range delete.
@@ -213,7 +214,7 @@ namespace TalvaRo
                 oConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_DeleteQADailyRangeR2");
-                cmd.AddNewParameter("@siteID",    DbType.AnsiString,    10, strSiteID      ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID",    DbType.AnsiString,    clngSiteIDMaxLength, strSiteID      ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				cmd.AddNewParameter("@firstDate", DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				cmd.AddNewParameter("@lastDate",  DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate  ),ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				
@@ -282,7 +283,7 @@ namespace TalvaRo
                 oConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_DeleteQATestsRangeR2");
-                cmd.AddNewParameter("@siteID",    DbType.AnsiString,    10, strSiteID        ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID",    DbType.AnsiString,    clngSiteIDMaxLength, strSiteID        ,ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				cmd.AddNewParameter("@firstDate", DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate),ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				cmd.AddNewParameter("@lastDate",  DbType.DateTime,     	 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate),ParameterDirection.Input,  ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				
@@ -354,7 +355,7 @@ namespace TalvaRo
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_GetDaysWithModifiedData");
 
                 //### Create 1st param for S_P
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 // Only the first date goes to the procedure. The second date is applied in the
                 // loop below on the client side.
@@ -562,7 +563,7 @@ namespace TalvaRo
 
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_Cylinder_GetCylRecords");
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteId,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteId,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // The fixed state value selects which cylinder records the procedure returns.
                 // GetDBUpdatedCylinderRecords passes a different value.
                 cmd.AddNewParameter("@state",  DbType.AnsiString, 20, "CYLCOORDINATOR",ParameterDirection.Input,ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -609,7 +610,7 @@ namespace TalvaRo
                 connection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteId), false);
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, connection, "csp_Cylinder_GetCylRecords");
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteId,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteId,ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // Same procedure as GetDBCylinderRecords, with a different state value.
                 cmd.AddNewParameter("@state", DbType.AnsiString,20, "UPDATED",ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
@@ -777,7 +778,7 @@ namespace TalvaRo
                 oConnection = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(siteId), true);
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, oConnection, "csp_Cylinder_Checksum");
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, siteId, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, siteId, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // The output parameter is added second. The code below reads it back by index 1,
                 // so it relies on this order.
                 ZZIDbCommandExtensions.AddNewParameterInteger(cmd, "@checksum", DbType.Int32, new int?(0), ParameterDirection.Output);

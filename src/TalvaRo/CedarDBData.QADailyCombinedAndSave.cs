@@ -8,6 +8,8 @@ using ZaltaDex;
 using static ZaltaDex.UtilityFunctions;
 using static ZaltaDex.UtilityDbFunctions;
 using System.Data.Common;
+using static ZaltaDex.DBConstants;
+using static ZaltaDex.DBDataQAConstants;
 
 namespace TalvaRo
 {
@@ -30,11 +32,11 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 
                 cmd = GetNewCommandForStoredProcedure(mobjMain, cn, "csp_GetQADailyCombinedTop");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceZeroWithNull);
-                cmd.AddNewParameter("@testType", DbType.AnsiString, 30, strTestType,
+                cmd.AddNewParameter("@testType", DbType.AnsiString, clngDBFieldLength_QA_TestType, strTestType,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // A DateTime.MinValue for dtmLast goes to the procedure as NULL, which leaves the
                 // start date unbounded.
@@ -86,7 +88,7 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 
                 cmd = GetNewCommandForStoredProcedure(mobjMain, cn, "csp_GetQADailyCombined_TagLists");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // Size -1 sends an unbounded string, so long tag lists are not truncated.
                 cmd.AddNewParameter("@tagIDs", DbType.String, -1, strTagList,
@@ -250,7 +252,7 @@ namespace TalvaRo
                 cmd.AddNewParameter("@recordID", DbType.Guid,
                                 DBILInternalConstants.ConvertStringToGuid(strRecordGUID),
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID,
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // TagID is sent as given even when it is 0, unlike sourceTagID, where 0 becomes
                 // NULL.
@@ -258,11 +260,11 @@ namespace TalvaRo
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
                 cmd.AddNewParameterInteger("@sourceTagID", DbType.Int32, lngSourceTagID,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceZeroWithNull);
-                cmd.AddNewParameter("@parameter", DbType.AnsiString, 20, strParameter,
+                cmd.AddNewParameter("@parameter", DbType.AnsiString, clngDBFieldLength_QA_Parameter, strParameter,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@spanScale", DbType.AnsiString, 10, strSpanScale,
+                cmd.AddNewParameter("@spanScale", DbType.AnsiString, clngDBFieldLength_QA_SpanScale, strSpanScale,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@testType", DbType.AnsiString, 30, strTestType,
+                cmd.AddNewParameter("@testType", DbType.AnsiString, clngDBFieldLength_QA_TestType, strTestType,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@qaStartDate", DbType.DateTime, 0,
                                 UtilityFunctions.ConvertDynamicToNullableDateTime(dtmQAStartDate),
@@ -270,7 +272,7 @@ namespace TalvaRo
                 cmd.AddNewParameter("@qaEndDate", DbType.DateTime, 0,
                                 UtilityFunctions.ConvertDynamicToNullableDateTime(dtmQAEndDate),
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameter("@result", DbType.AnsiString, 30, strResult,
+                cmd.AddNewParameter("@result", DbType.AnsiString, clngDBFieldLength_QA_Result, strResult,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@xValue", DbType.String, -1, strXValue,
                                 ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);

@@ -25,6 +25,8 @@ using C7mMsgs;
 using C7CedarInterfaces = TalvaRo;
 using System.Data.SqlTypes;
 using ZaltaDex;
+using static ZaltaDex.DBConstants;
+using static ZaltaDex.DBDataQAConstants;
 
 
 namespace TalvaRo {
@@ -170,7 +172,7 @@ namespace TalvaRo {
                 // A site ID longer than 10 characters does not fit the parameter size. Empty site
                 // ID and DateTime.MinValue dates are sent as NULL, and the procedure then picks
                 // the 24-hour window described above.
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirst), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLast), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 
@@ -304,16 +306,16 @@ namespace TalvaRo {
                 // Empty strings, zero IDs and DateTime.MinValue are sent as NULL, and the
                 // procedures treat NULL as "do not filter". A real tag ID of 0 can never be
                 // filtered on.
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceZeroWithNull);
                 cmd.AddNewParameterInteger("@sourceTagID", DbType.Int32, lngSourceTagID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceZeroWithNull);
-                cmd.AddNewParameter("@parameter", DbType.AnsiString, 20, strParameter, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@spanScale", DbType.AnsiString, 10, strSpanScale, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@parameter", DbType.AnsiString, clngDBFieldLength_QA_Parameter, strParameter, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@spanScale", DbType.AnsiString, clngDBFieldLength_QA_SpanScale, strSpanScale, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // 2010-05-23 Updated to support Multi Test Types
                 cmd.AddNewParameter("@testTypes", DbType.String, -1, strTestTypes, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirst), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLast), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameter("@result", DbType.AnsiString, 30, strResult, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@result", DbType.AnsiString, clngDBFieldLength_QA_Result, strResult, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 //this is an optional parameter so we need to make sure what we are calling is 
                 //able to accept this.
@@ -398,7 +400,7 @@ namespace TalvaRo {
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                 cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, strProcName);
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@tagIDs", DbType.String, -1, strTagIDs, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@sourceTagIDs", DbType.String, -1, strSourceTagIDs, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirst), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);

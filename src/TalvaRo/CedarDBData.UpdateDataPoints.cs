@@ -5,6 +5,7 @@ using System.Data.Common;
 using C7mMsgs;
 using CodeArchitects.VB6Library;
 using ZaltaDex;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -59,20 +60,20 @@ namespace TalvaRo
                 // Invokes sproc csp_UpdateDataPoint_VMCXa
                 commCommandForUpdate = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cnnObject, "csp_UpdateDataPoint_VMCXa");
 
-                commCommandForUpdate.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                commCommandForUpdate.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 commCommandForUpdate.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
-                commCommandForUpdate.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                commCommandForUpdate.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // ReplaceMinDateWithNull sends null when dtmStart holds the minimum date, so a
                 // start date left unset reaches the procedure as null.
                 commCommandForUpdate.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // A dynamic NValue is converted to a nullable decimal with precision 19 and scale
                 // 7 to match the procedure parameter.
-                commCommandForUpdate.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), 19, 7, ParameterDirection.Input);
+                commCommandForUpdate.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
                 commCommandForUpdate.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt(varMC), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
                 commCommandForUpdate.AddNewParameter("@updateNValue", DbType.Boolean, blnUpdateNValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 commCommandForUpdate.AddNewParameter("@updateMC", DbType.Boolean, blnUpdateMC, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 commCommandForUpdate.AddNewParameter("@xValueToAppend", DbType.String, -1, strXValueToAppend, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                commCommandForUpdate.AddNewParameter("@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                commCommandForUpdate.AddNewParameter("@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 // This first call is here to record the history and increment the editcount field
                 blnRetVal = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, commCommandForUpdate, cnnObject, "DBIL-0557", "Update DataPoint record");

@@ -8,6 +8,7 @@ using static CodeArchitects.VB6Library.VB6Helpers;
 using static ZaltaDex.VBMigration;
 using static ZaltaDex.UtilityDbFunctions;
 using static ZaltaDex.UtilityFunctions;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 { // TalvaRo
@@ -296,11 +297,11 @@ namespace TalvaRo
 
                 // The site ID is capped at 10 characters and the interval type (below) at 4, and
                 // an empty string is sent as NULL.
-                objCommand.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 objCommand.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID, ParameterDirection.Input);
 
-                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                objCommand.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 objCommand.AddNewParameterInteger("@qaIntervalCount", DbType.Int32, lngQAIntervalCount, ParameterDirection.Input);
 

@@ -9,6 +9,7 @@ using Microsoft.VisualBasic.CompilerServices;
 using System.Runtime.CompilerServices;
 
 using ZaltaDex;
+using static ZaltaDex.DBConstants;
 
 namespace TalvaRo
 {
@@ -227,16 +228,16 @@ namespace TalvaRo
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, strSPName);
                 // Site IDs longer than 10 characters do not fit the AnsiString(10) parameter.
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
                 // The interval type parameter holds at most 4 characters.
-                cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 if (blnHistory)
                 {
                     // History descriptions are limited to 30 characters.
-                    cmd.AddNewParameter("@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                    cmd.AddNewParameter("@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 }
 
                 // blnHistory is passed as the VMC-only flag, so history rows load only the time
@@ -320,14 +321,14 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, strSPName);
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
-                cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 if (blnHistory)
                 {
-                    cmd.AddNewParameter("@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                    cmd.AddNewParameter("@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 }
 
                 if (ZaltaDex.UtilityDbFunctions.ExecuteCommandAndReturnDataReader(mobjMain, cmd, cn, out dr, "DBIL-0635"))
@@ -491,14 +492,14 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_InsertDataPointST_VMCX");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
-                cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // DateTime.MinValue is sent as Null because of the replacement option.
                 cmd.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // nValue is sent as decimal(19,7), so more than seven decimal places are rounded
                 // or cut by the provider; a value that cannot be converted goes as Null.
-                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), 19, 7);
+                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
                 cmd.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt(varMC));
                 // The size -1 marks an unlimited-length string, and an empty XValue is sent as
                 // Null so nothing is appended.
@@ -593,11 +594,11 @@ namespace TalvaRo
                 // All parameters are added in a fixed order because the multi-record loop below
                 // finds @startDate by its position.
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_UpdateDataPointST_VMCXa");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
-                cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), 19, 7);
+                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
                 cmd.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt(varMC));
                 // The boolean flags tell the procedure which of nValue and mc to overwrite, so a
                 // value passed for a column whose flag is false is not applied.
@@ -606,7 +607,7 @@ namespace TalvaRo
                 cmd.AddNewParameter("@xValueToAppend", DbType.String, -1, strXValueToAppend, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // An empty history description is sent as Null, which the parameter docs above
                 // describe as updating the original data in place without touching histories.
-                cmd.AddNewParameter("@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 blnReturn = ZaltaDex.UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, cn, "DBIL-0638", "Update DataPointST record");
 
@@ -773,16 +774,16 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_UpdateDataPointsST_VMCXa");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
-                cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), 19, 7);
+                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
                 cmd.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt(varMC));
                 cmd.AddNewParameter("@updateNValue", DbType.Boolean, blnUpdateNValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@updateMC", DbType.Boolean, blnUpdateMC, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameter("@historyDesc", DbType.AnsiString, 30, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@historyDesc", DbType.AnsiString, clngDBFieldLength_DataPoints_HistoryDescAttribute, strHistoryDesc, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 if (ZaltaDex.UtilityDbFunctions.ExecuteCommandAndReturnDataReader(mobjMain, cmd, cn, out dr, "DBIL-0640"))
                 {
@@ -856,7 +857,7 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_UpdateDataPointSTMultiple");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@xNewData", DbType.String, -1, strNewDataXml, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // The counts come back only through these output parameters; their input value of
                 // 0 is not used by the caller.
@@ -915,9 +916,9 @@ namespace TalvaRo
 
                 // Only the XValue column is written; nValue and mc are left as they are.
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_UpdateDataPointST_X");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
-                cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // An empty XValue is sent as Null.
                 cmd.AddNewParameter("@xValue", DbType.String, -1, strNewXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -960,9 +961,9 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_UpdateDataPointsST_LockStatus");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
-                cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // The lock flag goes to the procedure as a boolean; true locks and false unlocks.
@@ -1081,7 +1082,7 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_DeleteDataPointsSTRangeR2");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // Range deletes get 120 seconds instead of the default command timeout.
@@ -1131,7 +1132,7 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_GetDaysWithModifiedDataST");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // Only the earliest modification date goes to the procedure; the record time-stamp
                 // cut-off is applied here in code.
                 cmd.AddNewParameter("@earliestDateToLookFor", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmDateOfEarliestModToLookFor), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -1235,7 +1236,7 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_GetIOAuditGroupsST");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // An empty audit group ID is sent as Null.
                 cmd.AddNewParameter("@auditGroupID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strAuditGroupID), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
@@ -1355,7 +1356,7 @@ namespace TalvaRo
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_GetIOAuditDataST");
                 cmd.AddNewParameter("@auditGroupID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strAuditGroupID), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // The IO ID list is sent as one unlimited-length string for the procedure to
                 // split.
                 cmd.AddNewParameter("@ioIDs", DbType.AnsiString, -1, strIOIDList, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -1482,7 +1483,7 @@ namespace TalvaRo
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_DeleteIOAuditDataSTR2");
                 cmd.AddNewParameter("@auditGroupID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strAuditGroupID), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // Deleting by audit group can be slow, so it gets 120 seconds.
                 cmd.CommandTimeout = 120;
                 if (ZaltaDex.UtilityDbFunctions.ExecuteCommandAndReturnDataReader(mobjMain, cmd, cn, out dr, "DBIL-0648"))
@@ -1532,7 +1533,7 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_DeleteIOAuditDataSTRangeR2");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLastDate), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.CommandTimeout = 120;
@@ -1592,7 +1593,7 @@ namespace TalvaRo
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_InsertNewIOAuditGroupST");
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@tstamp", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmTStamp), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@xValue", DbType.String, -1, strXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
@@ -1653,11 +1654,11 @@ namespace TalvaRo
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_InsertIOAuditDataST");
                 cmd.AddNewParameter("@auditGroupID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strAuditGroupID), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@ioID", DbType.AnsiString, 50, strIOID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@tstamp", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmTStamp), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // nValue uses decimal(19,7), as in the data point inserts.
-                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), 19, 7);
+                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
                 cmd.AddNewParameter("@xValue", DbType.String, -1, strXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 bool functionReturnValue = ZaltaDex.UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, cn, "DBIL-0651", "Insert new IOAuditData record");
@@ -1700,7 +1701,7 @@ namespace TalvaRo
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_InsertIOAuditDataMultipleSTR2");
                 cmd.AddNewParameter("@auditGroupID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strAuditGroupID), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // The whole set of I/O values goes in one XML string, so all records share this
                 // audit group, site and time stamp.
                 cmd.AddNewParameter("@xIOData", DbType.String, -1, strNewIOXml, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -1750,7 +1751,7 @@ namespace TalvaRo
 
                 cmd = ZaltaDex.UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, cn, "csp_GetDataPointsSTCountByTag");
 
-                cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+                cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 

@@ -10,6 +10,7 @@ using ZaltaDex;
 using static CodeArchitects.VB6Library.VB6Helpers;
 using static System.Convert;
 using static ZaltaDex.UtilityFunctions;
+using static ZaltaDex.DBConstants;
 
 
 namespace TalvaRo
@@ -179,18 +180,18 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateCurrentDataR3");
 			// Each empty string is sent as NULL, so an empty site ID or interval type reaches the
 			// procedure as NULL, not as ''.
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID, ParameterDirection.Input);
-			cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			// DateTime.MinValue is sent as NULL, so callers pass the empty date to mean "no
 			// timestamp".
 			cmd.AddNewParameter("@tstamp", DbType.DateTime, 0, dtmTStamp, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			// Values are converted through nullable types, so a missing or empty value becomes
 			// NULL. Decimals are sent as precision 19, scale 7, so for example 12.345678912 is
 			// stored as 12.3456789.
-			cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), 19, 7, ParameterDirection.Input);
+			cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
 			cmd.AddNewParameterInteger("@mc", DbType.Int32, UtilityFunctions.ConvertDynamicToNullableInt(varMC), ParameterDirection.Input);
-			cmd.AddNewParameter("@flags", DbType.AnsiString, 20, strFlags, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@flags", DbType.AnsiString, clngDBFieldLength_DataPoints_Flags, strFlags, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@xValue", DbType.String, -1, strXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			// The next expected update goes through the nullable conversion and the min-date rule,
 			// so the empty date leaves it NULL.
@@ -223,7 +224,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			mobjStatBuilder_UpdateCurrentDataMultiple.StartTiming(mobjMain);
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateCurrentDataMultipleR4");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			// The whole batch goes as one XML string in a single call. An empty string becomes
 			// NULL, and how NULL is treated depends on the procedure.
 			cmd.AddNewParameter("@xNewData", DbType.String, -1, strNewDataXml, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -257,7 +258,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			mobjStatBuilder_UpdateCurrentHealthMultiple.StartTiming(mobjMain);
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateCurrentHealthMultiple");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@xData", DbType.String, -1, strNewDataXml, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			UpdateCurrentHealthMultipleRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0730", "Update CurrentHealth records");
 			mobjStatBuilder_UpdateCurrentHealthMultiple.StopTiming(null);
@@ -289,7 +290,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 			mobjStatBuilder_GetCurrentHealthBasic.StartTiming(mobjMain);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_GetCurrentHealth_Basic");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			// The output clock is declared so the procedure's signature matches, but it is never
 			// read back here.
 			cmd.AddNewParameter("@clock", DbType.DateTime, ParameterDirection.Output);
@@ -349,10 +350,10 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateCurrentIO2");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@ioID", DbType.AnsiString, 50, strIOID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@tstamp", DbType.DateTime, 0, dtmTStamp, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-			cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), 19, 7, ParameterDirection.Input);
+			cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
 			cmd.AddNewParameter("@xValue", DbType.String, -1, strXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@isHDR", DbType.Boolean, blnIsHDR, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			UpdateCurrentIORet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0578", "Update CurrentIO record");
@@ -382,7 +383,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			mobjStatBuilder_UpdateCurrentIOMultiple.StartTiming(mobjMain);
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateCurrentIOMultipleR2");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@xNewIO", DbType.String, -1, strNewIOXml, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			UpdateCurrentIOMultipleRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0579", "Update CurrentIO records");
 			mobjStatBuilder_UpdateCurrentIOMultiple.StopTiming(null);
@@ -415,7 +416,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			// sent as NULL.
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteIDForConnectionStr), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_ClearCurrentIO");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			// Clearing can touch every row of the site, so it gets a longer timeout.
 			cmd.CommandTimeout = 120;
 			ClearCurrentIORet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0580", "Delete CurrentIO records");
@@ -465,7 +466,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			mobjStatBuilder_GetCurrentIORecordsCore.StartTiming(mobjMain);
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_GetCurrentIO2");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@earliestTStamp", DbType.DateTime, 0, dtmEarliestTStamp, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			cmd.AddNewParameter("@ioIDs", DbType.AnsiString, -1, strIOIDList, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@returnRecordIDs", DbType.Boolean, blnReturnRecordIDs, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -586,7 +587,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			objRowSet = new CurrentIORowSet();
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_GetCurrentIO2");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@earliestTStamp", DbType.DateTime, 0, dtmEarliestTStamp, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			cmd.AddNewParameter("@ioIDs", DbType.AnsiString, -1, strIOIDList, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@returnRecordIDs", DbType.Boolean, blnReturnRecordIDs, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -644,10 +645,10 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateCurrentUI");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-			cmd.AddNewParameter("@uiClass", DbType.AnsiString, 50, strUIClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-			cmd.AddNewParameter("@itemID", DbType.AnsiString, 40, strItemID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-			cmd.AddNewParameter("@itemName", DbType.String, 100, strItemName, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@uiClass", DbType.AnsiString, clngDBFieldLength_Realtime_UIClass, strUIClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@itemID", DbType.AnsiString, clngDBFieldLength_Realtime_UIItemID, strItemID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@itemName", DbType.String, clngDBFieldLength_Realtime_UIItemName, strItemName, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@xValue", DbType.String, -1, strXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			UpdateCurrentUIRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0583", "Update CurrentUI record");
 		}
@@ -676,7 +677,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			mobjStatBuilder_UpdateCurrentUIMultiple.StartTiming(mobjMain);
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateCurrentUIMultiple");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@xNewData", DbType.String, -1, strNewDataXml, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			UpdateCurrentUIMultipleRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0584", "Update CurrentUI records");
 			mobjStatBuilder_UpdateCurrentUIMultiple.StopTiming(null);
@@ -706,7 +707,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteIDForConnectionStr), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_ClearCurrentUI");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.CommandTimeout = 120;
 			ClearCurrentUIRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0585", "Delete CurrentUI records");
 		}
@@ -746,8 +747,8 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			mobjStatBuilder_GetCurrentUIRecordsCore.StartTiming(mobjMain);
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_GetCurrentUI");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-			cmd.AddNewParameter("@uiClass", DbType.AnsiString, 50, strUIClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@uiClass", DbType.AnsiString, clngDBFieldLength_Realtime_UIClass, strUIClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@itemIDs", DbType.String, -1, strIDList, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			if (!LoadCurrentUIRecordsIntoCollection(strSiteID, cmd, ref objCol))
 			{
@@ -1002,7 +1003,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_InsertMessageR2");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@msgClass", DbType.AnsiString, 50, strMsgClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@msgXValue", DbType.String, -1, strMsgXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@source", DbType.AnsiString, 50, strSource, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -1052,7 +1053,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_InsertMessageNonDuplicate");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@msgClass", DbType.AnsiString, 50, strMsgClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@msgXValue", DbType.String, -1, strMsgXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@state", DbType.AnsiString, 255, VB6Helpers.Null, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -1223,7 +1224,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			// runs on a read-only connection. A row that is later rejected by the class check has
 			// still passed through this call.
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_GetNewMessagesAndSetStateR4");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@msgClass", DbType.AnsiString, 50, strMsgClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			// An empty new state is sent as NULL. Whether NULL leaves the state unchanged depends
 			// on the procedure.
@@ -1384,7 +1385,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			// other Clear methods.
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteIDForConnectionStr), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_ClearMessages");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.CommandTimeout = 120;
 			ClearMessagesRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0593", "Delete Messages records");
 		}
@@ -1421,7 +1422,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			mobjStatBuilder_DeleteOldMessageRecords.StartTiming(null);
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_DeleteOldMessagesR3");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@msgClass", DbType.AnsiString, 50, strMsgClass, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@earliestDateToKeep", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmEarliestDateToKeep), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			cmd.AddNewParameter("@deleteRecordsWithNullState", DbType.Boolean, blnDeleteRecordsWithNullState, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -1576,7 +1577,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteIDForConnectionStr), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_ClearCurrentData");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.CommandTimeout = 120;
 			ClearCurrentDataRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0597", "Delete CurrentData records");
 		}
@@ -1611,7 +1612,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteIDForConnectionStr), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_ClearHistoryData");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.CommandTimeout = 120;
 			ClearHistoryDataRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0598", "Delete HistoryData records");
 		}
@@ -1648,7 +1649,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			mobjStatBuilder_DeleteOldHistoryData.StartTiming(null);
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_DeleteOldHistoryDataR4");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@earliestDateToKeep", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmEarliestDateToKeep), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			// The same two-minute allowance as the other bulk deletes.
 			cmd.CommandTimeout = 120;
@@ -1748,13 +1749,13 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			// to history only and are ignored for current data.
 			if (lngTable == CurrentHistoryTableEnum.CurrentDataTable)
 			{
-				cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			}
 			else
 			{
-				cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				cmd.AddNewParameter("@tagIDs", DbType.String, -1, strTagList, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
-				cmd.AddNewParameter("@intervalType", DbType.AnsiString, 4, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+				cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 				cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirst), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 				cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmLast), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			}
@@ -1853,7 +1854,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteIDForConnectionStr), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_ClearUIMCPCDef");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.CommandTimeout = 120;
 			ClearUIMCPCDefRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0601", "Delete UIMCPCDef records");
 		}
@@ -1881,7 +1882,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateUIMCPCDefMultiple");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@xNewUIMCPCDef", DbType.String, -1, strNewUIMCPCDefXml, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			UpdateUIMCPCDefMultipleRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0602", "Update UIMCPCDef records");
 		}
@@ -1909,7 +1910,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteIDForConnectionStr), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_ClearUITagDef");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteIDForQuery, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.CommandTimeout = 120;
 			ClearUITagDefRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0603", "Delete UITagDef records");
 		}
@@ -1937,7 +1938,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 		{
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_UpdateUITagDefMultiple");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@xNewUITagDef", DbType.String, -1, strNewUITagDefXml, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			UpdateUITagDefMultipleRet = UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, objCN, "DBIL-0604", "Update UITagDef records");
 		}
@@ -2004,7 +2005,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_SyncSiteData_ResyncMaster");
-			cmd.AddNewParameter("@siteID", DbType.AnsiString, 10, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			cmd.AddNewParameter("@start", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmStart), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			cmd.AddNewParameter("@end", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmEnd), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
 			cmd.AddNewParameterInteger("@processDataPoints", DbType.Int32, intDataPoints, ParameterDirection.Input);
@@ -2141,7 +2142,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 			// procedure returns its value through an output parameter.
 			objCN = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(siteId), true);
 			cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, objCN, "csp_APICommon_GetIsOkFromCurrentHealth");
-			cmd.AddNewParameter("@siteId", DbType.AnsiString, 10, siteId, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
+			cmd.AddNewParameter("@siteId", DbType.AnsiString, clngSiteIDMaxLength, siteId, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 			// The health type is a fixed key. Only the health record with this exact name decides
 			// the result.
 			cmd.AddNewParameter("@healthType", DbType.AnsiString, 50, "IOSx.AutoOutputsEnabled", ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
