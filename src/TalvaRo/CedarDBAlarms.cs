@@ -118,7 +118,7 @@ namespace TalvaRo
               }
         }
         
-        [VB6AnnotationAttribute(ParamDefaultValues = new object[] {null, (object)null, (object)null, (object)"", (object)true, (object)true, (object)false, (object)false, AEAlarmSortEnum.AEAlarmSort_ActiveDate})]
+        [VB6AnnotationAttribute(ParamDefaultValues = new object[] {null, null, null, "", true, true, false, false, AEAlarmSortEnum.AEAlarmSort_ActiveDate})]
         public CodeArchitects.VB6Library.Collection6 GetAlarms(string strSiteID, DateTime dtmStart, DateTime dtmEnd, string strAlarmCategories = "", bool blnSeriousSeverity = true, bool blnWarningSeverity = true, bool blnInfoSeverity = false, bool blnLogOnlySeverity = false, AEAlarmSortEnum lngSortOrder = AEAlarmSortEnum.AEAlarmSort_ActiveDate)
         {
             return GetAlarmsCore(strSiteID, dtmStart, dtmEnd, strAlarmCategories, blnSeriousSeverity, blnWarningSeverity, blnInfoSeverity, blnLogOnlySeverity, false, lngSortOrder);
@@ -157,7 +157,7 @@ namespace TalvaRo
                     {
                         blnInclude = true;
                     }
-                    else if (lngIncludeAckedInactiveAlarmsInLastXMinutes > 0 && (Abs((int)(DateDiff("n", objAlarm.InactiveDate, (DateTime)dtmNow)))) <= lngIncludeAckedInactiveAlarmsInLastXMinutes)
+                    else if (lngIncludeAckedInactiveAlarmsInLastXMinutes > 0 && (Abs((int)(DateDiff("n", objAlarm.InactiveDate, dtmNow)))) <= lngIncludeAckedInactiveAlarmsInLastXMinutes)
                     {
                         blnInclude = true;
                     }
@@ -167,7 +167,7 @@ namespace TalvaRo
                         // The result is keyed by RecordGUID, the same key GetAlarmsCore uses. A
                         // duplicate key here throws, and the catch below then returns null for the
                         // whole call.
-                        tcolAlarms2.Add(objAlarm, objAlarm.RecordGUID, (object)null, (object)null);
+                        tcolAlarms2.Add(objAlarm, objAlarm.RecordGUID, null, null);
                     }
                 }
                 
@@ -228,14 +228,14 @@ namespace TalvaRo
                   ////' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetEarliestActiveAlarm");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetEarliestActiveAlarm");
                 cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                   
                 if (! LoadAlarmRecordsIntoCollection(strSiteID, cmd, ref col))
                 {
                     mobjMain.RaiseMsg(MsgTypeEnum.Critical_ErrorMsg, "DBIL-0297: Cannot load Alarm record");
                 }
-                else if ((object)col != null && col.Count != 0)
+                else if (col != null && col.Count != 0)
                 {
                     // Collection6 indexes from 1, so this is the first row returned by the
                     // procedure.
@@ -281,7 +281,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetAlarms2");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetAlarms2");
                 cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // ReplaceMinDateWithNull sends DateTime.MinValue as SQL NULL, so an unset start or
                 // end date reaches the procedure as NULL.
@@ -337,8 +337,8 @@ namespace TalvaRo
               objAlarm.Category = dr.GetStringSafe(2);
               objAlarm.Severity = (AlarmSeverityEnum)(dr.GetInt32Safe(3) ?? 0);
               objAlarm.AlarmMsg = dr.GetStringSafe(4);
-              objAlarm.ActiveDate = (DateTime)(dr.GetDateTimeSafe(5) ?? default(DateTime));
-              objAlarm.InactiveDate = (DateTime)(dr.GetDateTimeSafe(6) ?? default(DateTime));
+              objAlarm.ActiveDate = dr.GetDateTimeSafe(5) ?? default(DateTime);
+              objAlarm.InactiveDate = dr.GetDateTimeSafe(6) ?? default(DateTime);
               objAlarm.XAckData = dr.GetStringSafe(7);
               objAlarm.XValue = dr.GetStringSafe(8);
               objAlarm.AlarmGroup = dr.GetStringSafe(9);
@@ -360,7 +360,7 @@ namespace TalvaRo
             
             try
             {
-                if ((object)col == null)
+                if (col == null)
                 {
                     col = new Collection6();
                 }
@@ -384,7 +384,7 @@ namespace TalvaRo
                         // is reported and skipped, and the remaining rows still load.
                         try
                         {
-                            col.Add(objAlarm, objAlarm.RecordGUID, (object)null, (object)null);
+                            col.Add(objAlarm, objAlarm.RecordGUID, null, null);
                         }
                         catch (Exception exc)
                         {
@@ -545,7 +545,7 @@ namespace TalvaRo
         /// Writes a one-off log line as an alarm record. Category defaults to STATUS and severity
         /// to LogOnly.
         /// </summary>
-        [VB6AnnotationAttribute(ParamDefaultValues = new object[] {null, (object)null, (object)null, (object)"STATUS", AlarmSeverityEnum.LogOnly, (object)"", (object)""})]
+        [VB6AnnotationAttribute(ParamDefaultValues = new object[] {null, null, null, "STATUS", AlarmSeverityEnum.LogOnly, "", ""})]
         public void WriteStrToAlarmLog(string SiteID, DateTime ActiveDate, string AlarmMsg, string Category = "STATUS", AlarmSeverityEnum Severity = AlarmSeverityEnum.LogOnly, string AlarmGroup = "", string AlarmSource = "")
         {
               Alarm objAlarm = new AlarmClass();
@@ -605,7 +605,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(record.SiteID), true);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_InsertAlarm");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_InsertAlarm");
                 cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, record.SiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // Size limits sent for these parameters: category 20, alarm group 20, alarm source
                 // 255 and site 10 characters. Empty strings become NULL.
@@ -690,7 +690,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_AckAlarm");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_AckAlarm");
                 cmd.AddNewParameter("@recordID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strAlarmRecordGUID), ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@ackBy", DbType.AnsiString, 128, strUser, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // ackDate is always sent as NULL.
@@ -767,7 +767,7 @@ namespace TalvaRo
             
             try
             {
-                if ((object)col == null) return;
+                if (col == null) return;
                   
                 foreach (Alarm objAlarm in col)
                 {
@@ -800,7 +800,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_InactivateAllAlarms");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_InactivateAllAlarms");
                 cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 
                 cmd.AddNewParameter("@dasMsg", DbType.AnsiString, 255, strDasMsg, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
@@ -844,7 +844,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(record.SiteID), true);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_InactivateAlarm");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_InactivateAlarm");
                 cmd.AddNewParameter("@recordID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(record.RecordGUID), ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
                   
                 // inactiveDate is always sent as NULL.
@@ -901,7 +901,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_MarkAlarmAsEmailed");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_MarkAlarmAsEmailed");
                 cmd.AddNewParameter("@recordID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(strAlarmRecordGUID), ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
                   
                 // ackDate is always sent as NULL here as well.
@@ -947,7 +947,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(record.SiteID), false);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetAlarm1Guid");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetAlarm1Guid");
                 cmd.AddNewParameter("@recordID", DbType.Guid, DBILInternalConstants.ConvertStringToGuid(record.RecordGUID), ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
                   
                 if (UtilityDbFunctions.ExecuteCommandAndReturnDataReader(mobjMain, cmd, dbconn, out dr, "DBIL-0546"))
@@ -993,7 +993,7 @@ namespace TalvaRo
         /// the value is NULL, or the query fails, so false alone does not tell "none" apart from an
         /// error.
         /// </summary>
-        [VB6AnnotationAttribute(ParamDefaultValues = new object[] {null, (object)null, (object)null, (object)true, (object)true })]
+        [VB6AnnotationAttribute(ParamDefaultValues = new object[] {null, null, null, true, true })]
         public bool DoUnackedAlarmsExist(string strSiteID, DateTime dtmStart, DateTime dtmEnd, bool blnIncludeSeriousSeverity = true, bool blnIncludeWarningSeverity = true)
         {
               bool functionReturnValue = false;
@@ -1007,7 +1007,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetUnackedAlarmCount");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetUnackedAlarmCount");
                 cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmEnd, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -1022,7 +1022,7 @@ namespace TalvaRo
                     }
                     else
                     {
-                        functionReturnValue = (bool)(dr.GetBooleanSafe(0) ?? false);
+                        functionReturnValue = dr.GetBooleanSafe(0) ?? false;
                         return functionReturnValue;
                     }
                   
@@ -1088,7 +1088,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetUserName");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetUserName");
                   
                 if (UtilityDbFunctions.ExecuteCommandAndReturnDataReader(mobjMain, cmd, dbconn, out dr, "DBIL-0548"))
                 {
@@ -1149,7 +1149,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_DeleteAlarmsRange");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_DeleteAlarmsRange");
                 cmd.AddNewParameter("@siteID", DbType.AnsiString, clngSiteIDMaxLength, strSiteID, ParameterDirection.Input, ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // DateTime.MinValue for either bound is sent as NULL.
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmFirstDate), ParameterDirection.Input, ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -1168,7 +1168,7 @@ namespace TalvaRo
                     }
                     else
                     {
-                        lngReturn = (int)(dr.GetInt32Safe(0) ?? 0);
+                        lngReturn = dr.GetInt32Safe(0) ?? 0;
                     }
                     
                     dr.Close();
@@ -1216,7 +1216,7 @@ namespace TalvaRo
                   //' function executes.)
                 dbconn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), false);
                   
-                cmd = (DbCommand)UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetDBInfo");
+                cmd = UtilityDbFunctions.GetNewCommandForStoredProcedure(mobjMain, dbconn, "csp_GetDBInfo");
                   
                 if (UtilityDbFunctions.ExecuteCommandAndReturnDataReader(mobjMain, cmd, dbconn, out dr, "DBIL-0550"))
                 {

@@ -45,8 +45,8 @@ namespace TalvaRo
                 // they are converted to nullable decimal and int so that a missing value reaches
                 // the procedure as a database null. The decimal is sent with precision 19 and
                 // scale 7, so any finer fraction is rounded by the provider.
-                objCommand.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
-                objCommand.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt((dynamic)varMC), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
+                objCommand.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
+                objCommand.AddNewParameterInteger("@mc", DbType.Int32, UtilityFunctions.ConvertDynamicToNullableInt(varMC), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.None);
                 // The update flags let the procedure change only the value, only the MC, or both
                 // across the date range; passing false for both leaves both untouched.
                 objCommand.AddNewParameter("@updateNValue", DbType.Boolean, blnUpdateNValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -86,7 +86,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0167: Cannot update DataPoint records; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0167: Cannot update DataPoint records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -151,15 +151,15 @@ namespace TalvaRo
                 // parameter shifts these indexes and silently reads the wrong value. They are read
                 // even when execution returned false, so callers may receive null or stale output
                 // alongside a false result.
-                varNValue = ((IDataParameter)objCommand.Parameters[5]).Value;
-                varMC = ((IDataParameter)objCommand.Parameters[6]).Value;
+                varNValue = objCommand.Parameters[5].Value;
+                varMC = objCommand.Parameters[6].Value;
 
                 return blnRetVal;
             }
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-1207: Cannot get DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-1207: Cannot get DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 // Out parameters must be assigned on every path, so the failure path sets them to
                 // null.
                 varNValue = null;
@@ -198,13 +198,13 @@ namespace TalvaRo
             {
                 // The variant arguments are passed as dynamic so the core routine's overload and
                 // conversion are chosen at run time from the actual value types, including null.
-                return UpdateDataPointVMCOCore(strSiteID, lngTagID, strIntervalType, dtmStart, (dynamic)varNValue, (dynamic)varMC, 
+                return UpdateDataPointVMCOCore(strSiteID, lngTagID, strIntervalType, dtmStart, varNValue, varMC, 
                     blnUpdateNValueAndMC, strOccData, strHistoryDesc, strDasRole);
             }
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0744: Cannot update DataPoint record with occurrence data; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0744: Cannot update DataPoint record with occurrence data; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
         }
@@ -232,7 +232,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0656: Cannot update XValue data on DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0656: Cannot update XValue data on DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -308,11 +308,11 @@ namespace TalvaRo
                 // moving a parameter before them breaks this mapping. The counts are read even
                 // when execution failed, so a false return can come with whatever values the
                 // parameters hold.
-                lngNodeCount = VB6Helpers.CInt(((IDataParameter)objCommand.Parameters[2]).Value);
-                lngUpdatedCount = VB6Helpers.CInt(((IDataParameter)objCommand.Parameters[3]).Value);
-                lngInsertedCount = VB6Helpers.CInt(((IDataParameter)objCommand.Parameters[4]).Value);
-                lngDeletedCount = VB6Helpers.CInt(((IDataParameter)objCommand.Parameters[5]).Value);
-                lngLockedCount = VB6Helpers.CInt(((IDataParameter)objCommand.Parameters[6]).Value);
+                lngNodeCount = VB6Helpers.CInt(objCommand.Parameters[2].Value);
+                lngUpdatedCount = VB6Helpers.CInt(objCommand.Parameters[3].Value);
+                lngInsertedCount = VB6Helpers.CInt(objCommand.Parameters[4].Value);
+                lngDeletedCount = VB6Helpers.CInt(objCommand.Parameters[5].Value);
+                lngLockedCount = VB6Helpers.CInt(objCommand.Parameters[6].Value);
 
                 return retVal;
             }
@@ -320,7 +320,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0325: Cannot update DataPoint records; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0325: Cannot update DataPoint records; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -364,7 +364,7 @@ namespace TalvaRo
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0169: Cannot update lock status on DataPoint record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0169: Cannot update lock status on DataPoint record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return false;
             }
             finally
@@ -442,14 +442,14 @@ namespace TalvaRo
                 // caller can continue. Collection6 indexing is 1-based, so [1] is the first item.
                 if (objCollection.Count > 1)
                 {
-                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0172: Found " + VB6Helpers.CStr((object)objCollection.Count) + " QA records, but only 1 was expected.");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0172: Found " + VB6Helpers.CStr(objCollection.Count) + " QA records, but only 1 was expected.");
                     return (IQARecord)objCollection[1];
                 }
             }
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0173: Cannot load QA record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0173: Cannot load QA record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
             finally
@@ -508,14 +508,14 @@ namespace TalvaRo
                 {
                     // The latest-record query should yield one row, so a larger count is reported,
                     // and the first record is returned anyway.
-                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0175: Found " + VB6Helpers.CStr((object)objCollection.Count) + " QA records, but only 1 was expected.");
+                    mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0175: Found " + VB6Helpers.CStr(objCollection.Count) + " QA records, but only 1 was expected.");
                     return (IQARecord)objCollection[1];
                 }
             }
             catch (Exception ex)
             {
                 VB6Helpers.SetError(ex);
-                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0176: Cannot load QA record; " + VB6Helpers.CStr((object)VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
+                mobjMain.RaiseMsg(MsgTypeEnum.ErrorMsg, "DBIL-0176: Cannot load QA record; " + VB6Helpers.CStr(VB6Helpers.Err.Number) + ", " + VB6Helpers.Err.Description);
                 return null;
             }
             

@@ -110,7 +110,7 @@ namespace TalvaRo
 				}
 
 				//optional IntervalType parameter
-				if (VB6Helpers.Len(strIntervalType == null ? (string)null : strIntervalType.Trim()) > 0) {
+				if (VB6Helpers.Len(strIntervalType == null ? null : strIntervalType.Trim()) > 0) {
 					// A value made only of blanks is skipped, but a value with content is passed
 					// untrimmed, so surrounding spaces count against the 4-character size.
 					ZZIDbCommandExtensions.AddNewParameter(objCommand, "@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);

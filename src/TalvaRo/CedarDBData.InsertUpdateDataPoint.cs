@@ -58,8 +58,8 @@ namespace TalvaRo
                 objComm.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // The loosely typed value goes through dynamic conversion to decimal with
                 // precision 19 and scale 7. For example, 12.5 is stored as 12.5000000.
-                objComm.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
-                objComm.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt((dynamic)varMC), ParameterDirection.Input);
+                objComm.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
+                objComm.AddNewParameterInteger("@mc", DbType.Int32, UtilityFunctions.ConvertDynamicToNullableInt(varMC), ParameterDirection.Input);
                 // A size of -1 gives an unbounded string parameter. The text is passed as
                 // @xValueToAppend, so the procedure appends it rather than replacing the stored
                 // value.
@@ -102,7 +102,7 @@ namespace TalvaRo
                 // Delegates to the core routine with a leading selector of 1. Exceptions from that
                 // call, including dynamic binding failures, become an error message and a false
                 // return.
-                return UpdateDataPointVMCXaCore(1, strSiteID, lngTagID, strIntervalType, dtmStart, (dynamic)varNValue, (dynamic)varMC, blnUpdateNValue, blnUpdateMC, strXValueToAppend, strHistoryDesc);
+                return UpdateDataPointVMCXaCore(1, strSiteID, lngTagID, strIntervalType, dtmStart, varNValue, varMC, blnUpdateNValue, blnUpdateMC, strXValueToAppend, strHistoryDesc);
             }
             catch (Exception exc)
             {
@@ -126,8 +126,8 @@ namespace TalvaRo
                 objComm.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
                 objComm.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 objComm.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                objComm.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal((dynamic)varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
-                objComm.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt((dynamic)varMC), ParameterDirection.Input);
+                objComm.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale, ParameterDirection.Input);
+                objComm.AddNewParameterInteger("@mc", DbType.Int32, UtilityFunctions.ConvertDynamicToNullableInt(varMC), ParameterDirection.Input);
                 objComm.AddNewParameter("@occData", DbType.String, -1, strOccData, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 // This overload takes no size. The min-date replacement option has no visible
                 // effect on a Boolean value.

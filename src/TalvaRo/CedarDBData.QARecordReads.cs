@@ -183,7 +183,7 @@ namespace TalvaRo {
                     if (dr.Read())
                     {
                         // A NULL or missing count reads as 0, the same value returned on error.
-                        returnValue = (int)(dr.GetInt32Safe(0) ?? 0);
+                        returnValue = dr.GetInt32Safe(0) ?? 0;
                     }
                     dr.Close();
                 }

@@ -499,7 +499,7 @@ namespace TalvaRo
                 cmd.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // nValue is sent as decimal(19,7), so more than seven decimal places are rounded
                 // or cut by the provider; a value that cannot be converted goes as Null.
-                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
+                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
                 cmd.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt(varMC));
                 // The size -1 marks an unlimited-length string, and an empty XValue is sent as
                 // Null so nothing is appended.
@@ -598,7 +598,7 @@ namespace TalvaRo
                 cmd.AddNewParameterInteger("@tagID", DbType.Int32, lngTagID);
                 cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@startDate", DbType.DateTime, 0, dtmStart, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
+                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
                 cmd.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt(varMC));
                 // The boolean flags tell the procedure which of nValue and mc to overwrite, so a
                 // value passed for a column whose flag is false is not applied.
@@ -636,7 +636,7 @@ namespace TalvaRo
                         dtmStartToUpdate = UtilityFunctions.DateAdd(strIntervalGranularity, intPeriodsBetweenIntervals, dtmStartToUpdate);
 
                         // update the starting date in the comand
-                        ((IDataParameter)cmd.Parameters[3]).Value = dtmStartToUpdate;
+                        cmd.Parameters[3].Value = dtmStartToUpdate;
 
                         // execute the command to update the instant
                         blnReturn = blnReturn & ZaltaDex.UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, cn, "DBIL-0639", "Update DataPointST record");
@@ -779,7 +779,7 @@ namespace TalvaRo
                 cmd.AddNewParameter("@intervalType", DbType.AnsiString, clngDBFieldLength_DataPoints_IntervalType, strIntervalType, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@firstDate", DbType.DateTime, 0, dtmFirst, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@lastDate", DbType.DateTime, 0, dtmLast, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
-                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
+                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
                 cmd.AddNewParameterInteger("@mc", DbType.Int32, (int?)UtilityFunctions.ConvertDynamicToNullableInt(varMC));
                 cmd.AddNewParameter("@updateNValue", DbType.Boolean, blnUpdateNValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 cmd.AddNewParameter("@updateMC", DbType.Boolean, blnUpdateMC, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
@@ -871,11 +871,11 @@ namespace TalvaRo
 
                 // Output parameters are read by position; indexes 2 to 6 follow the order in which
                 // they were added above, after @siteID and @xNewData.
-                lngNodeCount = VB6Helpers.CInt(RuntimeHelpers.GetObjectValue(((IDataParameter)cmd.Parameters[2]).Value));
-                lngUpdatedCount = VB6Helpers.CInt(RuntimeHelpers.GetObjectValue(((IDataParameter)cmd.Parameters[3]).Value));
-                lngInsertedCount = VB6Helpers.CInt(RuntimeHelpers.GetObjectValue(((IDataParameter)cmd.Parameters[4]).Value));
-                lngDeletedCount = VB6Helpers.CInt(RuntimeHelpers.GetObjectValue(((IDataParameter)cmd.Parameters[5]).Value));
-                lngLockedCount = VB6Helpers.CInt(RuntimeHelpers.GetObjectValue(((IDataParameter)cmd.Parameters[6]).Value));
+                lngNodeCount = VB6Helpers.CInt(cmd.Parameters[2].Value);
+                lngUpdatedCount = VB6Helpers.CInt(cmd.Parameters[3].Value);
+                lngInsertedCount = VB6Helpers.CInt(cmd.Parameters[4].Value);
+                lngDeletedCount = VB6Helpers.CInt(cmd.Parameters[5].Value);
+                lngLockedCount = VB6Helpers.CInt(cmd.Parameters[6].Value);
 
                 return functionReturnValue;
             }
@@ -1163,7 +1163,7 @@ namespace TalvaRo
                     dr.Close();
                 }
 
-                return (string)strReturn;
+                return strReturn;
             }
             catch (Exception exc)
             {
@@ -1528,7 +1528,7 @@ namespace TalvaRo
             try
             {
                 // -1 is kept when no row comes back, so it differs from a real count of 0.
-                numRecordsDeleted = (object)(-1);
+                numRecordsDeleted = -1;
 
                 cn = mobjConnectionWrapper.GetConnection(mobjMain, GetConnectionString(strSiteID), true);
 
@@ -1658,7 +1658,7 @@ namespace TalvaRo
                 cmd.AddNewParameter("@ioID", DbType.AnsiString, 50, strIOID, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
                 cmd.AddNewParameter("@tstamp", DbType.DateTime, 0, UtilityFunctions.ConvertDynamicToNullableDateTime(dtmTStamp), ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceMinDateWithNull);
                 // nValue uses decimal(19,7), as in the data point inserts.
-                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, (decimal?)UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
+                cmd.AddNewParameterDecimal("@nValue", DbType.Decimal, UtilityFunctions.ConvertDynamicToNullableDecimal(varNValue), clngDBField_DataPoint_NValue_DecimalPrecision, clngDBField_DataPoint_NValue_DecimalScale);
                 cmd.AddNewParameter("@xValue", DbType.String, -1, strXValue, ParameterDirection.Input, ZZIDbCommandExtensions.ZeroValueReplacementOption.ReplaceEmptyStringWithNull);
 
                 bool functionReturnValue = ZaltaDex.UtilityDbFunctions.ExecuteCommandNoRecordset(mobjMain, cmd, cn, "DBIL-0651", "Insert new IOAuditData record");

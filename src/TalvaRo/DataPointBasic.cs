@@ -178,12 +178,12 @@ namespace TalvaRo
 					varNValue = UtilityXMLDOMFunctions.GetNodeText(xn, "NValue");
 					// Non-numeric or empty text becomes Null, so callers only ever get a numeric
 					// string or Null.
-					if (!VB6Helpers.IsNumeric((dynamic)varNValue))
+					if (!VB6Helpers.IsNumeric(varNValue))
 					{
 						varNValue = VB6Helpers.Null;
 					}
 					varMC = UtilityXMLDOMFunctions.GetNodeText(xn, "MC");
-					if (!VB6Helpers.IsNumeric((dynamic)varMC))
+					if (!VB6Helpers.IsNumeric(varMC))
 					{
 						varMC = VB6Helpers.Null;
 					}

@@ -112,7 +112,7 @@ namespace TalvaRo
                         // Only the time of day is kept here. Injections from different days
                         // compare by clock time alone, and the day comes from QAStartDate further
                         // down.
-                        dtmInjTime = VB6Helpers.TimeSerial((int)VB6Helpers.Hour(dtmInjTime), (int)VB6Helpers.Minute(dtmInjTime), (int)VB6Helpers.Second(dtmInjTime));
+                        dtmInjTime = VB6Helpers.TimeSerial(VB6Helpers.Hour(dtmInjTime), VB6Helpers.Minute(dtmInjTime), VB6Helpers.Second(dtmInjTime));
 
                         // The zero check lets the first usable injection seed the minimum, since
                         // the starting value is the empty date.
@@ -137,16 +137,16 @@ namespace TalvaRo
             if (UtilityFunctions.IsZeroDate(dtmTimeMinSeconds))
             {
                 dtmTime = UtilityFunctions.NowLocal();
-                dtmTimeMinSeconds = VB6Helpers.TimeSerial((int)VB6Helpers.Hour(dtmTime), (int)VB6Helpers.Minute(dtmTime), 0);
+                dtmTimeMinSeconds = VB6Helpers.TimeSerial(VB6Helpers.Hour(dtmTime), VB6Helpers.Minute(dtmTime), 0);
                 strType = "u";
             }
 
             //Use the QA start date with the time from dtmTimeMinSeconds because "the day" isn't resolved in the above logic.
             dtmTimeMinSeconds = VB6Helpers.DoubleToDate(
-                VB6Helpers.DateToDouble(VB6Helpers.DateSerial((int)VB6Helpers.Year(this.QAStartDate),
-                                                              (int)VB6Helpers.Month(this.QAStartDate),
-                                                              (int)VB6Helpers.Day(this.QAStartDate))) +
-                VB6Helpers.DateToDouble(VB6Helpers.TimeSerial((int)VB6Helpers.Hour(dtmTimeMinSeconds), (int)VB6Helpers.Minute(dtmTimeMinSeconds), 0)));
+                VB6Helpers.DateToDouble(VB6Helpers.DateSerial(VB6Helpers.Year(this.QAStartDate),
+                                                              VB6Helpers.Month(this.QAStartDate),
+                                                              VB6Helpers.Day(this.QAStartDate))) +
+                VB6Helpers.DateToDouble(VB6Helpers.TimeSerial(VB6Helpers.Hour(dtmTimeMinSeconds), VB6Helpers.Minute(dtmTimeMinSeconds), 0)));
 
             // Seconds are always "00" because the time was rebuilt from hour and minute only.
             // Injections at 08:15:42 and 07:50:10 on a record starting on day yyyyMMdd give

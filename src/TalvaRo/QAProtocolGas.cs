@@ -217,7 +217,7 @@ namespace TalvaRo
             }
             set
             {
-                UtilityXMLDOMFunctions.SetElementTextFromNumber_NR(rootNode, cstrTagCylinderGasValue, (dynamic)value);
+                UtilityXMLDOMFunctions.SetElementTextFromNumber_NR(rootNode, cstrTagCylinderGasValue, value);
             }
         }
     }

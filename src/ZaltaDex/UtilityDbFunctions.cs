@@ -73,7 +73,7 @@ namespace ZaltaDex
             {
                 // A malformed connection string throws from the constructor here, before any
                 // network attempt.
-                rv = (DbConnection)new SqlConnection(strConnection);
+                rv = new SqlConnection(strConnection);
             }
             catch (Exception q)
             {
@@ -226,7 +226,7 @@ namespace ZaltaDex
 
             try
             {
-                rv = (DbCommand)new SqlCommand();
+                rv = new SqlCommand();
                 // cn may be null here; the command is still built and the connection can be set
                 // later by the Execute helpers.
                 rv.Connection = cn;
@@ -252,7 +252,7 @@ namespace ZaltaDex
 
             try
             {
-                rv = (DbCommand)new SqlCommand();
+                rv = new SqlCommand();
                 rv.Connection = cn;
                 rv.CommandType = CommandType.StoredProcedure;
                 rv.CommandText = strSPName;
