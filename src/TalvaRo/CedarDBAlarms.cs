@@ -94,16 +94,12 @@ namespace TalvaRo
         /// </summary>
         internal DbConnection GetNewReadOnlyConnection(string strSiteID, out string strConnectionErrorMsg)
         {
-              DbConnection functionReturnValue = null;
-              functionReturnValue = ZaltaDex.UtilityDbFunctions.GetNewConnection(mobjMain, GetConnectionString(strSiteID), false, out strConnectionErrorMsg);
-              return functionReturnValue;
+              return ZaltaDex.UtilityDbFunctions.GetNewConnection(mobjMain, GetConnectionString(strSiteID), false, out strConnectionErrorMsg);
         }
         
         internal DbConnection GetNewReadWriteConnection(string strSiteID, out string strConnectionErrorMsg)
         {
-              DbConnection functionReturnValue = null;
-              functionReturnValue = ZaltaDex.UtilityDbFunctions.GetNewConnection(mobjMain, GetConnectionString(strSiteID), true, out strConnectionErrorMsg);
-              return functionReturnValue;
+              return ZaltaDex.UtilityDbFunctions.GetNewConnection(mobjMain, GetConnectionString(strSiteID), true, out strConnectionErrorMsg);
         }
         
         public AckHandlingMethodEnum DefaultAckHandlingMethod

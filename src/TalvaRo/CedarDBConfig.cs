@@ -1868,9 +1868,8 @@ namespace TalvaRo
 
                 // Timing is stopped only after the collection is complete, so the measured time
                 // covers the whole read.
-                Collection6 tmp = objNewCol;
                 mobjStatBuilder_GetLookupRecords.StopTiming(null);
-                return tmp;
+                return objNewCol;
 
             }
             catch (Exception ex)

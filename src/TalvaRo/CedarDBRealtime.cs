@@ -1368,9 +1368,7 @@ public class CedarDBRealtime : IDisposable, ICedarDB
 	
 	private IRealtimeMsg GetNewInstanceOfSpecificMessageRecord(string strExpectedMsgType)
 	{
-		IRealtimeMsg GetNewInstanceOfSpecificMessageRecordRet = default;
-		GetNewInstanceOfSpecificMessageRecordRet = new RealtimeMsg();
-		return GetNewInstanceOfSpecificMessageRecordRet;
+		return new RealtimeMsg();
 	}
 	
 	public bool ClearMessages(string strSiteIDForConnectionStr, string strSiteIDForQuery)

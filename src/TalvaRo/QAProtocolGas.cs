@@ -135,9 +135,7 @@ namespace TalvaRo
         {
             get
             {
-                string funcRet = default;
-                funcRet = UtilityXMLDOMFunctions.GetNodeText(rootNode, cstrTagGasLevel);
-                return funcRet;
+                return UtilityXMLDOMFunctions.GetNodeText(rootNode, cstrTagGasLevel);
             }
             set
             {
@@ -149,11 +147,9 @@ namespace TalvaRo
         {
             get
             {
-                string funcRet = default;
                 // Stored and returned in upper case, so comparisons against these codes need not
                 // fold case.
-                funcRet = VB6Helpers.UCase(UtilityXMLDOMFunctions.GetNodeText(rootNode, cstrTagGasTypeCode));
-                return funcRet;
+                return VB6Helpers.UCase(UtilityXMLDOMFunctions.GetNodeText(rootNode, cstrTagGasTypeCode));
             }
             set
             {
@@ -165,9 +161,7 @@ namespace TalvaRo
         {
             get
             {
-                string funcRet = default;
-                funcRet = VB6Helpers.UCase(UtilityXMLDOMFunctions.GetNodeText(rootNode, cstrTagCylinderVendorID));
-                return funcRet;
+                return VB6Helpers.UCase(UtilityXMLDOMFunctions.GetNodeText(rootNode, cstrTagCylinderVendorID));
             }
             set
             {
@@ -179,9 +173,7 @@ namespace TalvaRo
         {
             get
             {
-                string funcRet = default;
-                funcRet = VB6Helpers.UCase(UtilityXMLDOMFunctions.GetNodeText(rootNode, cstrTagCylinderID));
-                return funcRet;
+                return VB6Helpers.UCase(UtilityXMLDOMFunctions.GetNodeText(rootNode, cstrTagCylinderID));
             }
             set
             {
@@ -193,9 +185,7 @@ namespace TalvaRo
         {
             get
             {
-                System.DateTime funcRet = default;
-                funcRet = VB6Helpers.CDate(UtilityXMLDOMFunctions.GetNodeValueForDate(rootNode, cstrTagCylinderExpDate));
-                return funcRet;
+                return VB6Helpers.CDate(UtilityXMLDOMFunctions.GetNodeValueForDate(rootNode, cstrTagCylinderExpDate));
             }
             set
             {
@@ -209,11 +199,9 @@ namespace TalvaRo
         {
             get
             {
-                object funcRet = default;
                 // May come back empty rather than numeric when the element holds no number, which
                 // is why the type is object.
-                funcRet = UtilityXMLDOMFunctions.GetNodeValueForNumberOrEmpty_NR(rootNode, cstrTagCylinderGasValue);
-                return funcRet;
+                return UtilityXMLDOMFunctions.GetNodeValueForNumberOrEmpty_NR(rootNode, cstrTagCylinderGasValue);
             }
             set
             {

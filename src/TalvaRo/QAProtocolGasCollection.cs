@@ -60,18 +60,15 @@ namespace TalvaRo
 
         public QAProtocolGas CreateNew()
         {
-            QAProtocolGas funcRet = default;
             XmlNode nodeElement;
             QAProtocolGas objProtocolGas;
             nodeElement = UtilityXMLDOMFunctions.CreateElement(mParentNode, cstrElementName, "");
             objProtocolGas = new QAProtocolGas();
             objProtocolGas.Setup(nodeElement);
 
-            QAProtocolGas argitem = objProtocolGas;
-            mcol.Add(item: argitem);
-            funcRet = objProtocolGas;
+            mcol.Add(item: objProtocolGas);
 
-            return funcRet;
+            return objProtocolGas;
         }
 
         public int Count

@@ -161,11 +161,7 @@ namespace TalvaRo
 
         public bool Save(CedarDBData objDB, QATableEnum lngTable)
         {
-            bool funcRet = default;
-
-            funcRet = objDB.SaveQARecord2(this, lngTable);
-
-            return funcRet;
+            return objDB.SaveQARecord2(this, lngTable);
         }
 
         /// <summary>
@@ -174,11 +170,7 @@ namespace TalvaRo
         /// </summary>
         public bool Delete(CedarDBData objDB, QATableEnum lngTable)
         {
-            bool funcRet = default;
-
-            funcRet = objDB.DeleteQARecord(SiteID, RecordGUID, lngTable);
-
-            return funcRet;
+            return objDB.DeleteQARecord(SiteID, RecordGUID, lngTable);
         }
     }
 }

@@ -164,22 +164,14 @@ namespace TalvaRo
         /// </summary>
         public bool UpdateResponseXValue(CedarDBRealtime objDB)
         {
-            bool funcRet = default;
-
             // Only ResponseXValue is written here; the state column is left as it is in the
             // database.
-            funcRet = objDB.UpdateMsgState_Internal(this, blnUpdateState: false, blnUpdateResponseXValue: true);
-
-            return funcRet;
+            return objDB.UpdateMsgState_Internal(this, blnUpdateState: false, blnUpdateResponseXValue: true);
         }
 
         public bool UpdateResponseValue(CedarDBRealtime objDB)
         {
-            bool funcRet = default;
-
-            funcRet = objDB.UpdateMsgState2_Internal(this, blnUpdateState: false, blnUpdateResponseValue: true);
-
-            return funcRet;
+            return objDB.UpdateMsgState2_Internal(this, blnUpdateState: false, blnUpdateResponseValue: true);
         }
 
         /// <summary>
@@ -188,40 +180,24 @@ namespace TalvaRo
         /// </summary>
         public bool UpdateState(CedarDBRealtime objDB)
         {
-            bool funcRet = default;
-
-            funcRet = objDB.UpdateMsgState_Internal(this, blnUpdateState: true, blnUpdateResponseXValue: false);
-
-            return funcRet;
+            return objDB.UpdateMsgState_Internal(this, blnUpdateState: true, blnUpdateResponseXValue: false);
         }
 
         public bool UpdateStateAndResponseXValue(CedarDBRealtime objDB)
         {
-            bool funcRet = default;
-
-            funcRet = objDB.UpdateMsgState_Internal(this, blnUpdateState: true, blnUpdateResponseXValue: true);
-
-            return funcRet;
+            return objDB.UpdateMsgState_Internal(this, blnUpdateState: true, blnUpdateResponseXValue: true);
         }
 
         public bool UpdateStateAndResponseValue(CedarDBRealtime objDB)
         {
-            bool funcRet = default;
-
-            funcRet = objDB.UpdateMsgState2_Internal(this, blnUpdateState: true, blnUpdateResponseValue: true);
-
-            return funcRet;
+            return objDB.UpdateMsgState2_Internal(this, blnUpdateState: true, blnUpdateResponseValue: true);
         }
 
         public bool Delete(CedarDBRealtime objDB)
         {
-            bool funcRet = default;
-
             // Deleted by site and GUID only, so SiteID must hold the same normalised value that
             // was saved.
-            funcRet = objDB.DeleteMsgRecord(SiteID, RecordGUID);
-
-            return funcRet;
+            return objDB.DeleteMsgRecord(SiteID, RecordGUID);
         }
     }
 }
