@@ -181,7 +181,7 @@ namespace TalvaRo
 		[VB6AnnotationAttribute(ParamDefaultValues = new object[] { true })]
 		public void RefreshAllCaches(bool blnSaveChangesFirst)
 		{
-			dynamic ardKeys;
+			dynamic arrKeys;
 			int lngKeyIdx;
 			string strKey = "";
 			string strSiteID = "";
@@ -191,14 +191,14 @@ namespace TalvaRo
 
 			// Keys are copied into an array before the loop, because RefreshCache removes and
 			// re-adds entries in the dictionary while it is being walked.
-			ardKeys = mdicSiteRecordCollections.Keys();
-			if (ardKeys != null && IsArray(ardKeys))
+			arrKeys = mdicSiteRecordCollections.Keys();
+			if (arrKeys != null && IsArray(arrKeys))
 			{
 				mobjStatBuilder_RefreshAllCaches.StartTiming(null);
 
-				for (lngKeyIdx = LBound(ardKeys); lngKeyIdx <= UBound(ardKeys); lngKeyIdx++)
+				for (lngKeyIdx = LBound(arrKeys); lngKeyIdx <= UBound(arrKeys); lngKeyIdx++)
 				{
-					strKey = CStr(ardKeys[lngKeyIdx]);
+					strKey = CStr(arrKeys[lngKeyIdx]);
 					ParseDictKey(strKey, ref strSiteID, ref strConstClass, ref strConstID, ref blnUnused);
 					// Dirty collections are skipped so each group is reloaded once, through its
 					// cache key; the dirty key is never reloaded on its own.
